@@ -1,0 +1,7 @@
+namespace BRITELIX.Utilities.Interface
+{
+    interface IService
+    {
+        public bool IsDisabled { get; set; }
+    }
+}

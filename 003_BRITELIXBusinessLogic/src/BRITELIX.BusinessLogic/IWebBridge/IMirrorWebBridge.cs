@@ -1,0 +1,19 @@
+using ErrorOr;
+using Microsoft.AspNetCore.Mvc;
+using BRITELIX.Entities.Dtos;
+using BRITELIX.Entities.Dtos.ErrorResponses;
+using BRITELIX.Entities.Dtos.Validations;
+using System.Collections.Generic;
+using System.Threading;
+using System.Threading.Tasks;
+
+namespace BRITELIX.BusinessLogic.IWebBridge
+{
+    public interface IMirrorWebBridge
+    {
+        /// <summary>
+        /// Get all mirrors available on the device.
+        /// </summary>
+        Task<ErrorOr<List<MirrorDto>>> GetAllMirrors(CancellationToken cancellationToken);
+    }
+}

@@ -1,0 +1,10 @@
+using System.Threading.Tasks;
+
+namespace BRITELIX.BusinessLogic.IWebBridge;
+
+public interface ISeedingWebBridge
+{
+    Task<bool> SeedData(bool seedMirrorData,
+        bool seedOpticalFilterData, bool seedPlateTypesData,
+        bool seedProtocolData);
+}

@@ -1,0 +1,6 @@
+namespace BRITELIX.Entities.Dtos.PyReaderResponses;
+
+public class CalculationResponse
+{
+    
+}

@@ -1,0 +1,5 @@
+namespace BRITELIX.Entities.Dtos.MeasurementSequence
+{
+    public class OperationAttributes
+    { }
+}

@@ -1,0 +1,5 @@
+namespace BRITELIX.Entities.Dtos.Calculations;
+
+public class CalculationAttributes
+{
+}

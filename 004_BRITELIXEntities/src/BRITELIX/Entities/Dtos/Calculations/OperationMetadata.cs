@@ -1,0 +1,14 @@
+using BRITELIX.Entities.Structs;
+using System.Text.Json.Serialization;
+using static BRITELIX.Entities.EnumTypes;
+
+namespace BRITELIX.Entities.Dtos.Calculations;
+
+public class OperationMetadata
+{
+    public CalculationDataSource Type { get; set; }
+    public int OperationId { get; set; }
+    public string CalculationId { get; set; }
+    public required string Name { get; set; }
+
+}

@@ -1,0 +1,14 @@
+using BRITELIX.Entities.Structs;
+
+namespace BRITELIX.Entities.Dtos.Calculations;
+
+public class StatisticsDto : CalculationAttributes
+{
+    public PartialType<string> OperationX { get; set; }
+
+    public PartialType<string> valueX { get; set; }
+
+    public PartialType<EnumTypes.OpticalChannel?> channelX { get; set; }
+
+    public PartialType<List<EnumTypes.Statistic>> operators { get; set; }
+}

@@ -1,0 +1,23 @@
+using EnumTypes;
+using FluentValidation;
+using BRITELIX.Entities.Dtos.Resources;
+
+namespace BRITELIX.Entities.Dtos.Validators.Operations;
+public class DelayValidator : AbstractValidator<MeasurementSequence.DelayDto>
+{
+    public DelayValidator()
+    {
+        When(x => x.Duration.IsPresent, () =>
+        {
+            RuleFor(x => x.Duration.Value)
+                .Must(value => !double.IsNaN(value) && value % 1 == 0)
+                .WithState(_ => ValidationCode.INVALID)
+                .WithMessage(ValidationErrorMessage.NOT_A_NUMBER);
+            RuleFor(x => x.Duration.Value)
+                .NotNull()
+                .GreaterThanOrEqualTo(1_000D)
+                .LessThanOrEqualTo(359_999_000D)
+                .WithErrorCode(ValidationCode.RANGE_ERROR.GetCode());
+        });
+    }
+}

@@ -1,0 +1,9 @@
+namespace BRITELIX.Entities.Interfaces;
+
+public interface IUserResolverService
+
+{
+    void CheckUser();
+    string? GetUser();
+    string? GetUserId();
+}
