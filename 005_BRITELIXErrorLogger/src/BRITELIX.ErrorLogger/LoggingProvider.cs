@@ -119,18 +119,18 @@ namespace BRITELIX.ErrorLogger
 
         }
 
-        public void LogWithCallerDetails(string logMessage, LogEventLevel logLevel, Exception exception = null, [CallerMemberName] string callingMethod = "", [CallerFilePath] string callingFilePath = "", [CallerLineNumber] int callingFileLineNumber = 0)
+        public void LogWithCallerDetails(string message, LogEventLevel level = LogEventLevel.Information, Exception exception = null, [CallerMemberName] string callingMethod = "", [CallerFilePath] string callingFilePath = "", [CallerLineNumber] int callingFileLineNumber = 0)
         {
             var errorMesaage = string.Empty;
-            if (!string.IsNullOrEmpty(logMessage) && exception == null)
+            if (!string.IsNullOrEmpty(message) && exception == null)
             {
-                errorMesaage = $"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: {callingMethod}(): line No: {callingFileLineNumber} -  {logMessage.Trim()}";
+                errorMesaage = $"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: {callingMethod}(): line No: {callingFileLineNumber} -  {message.Trim()}";
             }
             else
             {
-                errorMesaage = $"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: {callingMethod}(): line No: {callingFileLineNumber} {GetCleanStackTrace(exception, logMessage)}";
+                errorMesaage = $"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: {callingMethod}(): line No: {callingFileLineNumber} {GetCleanStackTrace(exception, message)}";
             }
-            switch (logLevel)
+            switch (level)
 
             {
                 case LogEventLevel.Error:

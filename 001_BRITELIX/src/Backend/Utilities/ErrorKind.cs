@@ -13,6 +13,7 @@ namespace BRITELIX.Utilities
         /// server-client invocation error, contains error message
         /// </summary>
         CustomError,
-        Canceled
+        Canceled,
+        Unknown
     }
 }

@@ -333,7 +333,7 @@ namespace BRITELIX.ControlService.Controllers
                             return Ok(serviceMigrationError);
                         }
 
-                        dbMigrationRequired = !migrationInfo.All(x => x.Value == UtilitiesMigrationsHelper.MigrationStatus.NoMigrationPending);
+                        dbMigrationRequired = !migrationInfo.All(x => x.Value == UtilitiesMigrationsHelper.MigrationStatus.UpToDate);
 
                         _logger.LogWithCallerDetails($"UpdateBodhiApps: compatible database versions found, dbMigrationRequired = {dbMigrationRequired}", Serilog.Events.LogEventLevel.Information);
                     }

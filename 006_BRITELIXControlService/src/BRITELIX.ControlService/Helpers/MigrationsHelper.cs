@@ -128,12 +128,12 @@ public class MigrationsHelper
                 upToDateCount++;
             }
 
-            if (dbMigrationStatus == MigrationsUtility.MigrationStatus.CanBeUpdated)
+            if (dbMigrationStatus == MigrationsUtility.MigrationStatus.UpMigrationPossible)
             {
                 canBeUpdatedCount++;
             }
 
-            if (dbMigrationStatus == MigrationsUtility.MigrationStatus.AbleToDowngrade)
+            if (dbMigrationStatus == MigrationsUtility.MigrationStatus.DownMigrationPossible)
             {
                 AbleToDowngradeCount++;
             }

@@ -85,7 +85,7 @@ namespace BRITELIX.DeviceProviderPyRunner.Dto
             catch (Exception ex)
             {
 
-                _logger.LogWithCallerDetails(ex: ex);
+                _logger.LogWithCallerDetails("", Serilog.Events.LogEventLevel.Error, ex);
                 return !operationResultSaveStatus;
             }
         }
@@ -202,7 +202,7 @@ namespace BRITELIX.DeviceProviderPyRunner.Dto
             }
             catch (Exception ex)
             {
-                _logger.LogWithCallerDetails(ex: ex);
+                _logger.LogWithCallerDetails("", Serilog.Events.LogEventLevel.Error, ex);
             }
             return false;
         }

@@ -1,11 +1,9 @@
-using BRITELIX.Applications;
 using BRITELIX.ErrorLogger;
 using BRITELIX.Utilities.WebSocketClient;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
 using BRITELIX.Utilities.Services;
-using BRITELIX.Entities;
 
 namespace BRITELIX.Utilities;
 

@@ -1,5 +1,3 @@
-using BRITELIX.Applications;
-using BRITELIX.Entities;
 using BRITELIX.Utilities.Services;
 using BRITELIX.Utilities.WebSocketClient;
 using System.Net.WebSockets;

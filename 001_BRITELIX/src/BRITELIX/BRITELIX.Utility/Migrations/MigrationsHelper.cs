@@ -46,7 +46,10 @@ public static class MigrationsHelper
         DownMigrationPossible,
         // SUMMARY:
         //     Incompatible
-        Incompatible
+        Incompatible,
+        // SUMMARY:
+        //     The status could not be read
+        UnknownError
     }
 
          // SUMMARY:

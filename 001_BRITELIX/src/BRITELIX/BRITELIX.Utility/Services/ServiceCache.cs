@@ -1,5 +1,3 @@
-using BRITELIX.Applications;
-using BRITELIX.Entities;
 using BRITELIX.ErrorLogger;
 using BRITELIX.Utilities.Interface;
 using BRITELIX.Utilities.WebSocketClient;

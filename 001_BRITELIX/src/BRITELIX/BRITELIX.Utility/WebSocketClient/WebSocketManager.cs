@@ -1,5 +1,4 @@
 using System.Net.WebSockets;
-using BRITELIX.Entities.Dtos;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Security.Cryptography;
