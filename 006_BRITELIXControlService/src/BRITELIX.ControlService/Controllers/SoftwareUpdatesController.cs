@@ -369,7 +369,7 @@ namespace BRITELIX.ControlService.Controllers
 
                 var tempSoftwareUpdatePath = Path.Combine(tempSoftwareUpdateFolderApps, installFileName);
 
-                File.Move(zipFilePath, tempSoftwareUpdatePath);
+                System.IO.File.Move(zipFilePath, tempSoftwareUpdatePath);
 
                 // move scripts folder to /tmp/bodhi/software-updates/
                 var tempSoftwareUpdateFolderScripts = $"/tmp/bodhi/software-updates/scripts";

@@ -28,7 +28,7 @@ public static class LockHelper {
             }
 
             var duplicate = true;
-            LockData lockData = JsonSerializer.Deserialize<LockData>(message.data);
+            LockData lockData = JsonSerializer.Deserialize<LockData>((string)message.data);
             if (lockData.processId != 0) {
                 duplicate = ProcessHelper.IsProcessRunning(lockData.processId, lockData.sessionId);
             }
@@ -75,7 +75,7 @@ public static class LockHelper {
                 return false;
             }
 
-            LockData lockData = JsonSerializer.Deserialize<LockData>(message.data);
+            LockData lockData = JsonSerializer.Deserialize<LockData>((string)message.data);
             (status, message) = await FileHelper.WriteToFile(lockFile, JsonSerializer.Serialize(new LockData {
                 sessionId = lockData.sessionId,
                 createDateTime = lockData.createDateTime,
@@ -90,7 +90,7 @@ public static class LockHelper {
         }
     }
 
-    public static async Task<bool> DeleteLock(string lockFile, bool deleteTempDirs) {
+    public static async Task<bool> DeleteLock(string lockFile, bool deleteTempDirs = true) {
         try {
             if (!File.Exists(lockFile)) {
                 return false;
@@ -102,7 +102,7 @@ public static class LockHelper {
             }
 
             if (deleteTempDirs) {
-                LockData lockData = JsonSerializer.Deserialize<LockData>(message.data);
+                LockData lockData = JsonSerializer.Deserialize<LockData>((string)message.data);
                 if (lockData.tempDirs != null) {
                     foreach (var tempDir in lockData.tempDirs) {
                         FileHelper.DeleteDirectory(tempDir);

@@ -27,7 +27,7 @@ public class MigrationsHelper
         _databaseHelper = databaseHelper;
     }
 
-    public async Task<(bool possible, IDictionary<string, MigrationsUtility.MigrationStatus> allDbMigrationStatus, ControlResponse controlResponse)> DumpDbHistoryAndCheckIfAllDatabasesMigrationIsPossible(string extractionPath, IDictionary<string, IEnumerable<string>> serviceMigrationHistory, string db_postfix)
+    public async Task<(bool possible, IDictionary<string, MigrationsUtility.MigrationStatus> allDbMigrationStatus, ControlResponse controlResponse)> DumpDbHistoryAndCheckIfAllDatabasesMigrationIsPossible(string extractionPath, IDictionary<string, IEnumerable<string>> serviceMigrationHistory, string db_postfix = "")
     {
         var counter = 0;
         foreach (var DataBaseName in _dbConfig.DataBaseNames)

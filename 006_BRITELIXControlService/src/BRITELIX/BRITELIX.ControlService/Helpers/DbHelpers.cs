@@ -739,7 +739,7 @@ public class DatabaseHelper
         int dbCount = 0;
         foreach (var dbName in _dbConfig.DataBaseNames)
         {
-            string historyFilePath = Path.Combine(extractionPath, MigrationsHelper.EFMigrationsHistoryFileNameFromDbName(dbName));
+            string historyFilePath = Path.Combine(extractionPath, BRITELIX.Utilities.MigrationsHelper.EFMigrationsHistoryFileNameFromDbName(dbName));
             File.Delete(historyFilePath);
             bool isSuccessful = await ExtractEFMigrationsHistoryFromDb(historyFilePath, dbName);
             if (!isSuccessful)
@@ -770,16 +770,16 @@ public class DatabaseHelper
         foreach (var dbName in _dbConfig.DataBaseNames)
         {
             IEnumerable<string>? serviceMigrations = (serviceMigrationHistory.ContainsKey(dbName) ? serviceMigrationHistory[dbName] : null);
-            IEnumerable<string>? dbMigrations = MigrationsHelper.ReadMigrationsFromFile(extractionPath, dbName);
+            IEnumerable<string>? dbMigrations = BRITELIX.Utilities.MigrationsHelper.ReadMigrationsFromFile(extractionPath, dbName);
             if (dbMigrations != null && serviceMigrations != null)
             {
                 dataToCheck.Add(dbName, (serviceMigrations, dbMigrations));
             }
         }
 
-        var (isAllDatabasesUpToDate, migrationStatus) = MigrationsHelper.IsAllDatabasesMigrationPossible(dataToCheck, _dbConfig.DataBaseNames);
+        var (isAllDatabasesUpToDate, migrationStatus) = BRITELIX.Utilities.MigrationsHelper.IsAllDatabasesMigrationPossible(dataToCheck, _dbConfig.DataBaseNames);
 
-        if (!isAllDatabasesUpToDate || !migrationStatus.Values.All(x => x == MigrationsHelper.MigrationStatus.UpToDate))
+        if (!isAllDatabasesUpToDate || !migrationStatus.Values.All(x => x == BRITELIX.Utilities.MigrationsHelper.MigrationStatus.UpToDate))
         {
             return new ControlResponseWithCode
             {

@@ -38,7 +38,7 @@ namespace BRITELIX.ControlService.Helpers
                     foreach (ZipArchiveEntry entry in archive.Entries)
                     {
                         // Check if the entry is a migrations history file
-                        if (entry.FullName.EndsWith(MigrationsHelper.EFMigrationsHistory, StringComparison.OrdinalIgnoreCase))
+                        if (entry.FullName.EndsWith(BRITELIX.Utilities.MigrationsHelper.EFMigrationsHistory, StringComparison.OrdinalIgnoreCase))
                         {
                             // Extract the entry to the specified output directory
                             string extractedFilePath = Path.Combine(outputFilePath, entry.FullName);
@@ -53,7 +53,7 @@ namespace BRITELIX.ControlService.Helpers
                             {
                                 entryStream.CopyTo(fileStream);
                                 files++;
-                                _logger.LogWithCallerDetails($"Db {MigrationsHelper.EFMigrationsHistory} file extracted to: {extractedFilePath}", Serilog.Events.LogEventLevel.Information);
+                                _logger.LogWithCallerDetails($"Db {BRITELIX.Utilities.MigrationsHelper.EFMigrationsHistory} file extracted to: {extractedFilePath}", Serilog.Events.LogEventLevel.Information);
                             }
                         }
                     }
@@ -63,7 +63,7 @@ namespace BRITELIX.ControlService.Helpers
             }
             catch (Exception e)
             {
-                _logger.LogWithCallerDetails($"An error occurred while extracting {MigrationsHelper.EFMigrationsHistory} from .zip file : {e.Message}", Serilog.Events.LogEventLevel.Error);
+                _logger.LogWithCallerDetails($"An error occurred while extracting {BRITELIX.Utilities.MigrationsHelper.EFMigrationsHistory} from .zip file : {e.Message}", Serilog.Events.LogEventLevel.Error);
                 return (false, files);
             }
         }

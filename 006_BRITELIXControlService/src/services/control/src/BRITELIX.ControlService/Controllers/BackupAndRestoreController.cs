@@ -580,7 +580,7 @@ namespace BRITELIX.ControlService.Controllers
                 Session.DeleteSessionDir(sessionIdStopServices);
 
                 servicesStopped = true;
-                var (restoreDone, restoreResult, newMigrationsApplied) = await _backupAndRestore.RestoreMultipleDBs(extractionPath, dbMigrationRequired, dbMigrationValidationDone, servicesCodeMigrationHistory);
+                var (newMigrationsApplied, restoreResult) = await _backupAndRestore.RestoreMultipleDBs(extractionPath, dbMigrationRequired, dbMigrationValidationDone, servicesCodeMigrationHistory);
                 if (restoreResult?.status != "success")
                 {
                     _logger.LogWithCallerDetails(message: "Failed to restore file databases from backup file.",
