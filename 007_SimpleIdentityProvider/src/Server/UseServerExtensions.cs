@@ -54,7 +54,7 @@ public static class UseServerExtensions
     {
         // https://stackoverflow.com/a/39233376
         var fileExtensionContentTypeProvider = new FileExtensionContentTypeProvider();
-        fileExtensionContentTypeProvider.Mappings.Add(".avif", "image/avif");
+        fileExtensionContentTypeProvider.Mappings[".avif"] = "image/avif";
         
         app.UseStaticFiles(new StaticFileOptions
         {
@@ -364,11 +364,11 @@ public static class UseServerExtensions
                     Succeeded: true,
                     Principal: not null
                 }
-                || request.HasPrompt("login")
+                || request.HasPromptValue(PromptValues.Login)
                 || (request.MaxAge is not null && authenticateResult.Properties?.IssuedUtc is not null &&
                     DateTimeOffset.UtcNow - authenticateResult.Properties.IssuedUtc > TimeSpan.FromSeconds(request.MaxAge.Value)))
             {
-                if (request.HasPrompt(Prompts.None))
+                if (request.HasPromptValue(PromptValues.None))
                 {
                     // Return an error to the client application.
                     return TypedResults.Forbid(
@@ -382,7 +382,7 @@ public static class UseServerExtensions
 
                 // To avoid endless login -> authorization redirects, the prompt=login flag
                 // is removed from the authorization request payload before redirecting the user.
-                var prompt = string.Join(" ", request.GetPrompts().Remove(Prompts.Login));
+                var prompt = string.Join(" ", request.GetPromptValues().Remove(PromptValues.Login));
 
                 List<KeyValuePair<string, Microsoft.Extensions.Primitives.StringValues>>? parameters = context.Request.HasFormContentType ?
                     [.. context.Request.Form.Where(parameter => parameter.Key != Parameters.Prompt)] :

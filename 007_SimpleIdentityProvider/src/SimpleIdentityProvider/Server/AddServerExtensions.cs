@@ -71,7 +71,6 @@ public static class AddServerExtensions
         builder.Services.AddIdentity<ApplicationUser, IdentityRole>().AddEntityFrameworkStores<SimpleIdpDbContext>();
         builder.Services.AddQuartz(options =>
         {
-            options.UseMicrosoftDependencyInjectionJobFactory();
             options.UseSimpleTypeLoader();
             options.UseInMemoryStore();
         });
@@ -107,11 +106,11 @@ public static class AddServerExtensions
                 options.SetConfigurationEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/.well-known/openid-configuration")
                     .SetAuthorizationEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/authorize")
                     .SetTokenEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/token")
-                    .SetLogoutEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/logout")
-                    .SetUserinfoEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/userinfo")
+                    .SetEndSessionEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/logout")
+                    .SetUserInfoEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/userinfo")
                     .SetIntrospectionEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/introspect")
                     .SetRevocationEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/revoke")
-                    .SetVerificationEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/verify");
+                    .SetEndUserVerificationEndpointUris("/" + simpleidpOptions.IdpSettings.AuthPath + "/verify");
 
                 options.AllowAuthorizationCodeFlow()
                         .AllowRefreshTokenFlow();
@@ -128,7 +127,7 @@ public static class AddServerExtensions
                 options.UseAspNetCore()
                 .DisableTransportSecurityRequirement()
                 .EnableAuthorizationEndpointPassthrough()
-                .EnableLogoutEndpointPassthrough();
+                .EnableEndSessionEndpointPassthrough();
 
                 options.RegisterScopes("email", "profile", "roles", "role");
                 var resourceServerScopes = simpleidpOptions.IdpSettings.GetResourceServerScopes();

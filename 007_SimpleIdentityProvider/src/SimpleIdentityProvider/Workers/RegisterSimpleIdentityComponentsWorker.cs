@@ -52,13 +52,13 @@ public class RegisterSimpleIdentityComponentsWorker : IHostedService
             {
                 var desc = new OpenIddictApplicationDescriptor
                 {
-                    ApplicationType = OpenIddictConstants.ClientTypes.Web,
+                    ApplicationType = OpenIddictConstants.ApplicationTypes.Web,
                     ClientId = simpleidpOptions.IdpSettings.ClientId,
                     ClientType = OpenIddictConstants.ClientTypes.Public,
                     Permissions =
                     {
                         OpenIddictConstants.Permissions.Endpoints.Authorization,
-                        OpenIddictConstants.Permissions.Endpoints.Logout,
+                        OpenIddictConstants.Permissions.Endpoints.EndSession,
                         OpenIddictConstants.Permissions.Endpoints.Revocation,
                         OpenIddictConstants.Permissions.Endpoints.Token,
                         OpenIddictConstants.Permissions.GrantTypes.AuthorizationCode,
@@ -100,7 +100,7 @@ public class RegisterSimpleIdentityComponentsWorker : IHostedService
             {
                 var resourceServerDesc = new OpenIddictApplicationDescriptor
                 {
-                    ApplicationType = OpenIddictConstants.ClientTypes.Web,
+                    ApplicationType = OpenIddictConstants.ApplicationTypes.Web,
                     ClientType = OpenIddictConstants.ClientTypes.Confidential,
                     ClientSecret = simpleidpOptions.IdpSettings.ClientSecret,
                     ClientId = simpleidpOptions.IdpSettings.ResourceServerId

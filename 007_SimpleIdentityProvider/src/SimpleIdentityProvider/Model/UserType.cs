@@ -1,0 +1,7 @@
+namespace BRITELIX.SimpleIdentityProvider.Model;
+
+public enum UserType
+{
+    Administrator,
+    Standard
+}
