@@ -42,7 +42,10 @@ public class WellMeasurement
 
     [Column("is_excluded")]
     [JsonIgnore]
-    public bool? isExcluded { get; set; }
+    public bool? IsExcluded { get; set; }
+
+    [Column("updated_at", TypeName = "timestamp")]
+    public DateTime? UpdatedAt { get; set; }
 
     [Column("disc", TypeName = "json")]
     public OperationResultDiscDto? Disc { get; set; }

@@ -11,7 +11,7 @@ public class Login
     /// in the scope of the claim issuer.
     /// </summary>
     [Column("sub", TypeName = "varchar")]
-    public string Sub { get; set; }
+    public string? Sub { get; set; }
 
     /// <summary>
     /// Full name, possibly including title and suffixes, ordered according to the end-user's locale and preferences.
@@ -35,51 +35,51 @@ public class Login
     /// Given (first) name(s) or first name, ordered according to the end-user's locale and preferences.
     /// </summary>
     [Column("given_name", TypeName = "varchar")]
-    public string Given_Name { get; set; }
+    public string? Given_Name { get; set; }
 
     /// <summary>
     /// Surname(s) or last name(s), ordered according to the end-user's locale and preferences.
     /// </summary>
     [Column("family_name", TypeName = "varchar")]
-    public string Family_Name { get; set; }
+    public string? Family_Name { get; set; }
 
     /// <summary>
     /// Middle name(s) of the end-user. 
     /// Multiple middle names are space-delimited and ordered according to the end-user's locale and preferences.
     /// </summary>
     [Column("middle_name", TypeName = "varchar")]
-    public string Middle_Name { get; set; }
+    public string? Middle_Name { get; set; }
 
     /// <summary>
     /// Casual name of the end-user that may or may not be the same as the given_name. 
     /// For instance, a nickname value of Mike might be returned alongside a given_name value of Michael.
     /// </summary>
     [Column("nickname", TypeName = "varchar")]
-    public string Nickname { get; set; }
+    public string? Nickname { get; set; }
 
     /// <summary>
     /// Shorthand name by which the end-user wishes to be referred to at the RP.
     /// </summary>
     [Column("preferred_username", TypeName = "varchar")]
-    public string Preferred_Username { get; set; }
+    public string? Preferred_Username { get; set; }
 
     /// <summary>
     /// URL of the end-user's profile page.  The contents of this Web page SHOULD be about the end-user.
     /// </summary>
     [Column("profile", TypeName = "varchar")]
-    public string Profile { get; set; }
+    public string? Profile { get; set; }
 
     /// <summary>
     /// URL of the end-user's profile picture.
     /// </summary>
     [Column("picture", TypeName = "varchar")]
-    public string Picture { get; set; }
+    public string? Picture { get; set; }
 
     /// <summary>
     /// URL of the end-user's Web page or blog. This Web page SHOULD contain information published by the end-user or an organization that the end-user is affiliated with.
     /// </summary>
     [Column("website", TypeName = "varchar")]
-    public string Website { get; set; }
+    public string? Website { get; set; }
 
     /// <summary>
     /// <see langword="True"/> if the end-user's e-mail address has been verified; otherwise <see langword="false"/>.
@@ -93,32 +93,32 @@ public class Login
     /// End-user's gender. Values defined by this specification are female and male. 
     /// </summary>
     [Column("gender", TypeName = "varchar")]
-    public string Gender { get; set; }
+    public string? Gender { get; set; }
 
     /// <summary>
     /// End-user's birthday, represented as a string value.
     /// </summary>
     [Column("birthdate", TypeName = "varchar")]
-    public string BirthDate { get; set; }
+    public string? BirthDate { get; set; }
 
     /// <summary>
     /// String from zoneinfo [zoneinfo] time zone database representing the end-user's time zone. 
     /// For example, Europe/Paris or America/Los_Angeles.
     /// </summary>
     [Column("zoneinfo", TypeName = "varchar")]
-    public string ZoneInfo { get; set; }
+    public string? ZoneInfo { get; set; }
 
     /// <summary>
     /// End-user's locale, represented as a BCP47 [RFC5646] language tag.
     /// </summary>
     [Column("locale", TypeName = "varchar")]
-    public string Locale { get; set; }
+    public string? Locale { get; set; }
 
     /// <summary>
     /// End-user's preferred telephone number.
     /// </summary>
     [Column("phone_number", TypeName = "varchar")]
-    public string Phone_Number { get; set; }
+    public string? Phone_Number { get; set; }
 
     /// <summary>
     /// <see langword="True"/> if the end-user's phone number has been verified; otherwise <see langword="false"/>.
@@ -136,5 +136,5 @@ public class Login
     public DateTime? Updated_At { get; set; }
 
     [Column("role", TypeName = "varchar")]
-    public string Role { get; set; }
+    public string? Role { get; set; }
 }

@@ -3,7 +3,7 @@ namespace BRITELIX.Entities;
 using System;
 using System.ComponentModel.DataAnnotations;
 using System.ComponentModel.DataAnnotations.Schema;
-using EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 /// <summary>
 /// Represents a mirror, which is a reflective surface used in optical systems.
@@ -20,7 +20,7 @@ public class Mirror
     /// barcode string
     /// </summary>
     [Column("barcode", TypeName = "varchar")]
-    public string Barcode { get; set; }
+    public string? Barcode { get; set; }
 
     /// <summary>
     /// name string
@@ -32,7 +32,7 @@ public class Mirror
     /// description string
     /// </summary>
     [Column("description")]
-    public string Description { get; set; }
+    public string? Description { get; set; }
 
     /// <summary>
     /// is_dual bool
@@ -62,13 +62,13 @@ public class Mirror
     /// use with list of enums
     /// </summary>
     [Column("use_with", TypeName = "mirror_use_with_enum[]")]
-    public MirrorUseWith[] Usewith { get; set; }
+    public MirrorUseWith[]? Usewith { get; set; }
 
     /// <summary>
     /// comments string
     /// </summary>
     [Column("comments")]
-    public string Comments { get; set; }
+    public string? Comments { get; set; }
 
     /// <summary>
     /// cut on wavelength int

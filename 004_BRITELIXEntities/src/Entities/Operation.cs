@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
 using System.ComponentModel.DataAnnotations;
 using System.Text.Json.Serialization;
-using EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities;
 
@@ -38,13 +38,13 @@ public class Operation:AuditFields
     /// Display name of the Instrument to display in a screen and export
     /// </summary>
     [Column("display_name")]
-    public string DisplayName { get; set; }
+    public string? DisplayName { get; set; }
 
     /// <summary>
     /// Measurement properties depending on Type of the Measurement
     /// </summary>
     [Column("attributes", TypeName = "json")]
-    public dynamic Attributes { get; set; }
+    public dynamic? Attributes { get; set; }
 
     [Column("protocol_id")]
     public Guid? ProtocolId { get; set; }

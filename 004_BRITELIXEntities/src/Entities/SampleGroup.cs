@@ -1,4 +1,4 @@
-using EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 using System;
 using System.ComponentModel;
 using System.ComponentModel.DataAnnotations;

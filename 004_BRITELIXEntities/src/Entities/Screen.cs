@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.DataAnnotations.Schema;
-using EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 using System.Text.Json.Serialization;
 using System.ComponentModel.DataAnnotations;
 
@@ -59,6 +59,19 @@ public class Screen:AuditFields
 
     [Column("protocol_version")]
     public Guid? ProtocolVersion { get; set; }
+
+    // set when the calculations of a finished run were edited
+    [Column("is_modified")]
+    public bool IsModified { get; set; }
+
+    [Column("modified_at", TypeName = "timestamp")]
+    public DateTime? ModifiedAt { get; set; }
+
+    [Column("modified_by", TypeName = "varchar")]
+    public string? ModifiedBy { get; set; }
+
+    [Column("updated_at", TypeName = "timestamp")]
+    public DateTime? UpdatedAt { get; set; }
 
     [NotMapped]
     [JsonIgnore]

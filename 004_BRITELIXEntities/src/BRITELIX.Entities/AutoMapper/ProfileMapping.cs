@@ -8,7 +8,6 @@ using BRITELIX.Entities.Dtos.Pagination;
 using BRITELIX.Entities.Dtos.PyReaderResponses.Cubic4PL5PL;
 using BRITELIX.Entities.Dtos.PyReaderResponses.LinearRegression;
 using BRITELIX.Entities.HelperClasses;
-using PartialTypes;
 using System.Linq.Expressions;
 
 namespace BRITELIX.Entities.AutoMapper

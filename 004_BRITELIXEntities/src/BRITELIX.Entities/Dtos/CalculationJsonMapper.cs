@@ -2,7 +2,7 @@ using BRITELIX.Entities.Converters;
 using BRITELIX.Entities.Dtos.Calculations;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using static BRITELIX.Entities.Dtos.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.UIMapper;
 
@@ -15,7 +15,7 @@ public class CalculationJsonMapper
             return null;
 
         // Step 2: Parse the correct type
-        var type = CalculationType.RESULTS;
+        var type = CalculationType.Basic;
         Enum.TryParse<CalculationType>(typeNode.ToString(), true, out type);
 
         Type? concreteCalculationType = CalculationClassType.calculationClassTypes[type];

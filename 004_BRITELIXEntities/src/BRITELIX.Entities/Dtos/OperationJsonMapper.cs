@@ -2,7 +2,7 @@ using BRITELIX.Entities.Converters;
 using BRITELIX.Entities.Dtos.MeasurementSequence;
 using System.Text.Json;
 using System.Text.Json.Nodes;
-using static BRITELIX.Entities.Dtos.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.UIMapper;
 
@@ -14,7 +14,7 @@ public class OperationJsonMapper
         // Step 1: Check if the type is present
         if (data is not null && data.TryGetPropertyValue("type", out JsonNode? typeNode) && typeNode is not null)
         {
-            var type = OperationType.PLATE_INSERTION;
+            var type = OperationType.STACKER;
             Enum.TryParse<OperationType>(typeNode.ToString(), true, out type);
 
             Type? concreteOperationType = OperationClassType.operationClassTypes[type];

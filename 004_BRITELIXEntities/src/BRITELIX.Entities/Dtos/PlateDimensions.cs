@@ -1,5 +1,4 @@
 using AutoMapper;
-using BRITELIX.Entities.DomainEntities;
 
 namespace BRITELIX.Entities.Dtos
 {

@@ -1,11 +1,10 @@
 using AutoMapper;
 using Macross.Json.Extensions;
-using BRITELIX.Entities.DomainEntities;
 using Npgsql;
 using System;
 using System.Collections.Generic;
 using System.Security.Cryptography;
-using static BRITELIX.Entities.DomainEntities.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos
 {

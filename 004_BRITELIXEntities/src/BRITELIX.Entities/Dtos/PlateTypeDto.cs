@@ -1,5 +1,4 @@
 using AutoMapper;
-using BRITELIX.Entities.DomainEntities;
 using BRITELIX.Entities.Dtos.Validators.PlateType;
 using FluentValidation.Results;
 using System;

@@ -1,5 +1,4 @@
 using AutoMapper;
-using BRITELIX.Entities.DomainEntities;
 using System;
 
 namespace BRITELIX.Entities.Dtos

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Metadata;

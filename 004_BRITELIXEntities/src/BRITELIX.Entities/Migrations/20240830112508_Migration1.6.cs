@@ -4,7 +4,7 @@ namespace BRITELIX.Entities.Migrations
 {
     using System;
     using System.Collections.Generic;
-    using EnumTypes;
+    using BRITELIX.Entities.EnumTypes;
     using Microsoft.EntityFrameworkCore;
     using Microsoft.EntityFrameworkCore.Infrastructure;
     using Microsoft.EntityFrameworkCore.Migrations;

@@ -1,4 +1,4 @@
-using EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 using BRITELIX.Entities.DBMigrationContext;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;

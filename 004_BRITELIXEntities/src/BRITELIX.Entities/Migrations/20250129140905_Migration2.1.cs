@@ -1,4 +1,4 @@
-using EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Infrastructure;

@@ -6,7 +6,7 @@ using Microsoft.EntityFrameworkCore.Infrastructure;
 using Microsoft.EntityFrameworkCore.Migrations;
 using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
-using EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 using BRITELIX.Entities.DBMigrationContext;
 using BRITELIX.Entities.Dtos;
 

@@ -1,21 +1,22 @@
 using System;
 using System.Collections.Generic;
-using EnumTypes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
-using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
-using BRITELIX.Entities.Dtos;
+using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 using BRITELIX.Entities.DBMigrationContext;
+using BRITELIX.Entities;
+using BRITELIX.Entities.EnumTypes;
 
 #nullable disable
 
 namespace BRITELIX.Entities.Migrations
 {
-    partial class Migration23
+    [DbContext(typeof(ProtocolDBContext))]
+    partial class ProtocolDBContextModelSnapshot : ModelSnapshot
     {
-        protected override void BuildTargetModel(ModelBuilder modelBuilder)
+        protected override void BuildModel(ModelBuilder modelBuilder)
         {
 #pragma warning disable 612, 618
             modelBuilder
@@ -24,10 +25,10 @@ namespace BRITELIX.Entities.Migrations
 
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_delimiter_enum", new[] { "comma", "tab", "semicolon", "space" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_filename_parameters_enum", new[] { "timestamp", "device_id", "run_date", "protocol_name", "username" });
-            NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_format_enum", new[] { "csv", "txt", "json", "xml", "kal" });
+            NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_format_enum", new[] { "csv", "txt", "pdf", "json", "xml", "kal" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_layout_type_enum", new[] { "standard", "dataOnly" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_type_enum", new[] { "plate", "list", "list_collapse" });
-            NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "calculation_type_enum", new[] { "basic", "blank", "statistic", "standard_curve" });
+            NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "calculation_type_enum", new[] { "basic", "blank", "statistic", "kinetic_statistics", "standard_curve" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "mirror_use_with_enum", new[] { "abf", "abs_mono", "abs", "alpha", "alpha_ht", "custom", "delay", "dispense", "fi", "fi_mono", "fp", "plate_kinetic", "well_kinetic", "lum", "lum_mono", "lum_enhanced", "lum_ultra", "shake", "stacker", "stop", "temperature", "trf_lamp", "trf_laser", "undefined", "upcon" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "operation_type_enum", new[] { "abf", "abs_mono", "abs", "alpha", "alpha_ht", "custom", "delay", "dispense", "fi", "fi_mono", "fp", "plate_kinetic", "well_kinetic", "lum", "lum_mono", "lum_bypass", "lum_enhanced", "lum_ultra", "shake", "stacker", "stop", "temperature", "trf_lamp", "trf_laser", "undefined", "upcon" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "optical_filter_origin_enum", new[] { "factory_preset", "user_defined", "custom" });
@@ -44,11 +45,11 @@ namespace BRITELIX.Entities.Migrations
             NpgsqlModelBuilderExtensions.HasPostgresExtension(modelBuilder, "uuid-ossp");
             NpgsqlModelBuilderExtensions.UseIdentityByDefaultColumns(modelBuilder);
 
-            RelationalModelBuilderExtensions.HasSequence<int>(modelBuilder, "operation_id_seq");
+            modelBuilder.HasSequence<int>("operation_id_seq");
 
-            RelationalModelBuilderExtensions.HasSequence<int>(modelBuilder, "screen_id_seq");
+            modelBuilder.HasSequence<int>("screen_id_seq");
 
-            RelationalModelBuilderExtensions.HasSequence<int>(modelBuilder, "well_measurement_id_seq");
+            modelBuilder.HasSequence<int>("well_measurement_id_seq");
 
             modelBuilder.Entity("BRITELIX.Entities.AutoExport", b =>
                 {
@@ -800,6 +801,12 @@ namespace BRITELIX.Entities.Migrations
                         .HasColumnName("is_current")
                         .HasDefaultValue(true);
 
+                    b.Property<bool>("IsFactoryPreset")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("boolean")
+                        .HasColumnName("is_factory_preset")
+                        .HasDefaultValue(false);
+
                     b.Property<DateTime>("LastModifiedAt")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("timestamp")
@@ -945,6 +952,12 @@ namespace BRITELIX.Entities.Migrations
                         .HasColumnType("text")
                         .HasColumnName("comments");
 
+                    b.Property<DateTime>("CreatedAt")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("timestamp")
+                        .HasColumnName("created_at")
+                        .HasDefaultValueSql("now()");
+
                     b.Property<string>("CreatedBy")
                         .HasColumnType("varchar")
                         .HasColumnName("created_by");
@@ -957,9 +970,31 @@ namespace BRITELIX.Entities.Migrations
                         .HasColumnType("timestamp")
                         .HasColumnName("ended_at");
 
+                    b.Property<bool>("IsModified")
+                        .HasColumnType("boolean")
+                        .HasColumnName("is_modified");
+
+                    b.Property<DateTime>("LastModifiedAt")
+                        .ValueGeneratedOnAdd()
+                        .HasColumnType("timestamp")
+                        .HasColumnName("last_modified_at")
+                        .HasDefaultValueSql("now()");
+
+                    b.Property<string>("LastModifiedBy")
+                        .HasColumnType("varchar")
+                        .HasColumnName("last_modified_by");
+
                     b.Property<int?>("LastStep")
                         .HasColumnType("integer")
                         .HasColumnName("last_step");
+
+                    b.Property<DateTime?>("ModifiedAt")
+                        .HasColumnType("timestamp")
+                        .HasColumnName("modified_at");
+
+                    b.Property<string>("ModifiedBy")
+                        .HasColumnType("varchar")
+                        .HasColumnName("modified_by");
 
                     b.Property<string>("Name")
                         .IsRequired()
@@ -990,6 +1025,10 @@ namespace BRITELIX.Entities.Migrations
                     b.Property<DateTime?>("StartedAt")
                         .HasColumnType("timestamp")
                         .HasColumnName("started_at");
+
+                    b.Property<DateTime?>("UpdatedAt")
+                        .HasColumnType("timestamp")
+                        .HasColumnName("updated_at");
 
                     b.HasKey("Id");
 
@@ -1099,7 +1138,7 @@ namespace BRITELIX.Entities.Migrations
                         .HasColumnName("id")
                         .HasDefaultValueSql("nextval('well_measurement_id_seq')");
 
-                    b.Property<OperationResultDiscDto>("Disc")
+                    b.Property<BRITELIX.Entities.Dtos.OperationResultDiscDto>("Disc")
                         .HasColumnType("json")
                         .HasColumnName("disc");
 
@@ -1136,6 +1175,10 @@ namespace BRITELIX.Entities.Migrations
                         .HasColumnType("timestamp without time zone")
                         .HasColumnName("timestamp");
 
+                    b.Property<DateTime?>("UpdatedAt")
+                        .HasColumnType("timestamp")
+                        .HasColumnName("updated_at");
+
                     b.Property<int>("WellX")
                         .HasColumnType("integer")
                         .HasColumnName("wellX");
@@ -1143,6 +1186,10 @@ namespace BRITELIX.Entities.Migrations
                     b.Property<int>("WellY")
                         .HasColumnType("integer")
                         .HasColumnName("wellY");
+
+                    b.Property<bool?>("IsExcluded")
+                        .HasColumnType("boolean")
+                        .HasColumnName("is_excluded");
 
                     b.HasKey("Id");
 

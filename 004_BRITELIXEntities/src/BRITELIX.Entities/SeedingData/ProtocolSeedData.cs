@@ -1,4 +1,3 @@
-using BRITELIX.Entities.Models;
 
 namespace BRITELIX.Entities.SeedingData;
 

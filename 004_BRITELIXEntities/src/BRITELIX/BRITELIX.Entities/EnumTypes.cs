@@ -1,10 +1,8 @@
 using System.Runtime.Serialization;
 using NpgsqlTypes;
 
-namespace BRITELIX.Entities;
+namespace BRITELIX.Entities.EnumTypes;
 
-public class EnumTypes
-{
     #region Globals
 
     public enum ProtocolStep
@@ -915,4 +913,3 @@ public class EnumTypes
         [EnumMember(Value = "channel2")]
         CHANNEL_2
     }
-}

@@ -66,6 +66,15 @@ namespace BRITELIX.Entities.Dtos.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Channel X.
+        /// </summary>
+        public static string CALCULATION_CHANNEL_X {
+            get {
+                return ResourceManager.GetString("CALCULATION_CHANNEL_X", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Display name can not exceed 256 characters..
         /// </summary>
         public static string CALCULATION_DISPLAY_NAME_MAX_LENGTH {
@@ -111,11 +120,29 @@ namespace BRITELIX.Entities.Dtos.Resources {
         }
         
         /// <summary>
+        ///   Looks up a localized string similar to Operator for {0} is required..
+        /// </summary>
+        public static string CALCULATION_OPERATOR {
+            get {
+                return ResourceManager.GetString("CALCULATION_OPERATOR", resourceCulture);
+            }
+        }
+        
+        /// <summary>
         ///   Looks up a localized string similar to Operator for rule must be: Equal, GreaterThan, LessThan,  GreaterThanOrEqual, LessThanOrEqual, In, or Not In..
         /// </summary>
         public static string CALCULATION_OPERATOR_LIST {
             get {
                 return ResourceManager.GetString("CALCULATION_OPERATOR_LIST", resourceCulture);
+            }
+        }
+        
+        /// <summary>
+        ///   Looks up a localized string similar to Operator X.
+        /// </summary>
+        public static string CALCULATION_OPERATOR_X {
+            get {
+                return ResourceManager.GetString("CALCULATION_OPERATOR_X", resourceCulture);
             }
         }
         

@@ -1,4 +1,3 @@
-using BRITELIX.Entities.Entities.PlateMap;
 using System.Text.Json.Serialization;
 
 namespace BRITELIX.Entities.SeedingData.FactoryPresetProtocol;

@@ -1,5 +1,4 @@
 using BRITELIX.Entities.EnumTypes;
-using BRITELIX.Entities.Models;
 using System;
 using System.Collections.Generic;
 using System.Linq;

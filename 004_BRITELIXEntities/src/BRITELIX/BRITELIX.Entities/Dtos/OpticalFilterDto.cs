@@ -1,5 +1,4 @@
 using BRITELIX.Entities.JSONSchemaAttributes;
-using BRITELIX.Entities.Validators;
 using System.ComponentModel.DataAnnotations.Schema;
 
 namespace BRITELIX.Entities.Dtos;

@@ -99,7 +99,7 @@ public static class HelperFunctions
     {
         if (calculation != null
             && screen != null
-            && calculation.Type.Value == EnumTypes.CalculationType.BASIC_ARITHMETIC)
+            && calculation.Type.Value == EnumTypes.CalculationType.Basic)
         {
             var basicArithmetic = calculation.Attributes.Value as BasicArithmeticDto;
             var operationX = basicArithmetic?.OperationX.Value;
@@ -175,7 +175,7 @@ public static class HelperFunctions
         return string.Empty;
     }
 
-    public static List<OperationDto> GetFlattenedMeasurements(List<OperationDto>? measurementSequence)
+    public static List<OperationDto> GetFlattenedMeasurements(this List<OperationDto>? measurementSequence)
     {
         if (measurementSequence == null || measurementSequence.Count == 0)
         {
@@ -189,7 +189,7 @@ public static class HelperFunctions
 
                 bool isKinetic = operationType switch
                 {
-                    EnumTypes.OperationType.ABS_MONO_KINETICS or EnumTypes.OperationType.LUM_BYPASS_KINETICS => true,
+                    EnumTypes.OperationType.PLATE_KINETIC or EnumTypes.OperationType.WELL_KINETIC => true,
                     _ => false
                 };
 
@@ -293,7 +293,7 @@ public static class HelperFunctions
         string FormatWithMax20Decimals(double n) => n.ToString("0.####################");
     }
 
-    public static bool IsDualFIMeasurement(EnumTypes.MeasurementType? measurementType)
+    public static bool IsDualFIMeasurement(this EnumTypes.MeasurementType? measurementType)
     {
         return measurementType != null && DualFIMeasurements.Contains(measurementType.Value);
     }

@@ -1,5 +1,5 @@
 using BRITELIX.Entities;
-using static BRITELIX.Entities.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.Exports;
 

@@ -3,10 +3,8 @@ using System.Text.Json.Serialization;
 using ErrorOr;
 using FluentValidation.Results;
 using Microsoft.Extensions.Configuration;
-using BRITELIX.Entities.Dtos.AutoMapperProfiles;
 using BRITELIX.Entities.Dtos.Calculations;
 using BRITELIX.Entities.Dtos.Exports;
-using BRITELIX.Entities.Dtos.SummaryReport;
 using BRITELIX.Entities.Dtos.UIMapper;
 using BRITELIX.Entities.Dtos.Validators;
 using BRITELIX.Entities.Dtos.Validators.Calculations;
@@ -14,17 +12,14 @@ using BRITELIX.Entities.Dtos.Validators.Operations;
 using BRITELIX.Entities.Dtos.Validators.Protocols;
 using BRITELIX.Entities.Extensions;
 using BRITELIX.Entities.HelperClasses;
-using BRITELIX.Entities.Models;
-using BRITELIX.Entities.Profiles;
 using BRITELIX.ErrorLogger;
-using BRITELIX.Exceptions;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Linq;
 using System.Net.Http.Headers;
 using System.Text.Json;
-using static BRITELIX.Entities.Enums.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos;
 
@@ -126,7 +121,7 @@ public class ProtocolDto
                         string formulaX = string.Empty;
                         string formulaY = string.Empty;
                         string seperator = "||";
-                        if (cal.Type.Value == CalculationType.Basic_Arithmetic)
+                        if (cal.Type.Value == CalculationType.Basic)
                         {
                             orginalAttributes = (BasicArithmeticDto)cal.Attributes.Value!;
                             string basicArithmeticFormula = !string.IsNullOrEmpty(orginalAttributes.ValueX.Value) ? orginalAttributes.ValueX.Value : "";
@@ -193,7 +188,7 @@ public class ProtocolDto
                             {
                                 errorFlag = IsSourceCalculationValid(indexX, sourceX);
                             }
-                            else if (destinationX.ToEnumValue<CalculationDataSource>() != null && destinationX.ToEnumValue<CalculationDataSource>() == CalculationDataSource.Plate_Opt_Y)
+                            else if (destinationX.ToEnumValue<CalculationDataSource>() != null && destinationX.ToEnumValue<CalculationDataSource>() == CalculationDataSource.USER_DEFINED_VALUE)
                             {
                                 errorFlag = !string.IsNullOrEmpty(formulaX);
                             }
@@ -214,7 +209,7 @@ public class ProtocolDto
                             {
                                 errorFlag = IsSourceCalculationValid(indexY, sourceY);
                             }
-                            else if (destinationY.ToEnumValue<CalculationDataSource>() != null && destinationY.ToEnumValue<CalculationDataSource>() == CalculationDataSource.Plate_Opt_Y)
+                            else if (destinationY.ToEnumValue<CalculationDataSource>() != null && destinationY.ToEnumValue<CalculationDataSource>() == CalculationDataSource.USER_DEFINED_VALUE)
                             {
                                 errorFlag = !string.IsNullOrEmpty(formulaY);
                             }
@@ -248,7 +243,7 @@ public class ProtocolDto
                 {
                     MeasurementType? mmType = (ops.Attributes!.Value as MeasurementOperationDto)?.MeasurementType!.Value;
                     string? name = ops.DisplayName!.Value;
-                    if (displayName == name && mmType.HasValue && mmType == MeasurementType.FI || HelperFunctions.IsDualFIMeasurement(mmType))
+                    if (displayName == name && mmType.HasValue && mmType == MeasurementType.SINGLE || HelperFunctions.IsDualFIMeasurement(mmType))
                     {
                         flag = true;
                     }

@@ -12,64 +12,64 @@ namespace BRITELIX.Entities.Common.Errors
         {
             private static readonly ILoggingProvider _logger = LoggingProvider.Instance;
 
-            public static Error Conflict(string errorCode, string errorDesc, 
+            public static Error Conflict(string code, string description, 
                 [CallerMemberName] string callingMethod = "", 
                 [CallerFilePath] string callingFilePath = "", 
                 [CallerLineNumber] int callingFileLineNumber = 0)
             {
                 _logger.Error($"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: " +
-                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {errorCode}, description: {errorDesc}");
-                return Error.Conflict(errorCode, errorDesc);
+                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {code}, description: {description}");
+                return Error.Conflict(code, description);
             }
 
-            public static Error Failure(string errorCode, string errorDesc, 
+            public static Error Failure(string code, string description, 
                 [CallerMemberName] string callingMethod = "", 
                 [CallerFilePath] string callingFilePath = "", 
                 [CallerLineNumber] int callingFileLineNumber = 0)
             {
                 _logger?.Error($"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: " +
-                              $"{callingMethod}(): line No: {callingFileLineNumber} - code: {errorCode}, description: {errorDesc}");
-                return Error.Failure(errorCode, errorDesc);
+                              $"{callingMethod}(): line No: {callingFileLineNumber} - code: {code}, description: {description}");
+                return Error.Failure(code, description);
             }
 
-            public static Error Forbidden(string errorCode, string errorDesc, 
+            public static Error Forbidden(string code, string description, 
                 [CallerMemberName] string callingMethod = "", 
                 [CallerFilePath] string callingFilePath = "", 
                 [CallerLineNumber] int callingFileLineNumber = 0)
             {
                 _logger.Error($"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: " +
-                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {errorCode}, description: {errorDesc}");
-                return Error.Forbidden(errorCode, errorDesc);
+                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {code}, description: {description}");
+                return Error.Forbidden(code, description);
             }
 
-            public static Error NotFound(string errorCode, string errorDesc, 
+            public static Error NotFound(string code, string description, 
                 [CallerMemberName] string callingMethod = "", 
                 [CallerFilePath] string callingFilePath = "", 
                 [CallerLineNumber] int callingFileLineNumber = 0)
             {
                 _logger.Error($"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: " +
-                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {errorCode}, description: {errorDesc}");
-                return Error.NotFound(errorCode, errorDesc);
+                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {code}, description: {description}");
+                return Error.NotFound(code, description);
             }
 
-            public static Error Unauthorized(string errorCode, string errorDesc, 
+            public static Error Unauthorized(string code, string description, 
                 [CallerMemberName] string callingMethod = "", 
                 [CallerFilePath] string callingFilePath = "", 
                 [CallerLineNumber] int callingFileLineNumber = 0)
             {
                 _logger.Error($"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: " +
-                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {errorCode}, description: {errorDesc}");
-                return Error.Unauthorized(errorCode, errorDesc);
+                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {code}, description: {description}");
+                return Error.Unauthorized(code, description);
             }
 
-            public static Error Validation(string errorCode, string errorDesc, 
+            public static Error Validation(string code, string description, 
                 [CallerMemberName] string callingMethod = "", 
                 [CallerFilePath] string callingFilePath = "", 
                 [CallerLineNumber] int callingFileLineNumber = 0)
             {
                 _logger.Error($"{callingFilePath.Substring(callingFilePath.LastIndexOf('\\') + 1)}: " +
-                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {errorCode}, description: {errorDesc}");
-                return Error.Validation(errorCode, errorDesc);
+                             $"{callingMethod}(): line No: {callingFileLineNumber} - code: {code}, description: {description}");
+                return Error.Validation(code, description);
             }
         }
     }

@@ -22,7 +22,7 @@ namespace BRITELIX.Entities.Interfaces
         public Guid? ProtocolId { get; set; }
         [NotMapped, JsonIgnore]
         [ForeignKey("Id")]
-        public DBMigrationContext.Protocol? Protocol { get; set; }
+        public Protocol? Protocol { get; set; }
         public Guid? ProtocolVersion { get; set; }
         public string? CreatedBy { get; set; }
     }

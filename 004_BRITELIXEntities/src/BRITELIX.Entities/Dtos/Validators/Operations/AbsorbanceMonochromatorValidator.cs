@@ -40,8 +40,8 @@ public class AbsorbanceMonochromatorValidator : AbstractValidator<AbsorbanceMono
         });
         When(x =>
                 x.Mode.IsPresent &&
-                x.FilterModule.Value?.Excitation?.Value?.CentralWavelength.Value != null &&
-                x.FilterModule.Value?.Excitation?.Value?.CentralWavelength.IsPresent == true,
+                x.FilterModule.Value?.Excitation.Value?.CentralWavelength.Value != null &&
+                x.FilterModule.Value?.Excitation.Value?.CentralWavelength.IsPresent == true,
             () =>
             {
                 RuleFor(x => x.FilterModule.Value!.Excitation.Value!.CentralWavelength.Value)

@@ -19,7 +19,7 @@ public class AbsorbanceSpectrometryValidator : AbstractValidator<AbsorbanceSpect
                     .WithErrorCode(EnumTypes.ValidationCode.RANGE_ERROR.GetCode());
             });
         When(x =>
-                x.FilterModule.Value?.Excitation?.Value?.OpticalFilterId != null &&
+                x.FilterModule.Value?.Excitation.Value?.OpticalFilterId != null &&
                 x.FilterModule.Value.Excitation.Value.OpticalFilterId.IsPresent &&
                 x.MeasurementType.Value.GetValueOrDefault() == EnumTypes.MeasurementType.EXCITATION_SCAN,
             () =>

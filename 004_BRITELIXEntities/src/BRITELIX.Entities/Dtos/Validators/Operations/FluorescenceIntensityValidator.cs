@@ -1,5 +1,6 @@
 using FluentValidation;
 using BRITELIX.Entities.Dtos.MeasurementSequence;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.Validators.Operations;
 

@@ -1,6 +1,7 @@
 using FluentValidation;
 using BRITELIX.Entities.Dtos.MeasurementSequence;
 using BRITELIX.Entities.Dtos.Resources;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.Validators.Operations;
 

@@ -25,20 +25,20 @@ public class ProtocolValidator : AbstractValidator<ProtocolDto>
     RuleFor(x => x.Name.Value)
       .NotEmpty()
       .Length(3, 50)
-       .When(i => (operationType == EnumTypes.WorkFlowMode.Step_by_Step || operationType == EnumTypes.WorkFlowMode.ProtocolList || (operationType == EnumTypes.WorkFlowMode.Patch && i.Name.IsPresent))
+       .When(i => (operationType == EnumTypes.WorkFlowMode.Save || operationType == EnumTypes.WorkFlowMode.ProtocolList || (operationType == EnumTypes.WorkFlowMode.Patch && i.Name.IsPresent))
       && (isGeneral || isRunProtocol))
       .WithMessage(ValidationErrorMessage.PROTOCOL_NAME)
       .WithErrorCode(EnumTypes.ValidationCode.MANDATORY.GetCode());
 
     RuleFor(x => x.PlateFormat.Value)
         .Must(BeValidPlateFormat)
-       .When(i => (operationType == EnumTypes.WorkFlowMode.Step_by_Step || operationType == EnumTypes.WorkFlowMode.ProtocolList || (operationType == EnumTypes.WorkFlowMode.Patch && i.PlateFormat.IsPresent))
+       .When(i => (operationType == EnumTypes.WorkFlowMode.Save || operationType == EnumTypes.WorkFlowMode.ProtocolList || (operationType == EnumTypes.WorkFlowMode.Patch && i.PlateFormat.IsPresent))
       && (isGeneral || isRunProtocol))
         .WithMessage(ValidationErrorMessage.PROTOCOL_PLATE_FORMAT);
 
     RuleFor(x => x.PlateType.Value)
       .NotNull()
-     .When(i => (operationType == EnumTypes.WorkFlowMode.Step_by_Step || operationType == EnumTypes.WorkFlowMode.ProtocolList || (operationType == EnumTypes.WorkFlowMode.Patch && i.PlateType.IsPresent))
+     .When(i => (operationType == EnumTypes.WorkFlowMode.Save || operationType == EnumTypes.WorkFlowMode.ProtocolList || (operationType == EnumTypes.WorkFlowMode.Patch && i.PlateType.IsPresent))
       && (isGeneral || isRunProtocol))
       .WithMessage(ValidationErrorMessage.PROTOCOL_PLATE_TYPE);
 
@@ -47,7 +47,7 @@ public class ProtocolValidator : AbstractValidator<ProtocolDto>
       .When(i => i.Description.IsPresent)
       .WithMessage("Description should be less than 1000");
 
-    When(i => (operationType == EnumTypes.WorkFlowMode.Step_by_Step || operationType == EnumTypes.WorkFlowMode.ProtocolList || operationType == EnumTypes.WorkFlowMode.Patch)
+    When(i => (operationType == EnumTypes.WorkFlowMode.Save || operationType == EnumTypes.WorkFlowMode.ProtocolList || operationType == EnumTypes.WorkFlowMode.Patch)
     && isPlateMap, () =>
     {
       RuleFor(x => x.PlateMap.Value)

@@ -1,7 +1,6 @@
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 using BRITELIX.Entities.Converters;
-using static BRITELIX.Entities.Structs.EnumDescriptionTypeConverter;
 
 namespace BRITELIX.Entities.DBMigrationContext.EntityConfigs
 {

@@ -1,4 +1,3 @@
-using BRITELIX.Entities.Structs;
 using System.Text.Json.Serialization;
 
 namespace BRITELIX.Entities.Dtos.Calculations;

@@ -1,4 +1,3 @@
-using BRITELIX.Entities.Structs;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 

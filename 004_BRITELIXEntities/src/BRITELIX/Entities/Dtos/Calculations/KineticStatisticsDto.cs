@@ -1,4 +1,3 @@
-using BRITELIX.Entities.Structs;
 
 namespace BRITELIX.Entities.Dtos.Calculations;
 

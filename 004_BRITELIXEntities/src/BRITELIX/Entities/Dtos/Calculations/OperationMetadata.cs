@@ -1,6 +1,5 @@
-using BRITELIX.Entities.Structs;
 using System.Text.Json.Serialization;
-using static BRITELIX.Entities.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.Calculations;
 

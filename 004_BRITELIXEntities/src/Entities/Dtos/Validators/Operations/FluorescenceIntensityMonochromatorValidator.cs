@@ -2,7 +2,7 @@ using FluentValidation;
 
 using BRITELIX.Entities.Dtos.MeasurementSequence;
 
-using static BRITELIX.Entities.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.Validators.Operations;
 

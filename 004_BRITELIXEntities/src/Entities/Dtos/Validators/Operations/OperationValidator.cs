@@ -1,11 +1,9 @@
 using ErrorOr;
 using FluentValidation;
 using FluentValidation.Results;
-using BRITELIX.Entities.Helpers;
 using BRITELIX.ErrorLogger;
 using BRITELIX.Entities.Dtos.MeasurementSequence;
 using BRITELIX.Entities.Dtos.Resources;
-using Operation = BRITELIX.Entities.Core.Sequencing.Process.Operation;
 
 namespace BRITELIX.Entities.Dtos.Validators.Operations;
 

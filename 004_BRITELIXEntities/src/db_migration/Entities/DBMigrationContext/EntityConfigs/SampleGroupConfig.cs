@@ -1,4 +1,4 @@
-using EnumTypes = BRITELIX.Entities.Enums;
+using BRITELIX.Entities.EnumTypes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Metadata.Builders;
 

@@ -4,7 +4,7 @@ using BRITELIX.Entities.Dtos.MeasurementSequence;
 using BRITELIX.Entities.Dtos.Resources;
 using BRITELIX.Entities.Extensions;
 
-using static BRITELIX.Entities.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.Validators.Operations
 {

@@ -1,12 +1,10 @@
 using FluentValidation;
 
-using BRITELIX.Entities.Dtos.PlateType;
 using BRITELIX.Entities.Dtos.Resources;
 using BRITELIX.Entities.Extensions;
-using BRITELIX.Entities.Models;
 
 
-using static BRITELIX.Entities.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.Validators.PlateType
 {

@@ -1,4 +1,4 @@
-using static BRITELIX.Entities.EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.Calculations.RequestResponse;
 

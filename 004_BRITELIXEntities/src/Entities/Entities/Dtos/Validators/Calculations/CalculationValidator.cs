@@ -2,7 +2,7 @@ using FluentValidation;
 using BRITELIX.Entities.Dtos.Calculations;
 using BRITELIX.Entities.Dtos.Resources;
 
-using static EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 
 namespace BRITELIX.Entities.Dtos.Validators.Calculations
 {

@@ -1,4 +1,4 @@
-using EnumTypes;
+using BRITELIX.Entities.EnumTypes;
 using FluentValidation;
 using BRITELIX.Entities.Dtos.Resources;
 

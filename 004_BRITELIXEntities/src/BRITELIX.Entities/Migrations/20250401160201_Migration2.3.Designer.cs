@@ -1,22 +1,21 @@
 using System;
 using System.Collections.Generic;
+using BRITELIX.Entities.EnumTypes;
 using Microsoft.EntityFrameworkCore;
 using Microsoft.EntityFrameworkCore.Infrastructure;
+using Microsoft.EntityFrameworkCore.Metadata;
 using Microsoft.EntityFrameworkCore.Migrations;
-using Microsoft.EntityFrameworkCore.Storage.ValueConversion;
+using BRITELIX.Entities.Dtos;
 using Npgsql.EntityFrameworkCore.PostgreSQL.Metadata;
 using BRITELIX.Entities.DBMigrationContext;
-using BRITELIX.Entities;
-using EnumTypes;
 
 #nullable disable
 
 namespace BRITELIX.Entities.Migrations
 {
-    [DbContext(typeof(ProtocolDBContext))]
-    partial class ProtocolDBContextModelSnapshot : ModelSnapshot
+    partial class Migration23
     {
-        protected override void BuildModel(ModelBuilder modelBuilder)
+        protected override void BuildTargetModel(ModelBuilder modelBuilder)
         {
 #pragma warning disable 612, 618
             modelBuilder
@@ -25,10 +24,10 @@ namespace BRITELIX.Entities.Migrations
 
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_delimiter_enum", new[] { "comma", "tab", "semicolon", "space" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_filename_parameters_enum", new[] { "timestamp", "device_id", "run_date", "protocol_name", "username" });
-            NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_format_enum", new[] { "csv", "txt", "pdf", "json", "xml", "kal" });
+            NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_format_enum", new[] { "csv", "txt", "json", "xml", "kal" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_layout_type_enum", new[] { "standard", "dataOnly" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "auto_export_type_enum", new[] { "plate", "list", "list_collapse" });
-            NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "calculation_type_enum", new[] { "basic", "blank", "statistic", "kinetic_statistics", "standard_curve" });
+            NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "calculation_type_enum", new[] { "basic", "blank", "statistic", "standard_curve" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "mirror_use_with_enum", new[] { "abf", "abs_mono", "abs", "alpha", "alpha_ht", "custom", "delay", "dispense", "fi", "fi_mono", "fp", "plate_kinetic", "well_kinetic", "lum", "lum_mono", "lum_enhanced", "lum_ultra", "shake", "stacker", "stop", "temperature", "trf_lamp", "trf_laser", "undefined", "upcon" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "operation_type_enum", new[] { "abf", "abs_mono", "abs", "alpha", "alpha_ht", "custom", "delay", "dispense", "fi", "fi_mono", "fp", "plate_kinetic", "well_kinetic", "lum", "lum_mono", "lum_bypass", "lum_enhanced", "lum_ultra", "shake", "stacker", "stop", "temperature", "trf_lamp", "trf_laser", "undefined", "upcon" });
             NpgsqlModelBuilderExtensions.HasPostgresEnum(modelBuilder, "optical_filter_origin_enum", new[] { "factory_preset", "user_defined", "custom" });
@@ -45,11 +44,11 @@ namespace BRITELIX.Entities.Migrations
             NpgsqlModelBuilderExtensions.HasPostgresExtension(modelBuilder, "uuid-ossp");
             NpgsqlModelBuilderExtensions.UseIdentityByDefaultColumns(modelBuilder);
 
-            modelBuilder.HasSequence<int>("operation_id_seq");
+            RelationalModelBuilderExtensions.HasSequence<int>(modelBuilder, "operation_id_seq");
 
-            modelBuilder.HasSequence<int>("screen_id_seq");
+            RelationalModelBuilderExtensions.HasSequence<int>(modelBuilder, "screen_id_seq");
 
-            modelBuilder.HasSequence<int>("well_measurement_id_seq");
+            RelationalModelBuilderExtensions.HasSequence<int>(modelBuilder, "well_measurement_id_seq");
 
             modelBuilder.Entity("BRITELIX.Entities.AutoExport", b =>
                 {
@@ -801,12 +800,6 @@ namespace BRITELIX.Entities.Migrations
                         .HasColumnName("is_current")
                         .HasDefaultValue(true);
 
-                    b.Property<bool>("IsFactoryPreset")
-                        .ValueGeneratedOnAdd()
-                        .HasColumnType("boolean")
-                        .HasColumnName("is_factory_preset")
-                        .HasDefaultValue(false);
-
                     b.Property<DateTime>("LastModifiedAt")
                         .ValueGeneratedOnAdd()
                         .HasColumnType("timestamp")
@@ -952,12 +945,6 @@ namespace BRITELIX.Entities.Migrations
                         .HasColumnType("text")
                         .HasColumnName("comments");
 
-                    b.Property<DateTime>("CreatedAt")
-                        .ValueGeneratedOnAdd()
-                        .HasColumnType("timestamp")
-                        .HasColumnName("created_at")
-                        .HasDefaultValueSql("now()");
-
                     b.Property<string>("CreatedBy")
                         .HasColumnType("varchar")
                         .HasColumnName("created_by");
@@ -969,16 +956,6 @@ namespace BRITELIX.Entities.Migrations
                     b.Property<DateTime?>("EndedAt")
                         .HasColumnType("timestamp")
                         .HasColumnName("ended_at");
-
-                    b.Property<DateTime>("LastModifiedAt")
-                        .ValueGeneratedOnAdd()
-                        .HasColumnType("timestamp")
-                        .HasColumnName("last_modified_at")
-                        .HasDefaultValueSql("now()");
-
-                    b.Property<string>("LastModifiedBy")
-                        .HasColumnType("varchar")
-                        .HasColumnName("last_modified_by");
 
                     b.Property<int?>("LastStep")
                         .HasColumnType("integer")
@@ -1122,7 +1099,7 @@ namespace BRITELIX.Entities.Migrations
                         .HasColumnName("id")
                         .HasDefaultValueSql("nextval('well_measurement_id_seq')");
 
-                    b.Property<BRITELIX.Entities.Dtos.OperationResultDiscDto>("Disc")
+                    b.Property<OperationResultDiscDto>("Disc")
                         .HasColumnType("json")
                         .HasColumnName("disc");
 
@@ -1166,10 +1143,6 @@ namespace BRITELIX.Entities.Migrations
                     b.Property<int>("WellY")
                         .HasColumnType("integer")
                         .HasColumnName("wellY");
-
-                    b.Property<bool?>("isExcluded")
-                        .HasColumnType("boolean")
-                        .HasColumnName("is_excluded");
 
                     b.HasKey("Id");
 
