@@ -15,7 +15,7 @@ namespace BRITELIX.DatabaseService.Repository
             _context = context;
         }
 
-        public async Task<bool> UpdateListAsync<T>(List<T> entities, params string[] properties) where T : class
+        public async Task<bool> UpdateListAsync<T>(List<T> entities, params string[] includeProperties) where T : class
         {
             var result = false;
             if (entities != null)
@@ -24,7 +24,7 @@ namespace BRITELIX.DatabaseService.Repository
 
                 foreach (var entity in entities)
                 {
-                    var keyValues = properties.Select(propertyName => type.GetProperty(propertyName)?.GetValue(entity, null)).ToArray();
+                    var keyValues = includeProperties.Select(propertyName => type.GetProperty(propertyName)?.GetValue(entity, null)).ToArray();
                     result = await UpdateAsync(entity, keyValues);
                 }
             }
@@ -44,6 +44,15 @@ namespace BRITELIX.DatabaseService.Repository
         public async Task<bool> DeleteByCriteriaAsync<T>(Expression<Func<T, bool>> deleteCriteria) where T : class
         {
             return await this._context.Set<T>().Where(predicate: deleteCriteria).ExecuteDeleteAsync() > 0;
+        }
+        /// <summary>
+        /// Set the ordinal of the entity with the given id (the id may come as a JSON value)
+        /// </summary>
+        public async Task<int> UpdateOrdinals<T>(object entityId, int newOrdinal, CancellationToken cancellationToken) where T : class
+        {
+            return await _context.Set<T>()
+                .Where(FilterExpression<T, T>("Id", Op.Eq, entityId.ToString()!))
+                .ExecuteUpdateAsync(s => s.SetProperty(e => EF.Property<int>(e, "Ordinal"), newOrdinal), cancellationToken);
         }
         public async Task<bool> UpdateAsync<T>(T entity, params object[] keyValues) where T : class
         {
@@ -97,22 +106,22 @@ namespace BRITELIX.DatabaseService.Repository
                  : Expression.Call(member, member.Type.GetMethod("ToString", Type.EmptyTypes));
             switch (filterType)
             {
-                case Op.Equal:
+                case Op.Eq:
                     exp = BuildComparisonExpression(member, ExpressionType.Equal, targetType);
                     break;
-                case Op.NotEqual:
+                case Op.Neq:
                     exp = BuildComparisonExpression(member, ExpressionType.NotEqual, targetType);
                     break;
-                case Op.LessThan:
+                case Op.Lt:
                     exp = BuildComparisonExpression(member, ExpressionType.LessThan, targetType);
                     break;
-                case Op.LessThanOrEqual:
+                case Op.Lte:
                     exp = BuildComparisonExpression(member, ExpressionType.LessThanOrEqual, targetType);
                     break;
-                case Op.GreaterThan:
+                case Op.Gt:
                     exp = BuildComparisonExpression(member, ExpressionType.GreaterThan, targetType);
                     break;
-                case Op.GreaterThanOrEqual:
+                case Op.Gte:
                     exp = BuildComparisonExpression(member, ExpressionType.GreaterThanOrEqual, targetType);
                     break;
                 case Op.Contains:

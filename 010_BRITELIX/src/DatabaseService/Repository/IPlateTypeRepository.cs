@@ -3,7 +3,6 @@ using BRITELIX.DatabaseService.IRepository;
 using BRITELIX.Entities;
 using BRITELIX.Entities.Dtos;
 using BRITELIX.Entities.Dtos.Pagination;
-using BRITELIX.ErrorLogger.Implementation;
 using Microsoft.EntityFrameworkCore;
 
 namespace BRITELIX.DatabaseService.IRepository

@@ -4,7 +4,6 @@ using BRITELIX.Entities;
 using BRITELIX.Entities.Dtos;
 using BRITELIX.Entities.Dtos.Pagination;
 using BRITELIX.Entities.EnumTypes;
-using BRITELIX.ErrorLogger.Implementation;
 using Microsoft.EntityFrameworkCore;
 
 namespace BRITELIX.DatabaseService.IRepository;
@@ -19,7 +18,7 @@ public interface IProtocolRepository
     /// <param name="isCurrent">True=Current protocol, False=All version, Null=configuration, version is used if provided</param>
     /// <param name="configurationStep">Current configuration step, version is excluded. isCurrent is either null or false</param>
     /// <param name="version">If provided and isCurrent = false, configurationStep is excluded. Used in comparison</param>
-    Task<ErrorOr<Protocol>> GetProtocol(Guid protocolId, bool? isCurrent, CancellationToken cancellationToken, ProtocolStep? configurationStep = null,  Guid? version = null);
+    Task<ErrorOr<Protocol>> GetProtocol(Guid protocolId, bool? isCurrent = true, CancellationToken cancellationToken = default, ProtocolStep? protocolStep = null,  Guid? version = null, bool getParallelDescriptions = false);
 
     /// <summary>
     /// Fetches a filtered list of protocols.
@@ -43,7 +42,7 @@ public interface IProtocolRepository
     /// <summary>
     /// Update the ordinal values of entities to reflectin order drag and drops
     /// </summary>
-    Task<ErrorOr<bool>> UpdateSequenceOrdinals<TEntity>(object entityId, int newOrdinal, CancellationToken cancellationToken);
+    Task<ErrorOr<bool>> UpdateSequenceOrdinals<TEntity>(object entityId, int newOrdinal, CancellationToken cancellationToken) where TEntity : class;
     Task<ErrorOr<List<string>>> SearchProtocolNames(string protocolName, CancellationToken cancellationToken);
 
     /// <summary>
@@ -63,7 +62,7 @@ public interface IProtocolRepository
     /// </summary>
     Task<ErrorOr<bool>> ResetSampleGroups(PlateMap plateMap, CancellationToken cancellationToken);
 
-    void UpdateCacheData(string cacheKey, CancellationToken cancellationToken);
+    Task UpdateCacheData(string cacheKey, CancellationToken cancellationToken);
 
     /// <summary>
     /// Mark a protocol as modified

@@ -10,6 +10,7 @@ using BRITELIX.Entities.EnumTypes;
 using BRITELIX.Entities.Extensions;
 using BRITELIX.Entities.HelperClasses;
 using BRITELIX.Entities.Interfaces;
+using BRITELIX.DatabaseService.IRepository;
 using System.Linq.Expressions;
 
 namespace BRITELIX.DatabaseService.Repository
@@ -75,7 +76,7 @@ namespace BRITELIX.DatabaseService.Repository
                     User = s.User
                 }).FirstOrDefaultAsync(cancellationToken);
 
-            return screen ?? Errors.Common.NotFound(
+            return screen is not null ? screen : Errors.Common.NotFound(
                 code: ValidationErrorMessage.SCREEN_NOTFOUND_CODE,
                 description: ValidationErrorMessage.SCREEN_NOTFOUND
             );
@@ -145,14 +146,14 @@ namespace BRITELIX.DatabaseService.Repository
                             break;
                         case "operationName":
                             var paramLambda = this.FilterExpression<Operation, Operation>(
-                                key: "Name", 
-                                filterEnumValue: Op.equals, 
-                                value: value);
+                                filterKey: "Name", 
+                                filterType: Op.Eq, 
+                                filterValue: value);
                             lambda = this.FilterExpression<Screen, Operation>(
                                 "Protocol.Operations",
-                                Op.any,
+                                Op.Any,
                                 null,
-                                paramLogic: paramLambda
+                                nestedFilterExpresion: paramLambda
                             );
                             break;
                         default:
@@ -238,7 +239,7 @@ namespace BRITELIX.DatabaseService.Repository
             var wellMeasurements = await _context.well_measurement
                 .Where(wm => wm.ScreenId == screenId)
                 .ToListAsync(cancellationToken);
-            var wellRecords = await _context.well
+            var wellRecords = await _context.well_measurement
                 .Where(wr => wr.ScreenId == screenId)
                 .ToListAsync(cancellationToken);
 
@@ -252,12 +253,12 @@ namespace BRITELIX.DatabaseService.Repository
                 else
                 {
                     // If operation not found in new version delete the operationresults rows and well_measurements rows
-                    var operationResults = await _context.operation_result
-                        .Where(or => or.WellMeasurementId == measurement.Id)
+                    var operationResults = await _context.operation_results
+                        .Where(or => or.ScreenId == screenId && _context.operation.Any(o => o.Id == measurement.OperationId && o.Name == or.OperationName))
                         .ToListAsync(cancellationToken);
-                    _context.operation_result.RemoveRange(operationResults);
+                    _context.operation_results.RemoveRange(operationResults);
                     var wellRecordsToDelete = wellRecords.Where(wr => wr.OperationId == measurement.OperationId).ToList();
-                    _context.well.RemoveRange(wellRecordsToDelete);
+                    _context.well_measurement.RemoveRange(wellRecordsToDelete);
                     _context.well_measurement.Remove(measurement);
 
                 }

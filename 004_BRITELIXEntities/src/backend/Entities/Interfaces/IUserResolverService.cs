@@ -1,3 +1,5 @@
+using ErrorOr;
+
 namespace BRITELIX.Entities.Interfaces;
 
 public interface IUserResolverService
@@ -6,4 +8,5 @@ public interface IUserResolverService
     void CheckUser();
     string? GetUser();
     string? GetUserId();
+    Task<ErrorOr<User>> FindUserAsync(CancellationToken cancellationToken);
 }

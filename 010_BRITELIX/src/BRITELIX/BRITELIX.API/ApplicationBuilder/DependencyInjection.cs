@@ -50,7 +50,7 @@ public static class DependencyInjection
 
         services.AddDbContextPool<ProtocolDBContext>((options) =>
         {
-            options.UseNpgsql(dataSource)
+            options.UseNpgsql(dataSource, o => o.MapProtocolEnums())
                 .EnableSensitiveDataLogging(env.IsDevelopment())
                 .ConfigureWarnings(warnings =>
                 {

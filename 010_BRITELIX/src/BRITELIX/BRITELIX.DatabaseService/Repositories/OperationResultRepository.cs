@@ -296,9 +296,9 @@ public class OperationResultRepository : BaseRepository, IOperationResultReposit
 
         return type switch
         {
-            MeasurementType.DualFluorescenceIntensityTop => new double[] { ex1, ex1 },
-            MeasurementType.DualFluorescenceIntensity or
-            MeasurementType.DualFluorescenceIntensityBottom => new double[] { ex1, ex2 },
+            MeasurementType.DUAL_EMISSION_SEQUENTIAL or MeasurementType.DUAL_EMISSION_SIMULTANEOUS => new double[] { ex1, ex1 },
+            MeasurementType.DUAL_EXCITATION_SEQUENTIAL or MeasurementType.DUAL_EXCITATION_SIMULTANEOUS or
+            MeasurementType.DUAL_ALL_SEQUENTIAL or MeasurementType.DUAL_ALL_SIMULTANEOUS => new double[] { ex1, ex2 },
             _ => Array.Empty<double>()
         };
     }
@@ -316,9 +316,9 @@ public class OperationResultRepository : BaseRepository, IOperationResultReposit
 
         return type switch
         {
-            MeasurementType.DualFluorescenceIntensity => new double[] { em1, em1 },
-            MeasurementType.DualFluorescenceIntensityTop or
-            MeasurementType.DualFluorescenceIntensityBottom => new double[] { em1, em2 },
+            MeasurementType.DUAL_EXCITATION_SEQUENTIAL or MeasurementType.DUAL_EXCITATION_SIMULTANEOUS => new double[] { em1, em1 },
+            MeasurementType.DUAL_EMISSION_SEQUENTIAL or MeasurementType.DUAL_EMISSION_SIMULTANEOUS or
+            MeasurementType.DUAL_ALL_SEQUENTIAL or MeasurementType.DUAL_ALL_SIMULTANEOUS => new double[] { em1, em2 },
             _ => Array.Empty<double>()
         };
     }

@@ -1,11 +1,9 @@
 using ErrorOr;
 using BRITELIX.Entities;
-using BRITELIX.Entities.Constants.Caching;
 using BRITELIX.Entities.Dtos;
 using BRITELIX.Entities.Common.Errors;
 using BRITELIX.Entities.DBMigrationContext;
 using BRITELIX.Entities.Dtos.Pagination;
-using BRITELIX.Entities.Dtos.Requests;
 using BRITELIX.Entities.Dtos.Resources;
 using BRITELIX.Entities.EnumTypes;
 using BRITELIX.Entities.Extensions;
@@ -49,7 +47,7 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
     /// <param name="protocolId">The unique identifier of the protocol.</param>
     /// <param name="cancellationToken">A cancellation token to cancel the operation if needed.</param>
     /// <returns>An instance of ErrorOr containing the protocol or an error message if not in database</returns>
-    public async Task<ErrorOr<Protocol>> GetProtocol(Guid protocolId, bool? isCurrent, CancellationToken cancellationToken, ProtocolStep? configurationStep = null, Guid? version = null)
+    public async Task<ErrorOr<Protocol>> GetProtocol(Guid protocolId, bool? isCurrent, CancellationToken cancellationToken, ProtocolStep? configurationStep = null, Guid? version = null, bool getParallelDescriptions = false)
     {
         var result = await GetAllProtocolWithFullDetails(protocolId, isCurrent, configurationStep, cancellationToken, version);
         if (result.IsError)
@@ -72,7 +70,7 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
             .Include(a => a.PlateType) // Include the PlateType navigation property
             .AsQueryable();
 
-        if (configurationStep is null or ProtocolStep.Operations)
+        if (configurationStep is null or ProtocolStep.OPERATIONS)
         {
             query = query
                 .Include(a => a.Operations!.OrderBy(op => op.Ordinal))
@@ -80,13 +78,13 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
                 .Where(a => a.Operations != null);
         }
 
-        if (configurationStep is null or ProtocolStep.Calculations)
+        if (configurationStep is null or ProtocolStep.CALCULATIONS)
         {
             query = query
                 .Include(a => a.Calculations!.OrderBy(c => c.Ordinal))
                 .Where(a => a.Calculations != null);
         }
-        if (configurationStep is null or ProtocolStep.AutoExport)
+        if (configurationStep is null or ProtocolStep.AUTO_EXPORT)
         {
             query = query
                 .Include(a => a.AutoExports!.OrderBy(exp => exp.CreatedAt))
@@ -126,7 +124,7 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
         }
         else
         {
-            if (configurationStep is null or ProtocolStep.PlateMap or ProtocolStep.Sample)
+            if (configurationStep is null or ProtocolStep.PLATE_MAP)
             {
                 if (protocols != null)
                 {
@@ -272,7 +270,7 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
                 .Where(u => u.Name.ToLower().EndsWith(filterValue.ToLower()))
                 .Select(u => u.Sub),
 
-            Op.Equals => _context.user
+            Op.Eq => _context.user
                 .Where(u => u.Name.ToLower() == filterValue.ToLower())
                 .Select(u => u.Sub),
 
@@ -323,7 +321,7 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
             if (plateMap is not null)
             {
                 await UpdateAsync(plateMap, plateMap.Id);
-                if (configurationStep is ProtocolStep.Sample)
+                if (configurationStep is ProtocolStep.PLATE_MAP)
                     await DeleteAndInsertAsync<SampleGroup>(i => i.PlateMapId == plateMap.Id, plateMap.DefinedSampleGroups);
             }
             if (updateProtocol.Operations != null)
@@ -426,7 +424,7 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
     /// <param name="sequenceList"></param>
     /// <param name="cancellationToken"></param>
     /// <returns></returns>
-    public async Task<ErrorOr<bool>> UpdateSequenceOrdinals<TEntity>(object entityId, int newOrdinal, CancellationToken cancellationToken)
+    public async Task<ErrorOr<bool>> UpdateSequenceOrdinals<TEntity>(object entityId, int newOrdinal, CancellationToken cancellationToken) where TEntity : class
     {
         var result = await UpdateOrdinals<TEntity>(entityId, newOrdinal, cancellationToken);
         return result > 0;
@@ -519,18 +517,25 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
     /// <returns></returns>
     public async Task<ErrorOr<bool>> MarkProtocolAsModified(Guid protocolId, Guid? version = null, bool isCurrent = true, CancellationToken cancellationToken = default)
     {
-        var result = await UpdateProtocolModified(protocolId: protocolId, version, isCurrent, updateProtocol => new Protocol { IsLocallyModified = true }, cancellationToken);
+        var result = await UpdateProtocolModified(protocolId: protocolId, version, isCurrent, updateProtocol => updateProtocol.SetProperty(p => p.LastModifiedAt, DateTime.UtcNow), cancellationToken);
         _memoryCache.Remove(version is null ? $"exploreprotocol-{protocolId}" : $"exploreprotocol-{protocolId}-{version}");
         return result > 0 ? true : false;
+    }
+
+    private async Task<int> UpdateProtocolModified(Guid protocolId, Guid? version, bool isCurrent, Action<Microsoft.EntityFrameworkCore.Query.UpdateSettersBuilder<Protocol>> setters, CancellationToken cancellationToken)
+    {
+        return await _context.protocol
+            .Where(p => p.Id == protocolId && (version == null ? p.IsCurrent == isCurrent : p.Version == version))
+            .ExecuteUpdateAsync(setters, cancellationToken);
     }
 
     /// <summary>
     /// Remove the values from the <see cref="_memoryCache"/> based on key
     /// </summary>
     /// <param name="cacheKey"></param>
-    public void UpdateCacheData(string prefix, CancellationToken cancellationToken)
+    public Task UpdateCacheData(string prefix, CancellationToken cancellationToken)
     {
-        Task.Run(() =>
+        return Task.Run(() =>
         {
             if (_cacheKeys.Count > 0)
             {

@@ -1,6 +1,10 @@
+using BRITELIX.Entities.Common.Errors;
 using BRITELIX.Entities.DBMigrationContext;
+using BRITELIX.Entities.Dtos.Resources;
 using BRITELIX.Entities.Interfaces;
+using ErrorOr;
 using Microsoft.AspNetCore.Http;
+using Microsoft.EntityFrameworkCore;
 
 namespace BRITELIX.Entities.AuthInfoService
 {
@@ -46,6 +50,13 @@ namespace BRITELIX.Entities.AuthInfoService
                 return UserClaims?.FirstOrDefault(c => c.Type == "sub")?.Value;
             }
             return null;
+        }
+
+        public async Task<ErrorOr<User>> FindUserAsync(CancellationToken cancellationToken)
+        {
+            var userId = GetUserId();
+            var user = await _dbContext.user.FirstOrDefaultAsync(u => u.Sub == userId, cancellationToken);
+            return user is not null ? user : Errors.Common.NotFound(ValidationErrorMessage.USER_NOTFOUND_CODE, ValidationErrorMessage.USER_NOTFOUND);
         }
     }
 }
