@@ -100,13 +100,13 @@ namespace BRITELIX.BusinessLogic.Export
 
             data.AddRange(mode switch
             {
-                MeasurementModeType.WellEndpoint => GetResultTable(
+                MeasurementModeType.STANDARD => GetResultTable(
                     resultsLookup?.ToDictionary(kvp => kvp.Key, kvp => kvp.Value.Values.FirstOrDefault()),
                     screen,
                     isDataOnly,
                     opType: operationType),
 
-                MeasurementModeType.WellScan => GetWellScanResultTable(resultsLookup, existentAxisValues, isDataOnly, operationType),
+                MeasurementModeType.WELL_SCAN => GetWellScanResultTable(resultsLookup, existentAxisValues, isDataOnly, operationType),
                 _ => []
             });
 
@@ -189,7 +189,7 @@ namespace BRITELIX.BusinessLogic.Export
 
             switch (calculation.Type.Value)
             {
-                case CalculationType.TimeResolved:
+                case CalculationType.Basic:
                     if (HelperFunctions.IsUserDefinedCalculation(calculation, screen))
                     {
                         var resultTr = responseResult as List<double?>;
@@ -206,24 +206,24 @@ namespace BRITELIX.BusinessLogic.Export
                     }
                     break;
 
-                case CalculationType.Arithmetic:
+                case CalculationType.Blank:
                     var resultA = responseResult as List<DataElement>;
                     Dictionary<(int, int), double?>? resultsLookupA = responseResult is List<DataElement> ? resultA?.ToDictionary(result => (result.WellX, result.WellY), result => result.Y.FirstOrDefault()) : default;
 
                     data.AddRange(GetResultTable(resultsLookupA, screen, false, null));
                     break;
-                case CalculationType.Quality:
-                case CalculationType.Normalize:
+                case CalculationType.Statistic:
+                case CalculationType.Kinetic_Statistics:
                     data.AddRange(GetStatisticResult(responseResult as StatisticalMetricsDto, calculation.Attributes.Value));
                     break;
 
-                case CalculationType.StandardCurve:
+                case CalculationType.Standard_Curve:
                     var attributes = calculation.Attributes.Value as StandardCurveDto;
 
                     data.AddRange(attributes?.FitMethod.Value switch
                     {
-                        FitMethod.LinearRegression => GetStandardLRResult(responseResult as ResponseLinearRegressionResult),
-                        FitMethod.Cubic or FitMethod.FourPL or FitMethod.FivePL => GetStandardCubic4pl5plResult(responseResult as Cubic4PL5PLResponseResultToUI, attributes),
+                        FitMethod.LINEAR_REGRESSION => GetStandardLRResult(responseResult as ResponseLinearRegressionResult),
+                        FitMethod.CUBIC_SPLINE or FitMethod.FOUR_PARAM_LOGISTIC or FitMethod.FIVE_PARAM_LOGISTIC => GetStandardCubic4pl5plResult(responseResult as Cubic4PL5PLResponseResultToUI, attributes),
                         _ => []
                     });
                     break;

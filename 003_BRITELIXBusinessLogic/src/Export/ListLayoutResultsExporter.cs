@@ -31,8 +31,8 @@ namespace BRITELIX.BusinessLogic.Export
 
             var operations = GetFlatDistinctOperations(screen.Protocol?.MeasurementSequenceDtos.Value, true);
 
-            var scanOperations = operations.Where(x => x.MeasurementModeType != MeasurementModeType.WellScan).ToList();
-            var wellScanOperations = operations.Where(x => x.MeasurementModeType == MeasurementModeType.WellScan).ToList();
+            var scanOperations = operations.Where(x => x.MeasurementModeType != MeasurementModeType.WELL_SCAN).ToList();
+            var wellScanOperations = operations.Where(x => x.MeasurementModeType == MeasurementModeType.WELL_SCAN).ToList();
 
             // Add non-well-scan operations together with the basic calculations
             csvContent.AddRange(ProcessOtherOperationsAndCalculations(screen, scanOperations, calculationResults, isDataOnly));
@@ -68,12 +68,12 @@ namespace BRITELIX.BusinessLogic.Export
 
                     switch (measurementType)
                     {
-                        case MeasurementType.Endpoint:
+                        case MeasurementType.SINGLE:
                             operationHeaders.Add(isFirstIteration ? $"{rawPrefix}{_reader.Get(measurementText)} - {opLabel}" : string.Empty);
                             operationLabels.Add(iteration.HasValue ? $"{iteration}" : _reader.Get("export.measurement_results.result") ?? "");
                             break;
-                        case MeasurementType.AbsorbanceSpectrum:
-                        case MeasurementType.FluorescenceSpectrum:
+                        case MeasurementType.EXCITATION_SCAN:
+                        case MeasurementType.EMISSION_SCAN:
                             operationHeaders.Add(currentSpectrum == spectrumRange.Item1 && isFirstIteration ? $"{rawPrefix}{_reader.Get(measurementText)} - {opLabel}" : string.Empty);
                             operationLabels.Add(iteration.HasValue ? $"{iteration}_{currentSpectrum}" : $"{currentSpectrum}");
                             break;
@@ -83,9 +83,9 @@ namespace BRITELIX.BusinessLogic.Export
                                 operationHeaders.Add(channel == 1 ? $"{rawPrefix}{_reader.Get(measurementText)} - {opLabel}" : string.Empty);
                                 operationLabels.Add(measurementType switch
                                 {
-                                    MeasurementType.DualFIChannel1 => op.Channel1Wavelengths.Item1,
-                                    MeasurementType.DualFIChannel2 => op.Channel1Wavelengths.Item2,
-                                    MeasurementType.DualFIRatio => string.Join("_", op.Channel1Wavelengths.Item1, op.Channel1Wavelengths.Item2),
+                                    MeasurementType.DUAL_EXCITATION_SEQUENTIAL or MeasurementType.DUAL_EXCITATION_SIMULTANEOUS => op.Channel1Wavelengths.Item1,
+                                    MeasurementType.DUAL_EMISSION_SEQUENTIAL or MeasurementType.DUAL_EMISSION_SIMULTANEOUS => op.Channel1Wavelengths.Item2,
+                                    MeasurementType.DUAL_ALL_SEQUENTIAL or MeasurementType.DUAL_ALL_SIMULTANEOUS => string.Join("_", op.Channel1Wavelengths.Item1, op.Channel1Wavelengths.Item2),
                                     _ => string.Empty
                                 });
                             }
@@ -167,7 +167,7 @@ namespace BRITELIX.BusinessLogic.Export
                 .GroupBy(m => (m.WellX,m.WellY))
                 .ToDictionary(g => g.Key, g => g.ToDictionary(m => (m.ScanX, m.ScanY), m => HelperFunctions.GetCorrectedMeasurementResult(m.Result, pathLength, operation)));
 
-            if (measurementMode == MeasurementModeType.WellScan) {
+            if (measurementMode == MeasurementModeType.WELL_SCAN) {
                 var sb = new List<string>();
 
                 if (!isDataOnly) {
@@ -222,7 +222,7 @@ namespace BRITELIX.BusinessLogic.Export
         private static (List<string> rawGridDataHeader, List<string> rawGridDataLabel) GetBasicAndBlankCalculationResults(ScreenDto screen, List<DataSet> calculationResults, bool isDataOnly, ref Dictionary<(int Row, int Column), List<string>> resultsGrid)
         {
             var calculations = screen.Protocol?.EvaluationSequenceDtos.Value
-                ?.Where(cal => (cal.Type.Value == CalculationType.UserDefined || cal.Type.Value == CalculationType.DaviK50)
+                ?.Where(cal => (cal.Type.Value == CalculationType.Basic || cal.Type.Value == CalculationType.Blank)
                                 && !HelperFunctions.IsUserDefinedCalculation(cal, screen))
                 ?.ToList();
 
@@ -252,7 +252,7 @@ namespace BRITELIX.BusinessLogic.Export
         private static List<string> GetCalculationResults(ScreenDto screen, List<DataSet> calculationResults)
         {
             var calculations = screen.Protocol?.EvaluationSequenceDtos.Value?
-                .Where(cal => HelperFunctions.IsUserDefinedCalculation(cal, screen) || cal.Type.Value is CalculationType.ChengPrusoff or CalculationType.Custom or CalculationType.StandardCurve)
+                .Where(cal => HelperFunctions.IsUserDefinedCalculation(cal, screen) || cal.Type.Value is CalculationType.Statistic or CalculationType.Kinetic_Statistics or CalculationType.Standard_Curve)
                 .ToList();
 
             if (calculations == null || calculations.Count == 0 || calculationResults.Count == 0)
@@ -277,21 +277,21 @@ namespace BRITELIX.BusinessLogic.Export
 
             switch (calculation.Type.Value)
             {
-                case CalculationType.UserDefined:
+                case CalculationType.Basic:
                     if (!HelperFunctions.IsUserDefinedCalculation(calculation, screen)) break;
                     var cPM = data is List<double?> dataList ? dataList.FirstOrDefault() : null;
                     calculationContent.AddRange(GetUserDefinedCalculationResult(cPM, calculation, screen));
                     break;
-                case CalculationType.ChengPrusoff:
-                case CalculationType.Custom:
+                case CalculationType.Statistic:
+                case CalculationType.Kinetic_Statistics:
                     calculationContent.AddRange(GetStatisticResult(data as StatisticalMetricsDto, calculation.Attributes.Value));
                     break;
-                case CalculationType.StandardCurve:
+                case CalculationType.Standard_Curve:
                     var attributes = calculation.Attributes.Value as StandardCurveDto;
                     calculationContent.AddRange(attributes?.FitMethod.Value switch
                     {
-                        FitMethod.LinearRegression => GetStandardLRResult(data as ResponseLinearRegressionResult),
-                        FitMethod.Cubic4PL or FitMethod.Cubic5PL or FitMethod.ThreeRdPoly4PL => GetStandardCubic4pl5plResult(data as Cubic4PL5PLResponseResultToUI, attributes),
+                        FitMethod.LINEAR_REGRESSION => GetStandardLRResult(data as ResponseLinearRegressionResult),
+                        FitMethod.CUBIC_SPLINE or FitMethod.FOUR_PARAM_LOGISTIC or FitMethod.FIVE_PARAM_LOGISTIC => GetStandardCubic4pl5plResult(data as Cubic4PL5PLResponseResultToUI, attributes),
                         _ => Enumerable.Empty<string>()
                     });
                     break;

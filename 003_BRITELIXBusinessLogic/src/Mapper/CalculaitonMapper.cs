@@ -23,7 +23,7 @@ namespace BRITELIX.BusinessLogic.Mapper
 
                 if (calculation.Attributes is JsonElement)
                 {
-                    calculationAttributes = JsonSerializer.Deserialize(
+                    calculationAttributes = (CalculationAttributes)JsonSerializer.Deserialize(
                         JsonObject.Parse(calculation.Attributes?.ToString()),
                         type,
                         options
@@ -47,7 +47,7 @@ namespace BRITELIX.BusinessLogic.Mapper
             return calculationDto;
         }
 
-        public static Calculation MapFromDtoToEntity(IMapper mapper, CalculationDto calculationDto, Calculation? calculationEntity)
+        public static Calculation MapFromDtoToEntity(IMapper mapper, CalculationDto calculationDto, Calculation? calculationEntity = null)
         {
             calculationEntity = calculationEntity == null ?
                 mapper.Map<Calculation>(calculationDto) :

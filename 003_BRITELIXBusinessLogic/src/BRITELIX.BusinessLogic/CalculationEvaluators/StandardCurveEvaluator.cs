@@ -85,10 +85,10 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
             try
             {
                 var weighting = standardCurveDto?.Weighting.Value.ToString();
-                var isWeightedByInverseSquareOfMean = weighting == Weighting.InverseSquared.ToString() ||
-                                                    weighting == Weighting.InverseSquaredLogIC50.ToString();
-                var isWeightedByInverseY = weighting == Weighting.Inverse.ToString() ||
-                                           weighting == Weighting.InverseSquaredLogIC50.ToString();
+                var isWeightedByInverseSquareOfMean = weighting == Weighting.WEIGHTED_RELATIVE.ToString() ||
+                                                    weighting == Weighting.WEIGHTED_RELATIVE_ZERO_FORCED.ToString();
+                var isForcedToZero = weighting == Weighting.UNWEIGHTED_ZERO_FORCED.ToString() ||
+                                           weighting == Weighting.WEIGHTED_RELATIVE_ZERO_FORCED.ToString();
 
                 var operationX = ParseDataSource(standardCurveDto?.OperationX.Value);
                 RequestPayload payload = new RequestPayload();
@@ -99,7 +99,7 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                 {
                     switch (operationX.Type)
                     {
-                        case (CalculationDataSource.Calculation):
+                        case (CalculationDataSource.PREVIOUS_RESULT):
                             {
                                 if (operationX.CalculationId != null)
                                 {
@@ -107,7 +107,7 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                                 }
                                 break;
                             }
-                        case (CalculationDataSource.Measurement):
+                        case (CalculationDataSource.MEASUREMENT):
                             {
                                 inputData = GetDataElementMeasurements(operationX.OperationId, standardCurveDto?.ChannelX.Value);
                                 break;
@@ -135,14 +135,14 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                                 string controlWellType;
                                 if (item == "B")
                                 {
-                                    controlWellType = SampleType.Blank.ToString().ToUpper();
+                                    controlWellType = SampleType.BLANK.ToString().ToUpper();
                                     dynamic? inputControlWellElements = GetDataElementMeasurements(operationX.OperationId, standardCurveDto?.ChannelX.Value, controlWellType).Where(e => !e.isExcluded).ToList();
                                     DataSet controlWellDataSet = new DataSet(_blank_values, inputControlWellElements);
                                     dataSets.Add(controlWellDataSet);
                                 }
                                 else
                                 {
-                                    controlWellType = SampleType.Standard.ToString().ToUpper();
+                                    controlWellType = SampleType.STANDARD.ToString().ToUpper();
                                     dynamic? inputControlWellElement = GetDataElementMeasurements(operationX.OperationId, standardCurveDto?.ChannelX.Value, controlWellType).Where(e => !e.isExcluded).ToList();
                                     DataSet controlWellDataSet = new DataSet(_standard_values, inputControlWellElement);
                                     dataSets.Add(controlWellDataSet);
@@ -164,13 +164,13 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                             {
                                 if (item == "B")
                                 {
-                                    dynamic? inputControlWellElements = GetBlankInputData(previousCalculationResults, SampleType.Blank);
+                                    dynamic? inputControlWellElements = GetBlankInputData(previousCalculationResults, SampleType.BLANK);
                                     DataSet controlWellDataSet = new DataSet(_blank_values, inputControlWellElements);
                                     dataSets.Add(controlWellDataSet);
                                 }
                                 else
                                 {
-                                    dynamic? inputControlWellElement = GetBlankInputData(previousCalculationResults, SampleType.Standard);
+                                    dynamic? inputControlWellElement = GetBlankInputData(previousCalculationResults, SampleType.STANDARD);
                                     DataSet controlWellDataSet = new DataSet(_standard_values, inputControlWellElement);
                                     dataSets.Add(controlWellDataSet);
                                 }
@@ -184,8 +184,9 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                     var requestParams = new RequestParams(
                         string.Empty,
                         dataSets,
+                        null,
                         weighted: isWeightedByInverseSquareOfMean,
-                        inverseWeighted: isWeightedByInverseY
+                        forcedToZero: isForcedToZero
                     );
                     payload = new RequestPayload
                     {

@@ -178,10 +178,10 @@ public class StatisticsEvaluator(IConfiguration configuration, IMapper mapper,
             {
                 var previousCalculationResults = metadata.Type switch
                 {
-                    CalculationDataSource.Calculation => Guid.TryParse(metadata.CalculationId, out Guid calculationId) ?
+                    CalculationDataSource.PREVIOUS_RESULT => Guid.TryParse(metadata.CalculationId, out Guid calculationId) ?
                          await GetPreviousCalculationResponse(calculationId, _httpClient) as List<DataElement>
                          : null,
-                    CalculationDataSource.Observation => GetDataElementMeasurements(metadata.OperationId, channel, null),
+                    CalculationDataSource.MEASUREMENT => GetDataElementMeasurements(metadata.OperationId, channel, null),
                     _ => null
                 };
 

@@ -17,8 +17,8 @@ namespace BRITELIX.BusinessLogic.Export
             {
                 CalculationType.Basic => GetBasic(calculation, screen),
                 CalculationType.Blank => GetBlank(calculation, screen),
-                CalculationType.Statistics or CalculationType.KineticStat => GetStatistic(calculation, screen),
-                CalculationType.StandardCurve => GetStandardCurve(calculation, screen),
+                CalculationType.Statistic or CalculationType.Kinetic_Statistics => GetStatistic(calculation, screen),
+                CalculationType.Standard_Curve => GetStandardCurve(calculation, screen),
                 _ => Enumerable.Empty<string>().ToList()
             };
         }
@@ -68,7 +68,7 @@ namespace BRITELIX.BusinessLogic.Export
             data.AddRow(_reader.Get("export.calculation_info.title"), $"{_reader.Get($"export.calculation_info.{calculation.Type.Value}")} - {calculation.DisplayName.Value}");
             data.AddRow(_reader.Get("export.calculation_info.op_x"), GetCalculationDataSource(screen, operationX));
             data.AddRow(_reader.Get("export.calculation_info.sample_type"), _reader.Get("export.calculation_info.sample_type_" + sampleType));
-            data.AddRow(_reader.Get("export.calculation_info.parameters"), string.Join(Delimiter.Semicolon.GetSymbol(), users.ToList()));
+            data.AddRow(_reader.Get("export.calculation_info.parameters"), string.Join(Delimiter.SEMICOLON.GetSymbol(), users.ToList()));
             data.AddRow(_reader.Get("export.calculation_info.output_name"), calculation.DisplayName.Value).AddNull();
 
             return data;

@@ -38,12 +38,13 @@ namespace BRITELIX.BusinessLogic.Export
 
         private void AddExportData(ExportOptions options, InstrumentInfo deviceInfo, ScreenDto screen, List<DataSet> calculationResults)
         {
-            var isDataOnly = options.Layout == ExportLayoutType.DataOnly;
+            ListExtensions.Delimiter = options.Delimiter;
+            var isDataOnly = options.Layout == ExportLayoutType.DATAONLY;
             switch (options.Format)
             {
                 case ExportFormat.CSV:
-                case ExportFormat.Txt:
-                case ExportFormat.Xlsx:
+                case ExportFormat.Text:
+                case ExportFormat.PDF:
                     if (isDataOnly)
                     {
                         AddResults(options, screen, calculationResults, isDataOnly);
@@ -61,9 +62,9 @@ namespace BRITELIX.BusinessLogic.Export
         #region HEADER
         private void AddHeader(ScreenDto screen)
         {
-            AddRow(data, _reader.Get("export.header.title"));
-            AddRow(data,_reader.Get("export.header.protocol_name"), screen.Protocol?.Name.Value);
-            AddNull(AddNull(AddRow(data, _reader.Get("export.header.run_date"), HelperFunctions.ConvertToLocalTime(screen.StartedAt, _timeZoneId))));
+            ListExtensions.AddRow(data, _reader.Get("export.header.title"));
+            ListExtensions.AddRow(data,_reader.Get("export.header.protocol_name"), screen.Protocol?.Name.Value);
+            ListExtensions.AddNull(ListExtensions.AddNull(ListExtensions.AddRow(data, _reader.Get("export.header.run_date"), HelperFunctions.ConvertToLocalTime(screen.StartedAt, _timeZoneId))));
         }
         #endregion
 
@@ -72,11 +73,11 @@ namespace BRITELIX.BusinessLogic.Export
         {
             switch (options.Type)
             {
-                case ExportType.PlateLayoutResult:
+                case ExportType.PLATE:
                     data.AddRange(PlateLayoutResultsExporter.Export(screen, calculationResults, isDataOnly));
                     break;
 
-                case ExportType.ListLayoutResult:
+                case ExportType.LIST:
                     data.AddRange(ListLayoutResultsExporter.Export(screen, calculationResults, isDataOnly));
                     break;
             }
@@ -101,53 +102,53 @@ namespace BRITELIX.BusinessLogic.Export
 
         private void AddMeasurementTimeStamps(ScreenDto screen)
         {
-            AddRow(data, _reader.Get("export.measurement_info.title"));
-            AddRow(data,_reader.Get("export.measurement_info.started_at"), HelperFunctions.ConvertToLocalTime(screen.StartedAt, _timeZoneId));
-            AddNull(AddRow(data, _reader.Get("export.measurement_info.ended_at"), HelperFunctions.ConvertToLocalTime(screen.EndedAt, _timeZoneId)));
+            ListExtensions.AddRow(data, _reader.Get("export.measurement_info.title"));
+            ListExtensions.AddRow(data,_reader.Get("export.measurement_info.started_at"), HelperFunctions.ConvertToLocalTime(screen.StartedAt, _timeZoneId));
+            ListExtensions.AddNull(ListExtensions.AddRow(data, _reader.Get("export.measurement_info.ended_at"), HelperFunctions.ConvertToLocalTime(screen.EndedAt, _timeZoneId)));
         }
 
         private void AddInstrumentInformation(InstrumentInfo deviceInfo)
         {
-            AddRow(data, _reader.Get("export.instrument_info.title"));
-            AddRow(data, _reader.Get("export.instrument_info.serial_number"), deviceInfo?.InstrumentSerialNumber);
-            AddRow(data, _reader.Get("export.instrument_info.software_version"), $"{_reader.Get("export.instrument_info.instrument_name")} {deviceInfo?.SoftwareVersion}");
-            AddRow(data, _reader.Get("export.instrument_info.firmware_version"), deviceInfo?.FirmwareVersion);
-            AddNull(AddRow(data, _reader.Get("export.instrument_info.py_runner_version"), deviceInfo?.PyRunnerVersion));
+            ListExtensions.AddRow(data, _reader.Get("export.instrument_info.title"));
+            ListExtensions.AddRow(data, _reader.Get("export.instrument_info.serial_number"), deviceInfo?.InstrumentSerialNumber);
+            ListExtensions.AddRow(data, _reader.Get("export.instrument_info.software_version"), $"{_reader.Get("export.instrument_info.instrument_name")} {deviceInfo?.SoftwareVersion}");
+            ListExtensions.AddRow(data, _reader.Get("export.instrument_info.firmware_version"), deviceInfo?.FirmwareVersion);
+            ListExtensions.AddNull(ListExtensions.AddRow(data, _reader.Get("export.instrument_info.py_runner_version"), deviceInfo?.PyRunnerVersion));
         }
 
         private void AddProtocolInformation(ScreenDto screen)
         {
             var protocol = screen.Protocol;
-            AddRow(data, _reader.Get("export.protocol_info.title"));
-            AddRow(data, _reader.Get("export.protocol_info.name"), protocol?.Name.Value);
-            AddRow(data, _reader.Get("export.protocol_info.description"));
-            AddRow(data, protocol?.Description.Value?.Replace("\n", string.Empty));
-            AddRow(data, _reader.Get("export.protocol_info.created_at"), HelperFunctions.ConvertToLocalTime(protocol?.CreatedAt.Value, _timeZoneId));
-            AddNull(AddRow(data, _reader.Get("export.protocol_info.created_by"), protocol?.CreatedBy.Value));
+            ListExtensions.AddRow(data, _reader.Get("export.protocol_info.title"));
+            ListExtensions.AddRow(data, _reader.Get("export.protocol_info.name"), protocol?.Name.Value);
+            ListExtensions.AddRow(data, _reader.Get("export.protocol_info.description"));
+            ListExtensions.AddRow(data, protocol?.Description.Value?.Replace("\n", string.Empty));
+            ListExtensions.AddRow(data, _reader.Get("export.protocol_info.created_at"), HelperFunctions.ConvertToLocalTime(protocol?.CreatedAt.Value, _timeZoneId));
+            ListExtensions.AddNull(ListExtensions.AddRow(data, _reader.Get("export.protocol_info.created_by"), protocol?.CreatedBy.Value));
         }
 
         private void AddPlateTypeInformation(ScreenDto screen)
         {
             var plateType = screen?.Protocol?.PlateType!.Value;
 
-            AddRow(data, _reader.Get("export.plate_type_info.title"));
-            AddRow(data, _reader.Get("export.plate_type_info.name"), plateType?.Name.Value);
-            AddRow(data, _reader.Get("export.plate_type_info.created_at"), HelperFunctions.ConvertToLocalTime(plateType?.CreatedAt.Value, _timeZoneId));
-            AddRow(data, _reader.Get("export.plate_type_info.created_by"), plateType?.CreatedBy.Value);
-            AddRow(data, _reader.Get("export.plate_type_info.format"), $"{plateType?.WellsX.Value * plateType?.WellsY.Value} {_reader.Get("export.plate_type_info.wells")}" );
-            AddRow(data, _reader.Get("export.plate_type_info.height"), plateType?.Height.Value);
-            AddRow(data, _reader.Get("export.plate_type_info.diameter_top"), plateType?.WellDiameterTop.Value);
-            AddRow(data, _reader.Get("export.plate_type_info.diameter_bottom"), plateType?.WellDiameterBottom.Value);
-            AddRow(data, _reader.Get("export.plate_type_info.depth"), plateType?.WellDepth.Value);
-            AddRow(data, _reader.Get("export.plate_type_info.shape_top"), _reader.Get($"export.plate_type_info.shape_top_{plateType?.WellShapeTop.Value}"));
-            AddRow(data, _reader.Get("export.plate_type_info.shape_bottom"), _reader.Get($"export.plate_type_info.shape_{plateType?.WellShapeBottom.Value}"));
-            AddNull(AddRow(data, _reader.Get("export.plate_type_info.color"), _reader.Get($"export.plate_type_info.color_{plateType?.PlateColor.Value}")));
-            AddRow(data, _reader.Get("export.plate_type_info.coordinates"));
-            AddRow(data, string.Empty, [_reader.Get("export.plate_type_info.row_x"), _reader.Get("export.plate_type_info.column_y")]);
-            AddRow(data, _reader.Get("export.plate_type_info.upper_left"), [plateType?.CornerWell1X.Value, plateType?.CornerWell1Y.Value]);
-            AddRow(data, _reader.Get("export.plate_type_info.upper_right"), [plateType?.CornerWell2X.Value, plateType?.CornerWell2Y.Value]);
-            AddRow(data, _reader.Get("export.plate_type_info.lower_left"), [plateType?.CornerWell3X.Value, plateType?.CornerWell3Y.Value]);
-            AddNull(AddRow(data, _reader.Get("export.plate_type_info.lower_right"), [plateType?.CornerWell4X.Value, plateType?.CornerWell4Y.Value]));
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.title"));
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.name"), plateType?.Name.Value);
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.created_at"), HelperFunctions.ConvertToLocalTime(plateType?.CreatedAt.Value, _timeZoneId));
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.created_by"), plateType?.CreatedBy.Value);
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.format"), $"{plateType?.WellsX.Value * plateType?.WellsY.Value} {_reader.Get("export.plate_type_info.wells")}" );
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.height"), plateType?.Height.Value);
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.diameter_top"), plateType?.WellDiameterTop.Value);
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.diameter_bottom"), plateType?.WellDiameterBottom.Value);
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.depth"), plateType?.WellDepth.Value);
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.shape_top"), _reader.Get($"export.plate_type_info.shape_top_{plateType?.WellShapeTop.Value}"));
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.shape_bottom"), _reader.Get($"export.plate_type_info.shape_{plateType?.WellShapeBottom.Value}"));
+            ListExtensions.AddNull(ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.color"), _reader.Get($"export.plate_type_info.color_{plateType?.PlateColor.Value}")));
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.coordinates"));
+            ListExtensions.AddRow(data, string.Empty, [_reader.Get("export.plate_type_info.row_x"), _reader.Get("export.plate_type_info.column_y")]);
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.upper_left"), [plateType?.CornerWell1X.Value, plateType?.CornerWell1Y.Value]);
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.upper_right"), [plateType?.CornerWell2X.Value, plateType?.CornerWell2Y.Value]);
+            ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.lower_left"), [plateType?.CornerWell3X.Value, plateType?.CornerWell3Y.Value]);
+            ListExtensions.AddNull(ListExtensions.AddRow(data, _reader.Get("export.plate_type_info.lower_right"), [plateType?.CornerWell4X.Value, plateType?.CornerWell4Y.Value]));
         }
 
         private void AddPlateMapInformation(ScreenDto screen)
@@ -161,7 +162,7 @@ namespace BRITELIX.BusinessLogic.Export
             int wellsX = screen?.Protocol?.PlateType.Value?.WellsX.Value ?? 0;
             int wellsY = screen?.Protocol?.PlateType.Value?.WellsY.Value ?? 0;
 
-            AddRow(data, _reader.Get("export.plate_map_info.title"));
+            ListExtensions.AddRow(data, _reader.Get("export.plate_map_info.title"));
             var wellsNumbers = new List<List<string>>() { new() { string.Empty } };
             for (int i = 0; i < wellsY; i++)
             {
@@ -182,8 +183,8 @@ namespace BRITELIX.BusinessLogic.Export
 
                 wellsNumbers.Add(wellsRow);
             }
-            wellsNumbers.ForEach(row => AddItems(data, row.ToArray()));
-            AddNull(AddNull(data));
+            wellsNumbers.ForEach(row => ListExtensions.AddItems(data, row.ToArray()));
+            ListExtensions.AddNull(ListExtensions.AddNull(data));
         }
 
 
@@ -211,25 +212,25 @@ namespace BRITELIX.BusinessLogic.Export
                 return;
             }
 
-            AddRow(data, _reader.Get("export.calculation_results.title_outliers"));
+            ListExtensions.AddRow(data, _reader.Get("export.calculation_results.title_outliers"));
             outliers.ForEach(outlier => { data.Add(outlier); });
-            AddNull(data);
+            ListExtensions.AddNull(data);
         }
 
         private void AddSampleConcentrationInformation(ScreenDto screen)
         {
             var samples = screen.Protocol?.PlateMap.Value?.DefinedSampleGroups.Value?.OrderBy(group => group.Prefix.Value + group.SampleIndex.Value.ToString(), new SampleOrWellComparator()).ToList();
-            if (!(samples?.Any(g => g.Type.Value == SampleType.Standard || g.Type.Value == SampleType.Unknown) == true))
+            if (!(samples?.Any(g => g.Type.Value == SampleType.STANDARD || g.Type.Value == SampleType.UNKNOWN) == true))
             {
                 return;
             }
 
-            AddRow(data, _reader.Get("export.sample_concentration_info.title"));
+            ListExtensions.AddRow(data, _reader.Get("export.sample_concentration_info.title"));
             foreach (var sample in samples)
             {
-                if (sample.Type.Value == SampleType.Standard || sample.Type.Value == SampleType.Unknown)
+                if (sample.Type.Value == SampleType.STANDARD || sample.Type.Value == SampleType.UNKNOWN)
                 {
-                    AddItems(data,
+                    ListExtensions.AddItems(data,
                     [
                         $"{sample.Prefix.Value}{sample.SampleIndex.Value}",
                         HelperFunctions.FormatConcentration(sample.Concentration.Value),
@@ -238,7 +239,7 @@ namespace BRITELIX.BusinessLogic.Export
                 }
             }
 
-            AddNull(data);
+            ListExtensions.AddNull(data);
         }
 
         private void AddMeasurementsInformation(ScreenDto screen)
@@ -249,10 +250,10 @@ namespace BRITELIX.BusinessLogic.Export
                 return;
             }
 
-            AddRow(data, _reader.Get("export.operation_info.sequence_title"));
+            ListExtensions.AddRow(data, _reader.Get("export.operation_info.sequence_title"));
             
             int lastHeadLineIndex = data.Count - 1;
-            AddNull(AddRow(AddNull(data), _reader.Get("export.operation_info.sequence_details")));
+            ListExtensions.AddNull(ListExtensions.AddRow(ListExtensions.AddNull(data), _reader.Get("export.operation_info.sequence_details")));
             foreach (OperationDto op in operations)
             {
                 var headerData = AddOperationHeaders(op);
@@ -266,22 +267,22 @@ namespace BRITELIX.BusinessLogic.Export
         {
             List<string> headerData = new();
 
-            if(operation.Type.Value == OperationType.LoopStart || operation.Type.Value == OperationType.LoopEnd)
+            if(operation.Type.Value == OperationType.PLATE_KINETIC || operation.Type.Value == OperationType.WELL_KINETIC)
             {
-                AddRow(headerData, 
+                ListExtensions.AddRow(headerData, 
                     $"{_reader.Get($"export.operation_info.{operation.Type.Value}_start")} - {operation.DisplayName.Value}");
 
                 operation.Children.Value?.ForEach(child =>
                 {
-                    AddItems(headerData, [$"{_reader.Get(child.Name.Value)} - {child.DisplayName.Value}"]);
+                    ListExtensions.AddItems(headerData, [$"{_reader.Get(child.Name.Value)} - {child.DisplayName.Value}"]);
                 });
 
-                AddRow(headerData, 
+                ListExtensions.AddRow(headerData, 
                     $"{_reader.Get($"export.operation_info.{operation.Type.Value}_end")} - {operation.DisplayName.Value}");
             }
             else
             {
-                AddRow(headerData, 
+                ListExtensions.AddRow(headerData, 
                     _reader.Get(operation.Name.Value) + (string.IsNullOrEmpty(operation.DisplayName.Value) ? 
                     string.Empty : 
                     $" - {operation.DisplayName.Value}")
@@ -299,10 +300,10 @@ namespace BRITELIX.BusinessLogic.Export
                 return;
             }
 
-            AddRow(data, _reader.Get("export.calculation_info.sequence_title"));
+            ListExtensions.AddRow(data, _reader.Get("export.calculation_info.sequence_title"));
             
             int lastHeadLineIndex = data.Count - 1;
-            AddNull(AddRow(AddNull(data), _reader.Get("export.calculation_info.sequence_details")));
+            ListExtensions.AddNull(ListExtensions.AddRow(ListExtensions.AddNull(data), _reader.Get("export.calculation_info.sequence_details")));
             foreach (CalculationDto c in calculationSteps)
             {
                 data.Insert(lastHeadLineIndex += 1 ,_reader.Get($"export.calculation_info.{c.Type.Value}") + " - " + c.DisplayName.Value);
@@ -318,23 +319,23 @@ namespace BRITELIX.BusinessLogic.Export
                 return;
             }
 
-            AddNull(AddRow(data, _reader.Get("export.exports_info.sequence_title")));
+            ListExtensions.AddNull(ListExtensions.AddRow(data, _reader.Get("export.exports_info.sequence_title")));
             foreach (AutoExportDto e in exports)
             {
-                AddRow(data, $"Export {exports.IndexOf(e) + 1}");
+                ListExtensions.AddRow(data, $"Export {exports.IndexOf(e) + 1}");
 
-                AddRow(data, _reader.Get("export.exports_info.format_title"), _reader.Get($"export.exports_info.format_{e.Format.Value}"));
-                AddRow(data, _reader.Get("export.exports_info.type_title"), _reader.Get($"export.exports_info.type_{e.Type.Value}"));
-                AddRow(data, _reader.Get("export.exports_info.layout_title"), _reader.Get($"export.exports_info.layout_{e.LayoutType.Value}"));
-                AddRow(data, _reader.Get("export.exports_info.delimiter_title"), e.LayoutType.Value == ExportLayoutType.DataOnly ? _reader.Get($"export.exports_info.delimiter_{e.Delimiter.Value}") : null);
-                AddRow(data, _reader.Get("export.exports_info.param_filename"), e.FileName.Value);
+                ListExtensions.AddRow(data, _reader.Get("export.exports_info.format_title"), _reader.Get($"export.exports_info.format_{e.Format.Value}"));
+                ListExtensions.AddRow(data, _reader.Get("export.exports_info.type_title"), _reader.Get($"export.exports_info.type_{e.Type.Value}"));
+                ListExtensions.AddRow(data, _reader.Get("export.exports_info.layout_title"), _reader.Get($"export.exports_info.layout_{e.LayoutType.Value}"));
+                ListExtensions.AddRow(data, _reader.Get("export.exports_info.delimiter_title"), e.LayoutType.Value == ExportLayoutType.DATAONLY ? _reader.Get($"export.exports_info.delimiter_{e.Delimiter.Value}") : null);
+                ListExtensions.AddRow(data, _reader.Get("export.exports_info.param_filename"), e.FileName.Value);
                 
                 foreach (FileParameters parameter in Enum.GetValues(typeof(FileParameters)))
                 {
-                    AddRow(data, _reader.Get($"export.exports_info.param_{parameter}"), e.FilenameParameters.Value?.Contains(parameter));
+                    ListExtensions.AddRow(data, _reader.Get($"export.exports_info.param_{parameter}"), e.FilenameParameters.Value?.Contains(parameter));
                 }
                 
-                AddNull(data);   
+                ListExtensions.AddNull(data);   
             }
         }
 
@@ -342,9 +343,9 @@ namespace BRITELIX.BusinessLogic.Export
         {
             var operations = LayoutExporter.GetFlatDistinctOperations(screen.Protocol?.MeasurementSequenceDtos.Value, false);
             var fiLimitData = new List<string>();
-            AddRow(fiLimitData, _reader.Get("export.result_notifications.title"));
-            AddNull(AddRow(fiLimitData, _reader.Get("export.result_notifications.info")));
-            AddRow(fiLimitData, 
+            ListExtensions.AddRow(fiLimitData, _reader.Get("export.result_notifications.title"));
+            ListExtensions.AddNull(ListExtensions.AddRow(fiLimitData, _reader.Get("export.result_notifications.info")));
+            ListExtensions.AddRow(fiLimitData, 
                 _reader.Get("export.result_notifications.output_name"),
                 _reader.Get("export.result_notifications.well"),
                 _reader.Get("export.result_notifications.kinetic_cycle"),
@@ -355,9 +356,9 @@ namespace BRITELIX.BusinessLogic.Export
                 _reader.Get("export.result_notifications.point_x"),
                 _reader.Get("export.result_notifications.point_y")
             );
-            operations.Where(o => o.Type == OperationType.Measurement).ToList().ForEach(operation =>
+            operations.Where(o => o.Type is OperationType.FI or OperationType.FI_MONO).ToList().ForEach(operation =>
             {
-                var limit = Constants.FI_MEASUREMENT_LIMITS.TryGetValue(new(operation.MeasurementType, operation.MeasurementType == MeasurementType.Fluorescence ? operation.MeasurementModeType : null), out int value) ? value : 0;
+                var limit = Constants.FI_MEASUREMENT_LIMITS.TryGetValue(new(operation.MeasurementType, null), out int value) ? value : 0;
                 if(limit != 0)
                 {
                     var valuesAboveLimit = screen.Results.Where(result => result.OperationId == operation.Id && result.Iteration == (operation.Iteration ?? 1) && result.Disc?.W == operation.CurrentSpectrum && result.Result >= limit).ToList();
@@ -366,7 +367,7 @@ namespace BRITELIX.BusinessLogic.Export
 
                     valuesAboveLimit.ForEach(item =>
                     {
-                        AddItems(fiLimitData, [
+                        ListExtensions.AddItems(fiLimitData, [
                             outputName,
                             $"{HelperFunctions.GetLetter(item.WellY - 1)}{item.WellX}",
                             kiniticCycle,
@@ -384,15 +385,15 @@ namespace BRITELIX.BusinessLogic.Export
             if (fiLimitData.Count > 4)
             {
                 data.AddRange(fiLimitData);
-                AddNull(data);
+                ListExtensions.AddNull(data);
             }
         }
         #endregion
         #region FOOTER
         private void AddFooter(ScreenDto screen)
         {
-            AddRow(data, _reader.Get("export.run_comment"));
-            AddNull(AddRow(data,screen.Comments?.Replace("\n", string.Empty)));
+            ListExtensions.AddRow(data, _reader.Get("export.run_comment"));
+            ListExtensions.AddNull(ListExtensions.AddRow(data,screen.Comments?.Replace("\n", string.Empty)));
         }
         #endregion
     }

@@ -98,13 +98,13 @@ namespace BRITELIX.BusinessLogic.Export
                     data.AddRange(GetStandardTableData(null, cubic4pl5plResult));
                     break;
 
-                case FitMethod.F4PL:
+                case FitMethod.FOUR_PARAM_LOGISTIC:
                     data.AddRange(Get4pl(cubic4pl5plResult));
                     data.AddRange(GetCubic4pl5plMetrics(cubic4pl5plResult.metrics));
                     data.AddRange(GetStandardTableData(null, cubic4pl5plResult));
                     break;
 
-                case FitMethod.F5PL:
+                case FitMethod.FIVE_PARAM_LOGISTIC:
                     data.AddRange(Get5pl(cubic4pl5plResult));
                     data.AddRange(GetCubic4pl5plMetrics(cubic4pl5plResult.metrics));
                     data.AddRange(GetStandardTableData(null, cubic4pl5plResult));
@@ -338,13 +338,13 @@ namespace BRITELIX.BusinessLogic.Export
 
             IEnumerable<OperationParameters> ExpandScansAndDuals(OperationParameters op)
             {
-                if (op.MeasurementType is MeasurementType.SPECTRAL_SCAN or MeasurementType.ABSORPTION_SCAN)
+                if (op.MeasurementType is MeasurementType.EXCITATION_SCAN or MeasurementType.EMISSION_SCAN)
                     if (op.WavelengthScanParameters is (double min, double max, double step))
                         return Enumerable.Range(0, (int)((max - min) / step) + 1)
                                          .Select(i => op with
                                          {
                                              CurrentSpectrum = min + i * step,
-                                             Channel1Wavelengths = op.MeasurementType == MeasurementType.SPECTRAL_SCAN
+                                             Channel1Wavelengths = op.MeasurementType == MeasurementType.EXCITATION_SCAN
                                                 ? ((min + i * step).ToString(), op.Channel1Wavelengths.Item2)
                                                 : (op.Channel1Wavelengths.Item1, (min + i * step).ToString())
                                          });
@@ -378,7 +378,7 @@ namespace BRITELIX.BusinessLogic.Export
             var operations = measurementSequence
                 .SelectMany(operation =>
                 {
-                    if (operation.Type.Value is OperationType.KINETIC_SCAN or OperationType.KINETIC_SCAN_SEQUENTIAL)
+                    if (operation.Type.Value is OperationType.PLATE_KINETIC or OperationType.WELL_KINETIC)
                     {
                         if (operation.Children.Value is not null && operation.Attributes.Value is KineticDto kineticOperation)
                         {
@@ -401,7 +401,7 @@ namespace BRITELIX.BusinessLogic.Export
                 .Where(operation => !Constants.NON_MEASUREMENT_OPERATIONS.Contains(operation.Type))
                 .SelectMany(operation =>
                 {
-                    if (operation.Type == OperationType.MEASURE && operation.PathLength.HasValue)
+                    if (operation.Type == OperationType.ABS_MONO && operation.PathLength.HasValue)
                         return new[] { operation, operation with { PathLength = null, IsRawAbsorbance = true } };
 
                     return Enumerable.Repeat(operation, 1);
@@ -416,7 +416,7 @@ namespace BRITELIX.BusinessLogic.Export
         private static CalculationDto? GetPreviousCalculation(string? value, ScreenDto screen)
         {
             var parts = value?.Split("||");
-            if (parts is { Length: > 1 } && parts[0] == CalculationType.OWN.ToEnumMemberAttrValue())
+            if (parts is { Length: > 1 } && parts[0] == CalculationType.Basic.ToEnumMemberAttrValue())
             {
                 var ordinal = parts[1];
                 return screen?.Protocol?.EvaluationSequenceDtos.Value?.Find(e => int.TryParse(ordinal, out var result) && e.Ordinal.Value == result);

@@ -13,6 +13,6 @@ public interface IExportWebBridge
 {
     Task<ErrorOr<AutoExportDto>> CreateExport(string protocolId, AutoExportDto exportDto, CancellationToken cancellationToken);
     Task<ErrorOr<bool>> DeleteExport(string protocolId, string exportId, CancellationToken cancellationToken);
-    Task<ErrorOr<FileContentResult>> PrepareProtocolExport(ExportRequestDto request, ScreenDto screen, List<DataSet> calculationResults, CancellationToken cancellationToken);
+    Task<ErrorOr<FileContentResult>> PrepareProtocolExport(ExportRequestDto request, ScreenDto screen, List<DataSet> calculationResults = null, CancellationToken cancellationToken = default);
     Task<ErrorOr<FileContentResult>> PrepareBatchProtocolExport(BatchExportRequestDto request, CancellationToken cancellationToken);
 }

@@ -1,8 +1,6 @@
 using ErrorOr;
 using Microsoft.AspNetCore.Mvc;
 using BRITELIX.Entities.Dtos;
-using BRITELIX.Entities.Dtos.ErrorResponses;
-using BRITELIX.Entities.Dtos.Validations;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;

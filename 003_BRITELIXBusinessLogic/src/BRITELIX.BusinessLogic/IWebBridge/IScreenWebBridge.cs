@@ -7,7 +7,6 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using System.Threading.Tasks;
-using static BRITELIX.Entities.Exceptions.AdditionalApiExceptions;
 
 namespace BRITELIX.BusinessLogic.IWebBridge;
 

@@ -193,7 +193,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
                 return (ErrorOr<ProtocolDto>)protocolDtoResult.Errors;
             }
 
-            if (protocolDtoResult.Value.IsValid(WorkFlowMode.NewRun, ProtocolStep.Optics))
+            if (protocolDtoResult.Value.IsValid(WorkFlowMode.RunProtocol, ProtocolStep.Run_Protocol))
             {
                 Protocol? latestNonCompletedProtocol = allProtocols.Where(p => p != currentProtocol).FirstOrDefault();
 
@@ -223,10 +223,10 @@ namespace BRITELIX.BusinessLogic.WebBridge
             {
                 switch (ordinalUpdateDto.Sequence)
                 {
-                    case Sequence.Operation:
+                    case Sequence.MEASUREMENT_SEQUENCE:
                         isUpdated = await _protocolRepository.UpdateSequenceOrdinals<Operation>(ordinal.ElementId, ordinal.Value, cancellationToken);
                         break;
-                    case Sequence.Calculation:
+                    case Sequence.EVALUATION_SEQUENCE:
                         isUpdated = await _protocolRepository.UpdateSequenceOrdinals<Calculation>(ordinal.ElementId, ordinal.Value, cancellationToken);
                         break;
                     default:
@@ -470,12 +470,12 @@ namespace BRITELIX.BusinessLogic.WebBridge
 
                 switch (readType)
                 {
-                    case MeasurementType.Luminescence:
+                    case MeasurementType.SINGLE:
                         optics.AddRange(GetWavelengths(filterModule,
                             f => f.Excitation.Value?.CentralWavelength.Value,
                             f => f.Emission.Value?.CentralWavelength.Value));
                         break;
-                    case MeasurementType.FluorescenceIntensity:
+                    case MeasurementType.EMISSION_SCAN:
                         if (fluorescence != null && fluorescence.MinimumEmissionSpectrum.Value != null)
                         {
                             var text = $"{fluorescence.MinimumEmissionSpectrum.Value} - {fluorescence.MaximumEmissionSpectrum.Value}";
@@ -485,7 +485,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
                         optics.AddRange(GetWavelengths(filterModule, f => f.Excitation.Value?.CentralWavelength.Value));
 
                         break;
-                    case MeasurementType.Absorbance:
+                    case MeasurementType.EXCITATION_SCAN:
                         if (absorbance != null && absorbance.MinimumSpectrum.Value != null)
                         {
                             var text = $"{absorbance.MinimumSpectrum.Value} - {absorbance.MaximumSpectrum.Value}";
@@ -503,22 +503,22 @@ namespace BRITELIX.BusinessLogic.WebBridge
                         optics.AddRange(GetWavelengths(filterModule, f => f.Emission.Value?.CentralWavelength.Value));
 
                         break;
-                    case MeasurementType.AbsorbanceMatrix:
-                    case MeasurementType.Scanning:
+                    case MeasurementType.DUAL_EXCITATION_SEQUENTIAL:
+                    case MeasurementType.DUAL_EXCITATION_SIMULTANEOUS:
                         optics.AddRange(GetWavelengths(filterModule,
                             f => f.Excitation.Value?.CentralWavelength.Value,
                             f => f.Excitation2.Value?.CentralWavelength.Value,
                             f => f.Emission.Value?.CentralWavelength.Value));
                         break;
-                    case MeasurementType.FluorescenceIntensityMatrix:
-                    case MeasurementType.FluorescenceIntensityPolarization:
+                    case MeasurementType.DUAL_EMISSION_SEQUENTIAL:
+                    case MeasurementType.DUAL_EMISSION_SIMULTANEOUS:
                         optics.AddRange(GetWavelengths(filterModule,
                             f => f.Emission.Value?.CentralWavelength.Value,
                             f => f.Emission2.Value?.CentralWavelength.Value,
                             f => f.Excitation.Value?.CentralWavelength.Value));
                         break;
-                    case MeasurementType.FluorescenceIntensityMatrixTRF:
-                    case MeasurementType.TimeResolvedFluorescence:
+                    case MeasurementType.DUAL_ALL_SEQUENTIAL:
+                    case MeasurementType.DUAL_ALL_SIMULTANEOUS:
                         optics.AddRange(GetWavelengths(filterModule,
                             f => f.Excitation.Value?.CentralWavelength.Value,
                             f => f.Excitation2.Value?.CentralWavelength.Value,

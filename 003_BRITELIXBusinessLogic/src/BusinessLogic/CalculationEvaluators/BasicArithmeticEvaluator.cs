@@ -122,7 +122,7 @@ public class BasicArithmeticEvaluator : AbstractEvaluator
             var operationYData = ParseDataSource(operationYCalculation);
             if (operationXData is not null)
             {
-                if (operationXData.Type == CalculationDataSource.CALCULATION)
+                if (operationXData.Type == CalculationDataSource.PREVIOUS_RESULT)
                 {
                     if (operationXData.CalculationId is not null)
                     {
@@ -150,7 +150,7 @@ public class BasicArithmeticEvaluator : AbstractEvaluator
 
             if (operationYData is not null)
             {
-                if (operationYData.Type == CalculationDataSource.CALCULATION)
+                if (operationYData.Type == CalculationDataSource.PREVIOUS_RESULT)
                 {
                     if (operationYData?.CalculationId is not null)
                     {
@@ -200,7 +200,7 @@ public class BasicArithmeticEvaluator : AbstractEvaluator
 
             if (dataSets.Count > 0)
             {
-                var dataToPost = new RequestParams(operatorSymbol, dataSets);
+                var dataToPost = new RequestParams(operatorSymbol, dataSets, null, false, false);
                 request.Id = Guid.NewGuid();
                 request.Method = _basicCalculationEndpoint;
                 request.Params = dataToPost;

@@ -1,8 +1,4 @@
 using BRITELIX.BusinessLogic.Export.Utilities;
-using BRITELIX.BusinessLogic.Filters;
-using BRITELIX.BusinessLogic.Helpers;
-using BRITELIX.BusinessLogic.MeasurementData;
-using BRITELIX.BusinessLogic.Services.Validation;
 using BRITELIX.Entities;
 using BRITELIX.Entities.Dtos;
 using BRITELIX.Entities.Dtos.MeasurementSequence;
@@ -24,10 +20,10 @@ namespace BRITELIX.BusinessLogic.Export
             {
                 OperationType.ABS_MONO => GetABS_MONO(operation),
                 OperationType.FI_MONO => GetFI_MONO(operation),
-                OperationType.LUM_MONO or OperationType.LUM_FILTER => GetLUM_MONO(operation),
-                OperationType.INJECTOR_SHAKE or OperationType.DELAY => GetDelayOrShake(operation),
-                OperationType.KINETIC or OperationType.KINETIC_STOP => GetKinetics(operation),
-                OperationType.PAUSE => GetPause(operation),
+                OperationType.LUM_MONO or OperationType.Lum => GetLUM_MONO(operation),
+                OperationType.SHAKE or OperationType.DELAY => GetDelayOrShake(operation),
+                OperationType.PLATE_KINETIC or OperationType.WELL_KINETIC => GetKinetics(operation),
+                OperationType.STOP => GetPause(operation),
                 _ => [],
             };
 
@@ -44,7 +40,7 @@ namespace BRITELIX.BusinessLogic.Export
                 [_reader.Get($"export.operation_info.{measurementMode?.Type.Value}")]);
 
             list.AddRow(_reader.Get("export.operation_info.type"),
-                [(measurementMode?.Type.Value != MeasurementModeType.NONE ?
+                [(measurementMode?.Type.Value != null ?
                     _reader.Get($"export.operation_info.spec_{attributes?.MeasurementType.Value}") :
                     null)]);
 
@@ -78,7 +74,7 @@ namespace BRITELIX.BusinessLogic.Export
                 [_reader.Get($"export.operation_info.{measurementMode?.Type.Value}")]);
 
             list.AddRow(_reader.Get("export.operation_info.type"),
-                 [(measurementMode?.Type.Value != MeasurementModeType.NONE ?
+                 [(measurementMode?.Type.Value != null ?
                     _reader.Get($"export.operation_info.{attributes?.MeasurementType.Value}") :
                     null)]);
 
@@ -92,11 +88,11 @@ namespace BRITELIX.BusinessLogic.Export
                 [_reader.Get($"export.operation_info.{attributes?.MeasurementOrder.Value}")]);
 
             list.AddRow(_reader.Get("export.operation_info.height"), [
-                (attributes?.MeasurementHead.Value == MeasurementHeadType.TOP_POSITION) ? null : (attributes?.MeasurementHeight.Value)
+                (attributes?.MeasurementHead.Value == MeasurementHeadType.TOP) ? null : (attributes?.MeasurementHeight.Value)
                 ]);
 
             list.AddRow(_reader.Get("export.operation_info.optimized_height"), [
-                (attributes?.MeasurementHead.Value == MeasurementHeadType.TOP_POSITION) ? null : (attributes?.OptimizedMeasurementHeightEnabled.Value)
+                (attributes?.MeasurementHead.Value == MeasurementHeadType.TOP) ? null : (attributes?.OptimizedMeasurementHeightEnabled.Value)
                 ]);
 
             list.AddRow(_reader.Get("export.operation_info.time"), [attributes?.MeasurementTime.Value]);
@@ -219,9 +215,9 @@ namespace BRITELIX.BusinessLogic.Export
 
             var TR_FI = HelperFunctions.IsDualFIMeasurement(fluorescence?.MeasurementType.Value);
 
-            var ctrl1 = fluorescence?.MeasurementType.Value is MeasurementType.TITANIUM_REF_1 or MeasurementType.TITANIUM_REF_2;
-            var ctrl2 = fluorescence?.MeasurementType.Value is MeasurementType.CRITERION_1 or MeasurementType.CRITERION_2;
-            var ctrl3 = fluorescence?.MeasurementType.Value is MeasurementType.VITALITY_1 or MeasurementType.VITALITY_2;
+            var ctrl1 = fluorescence?.MeasurementType.Value is MeasurementType.DUAL_EXCITATION_SEQUENTIAL or MeasurementType.DUAL_EXCITATION_SIMULTANEOUS;
+            var ctrl2 = fluorescence?.MeasurementType.Value is MeasurementType.DUAL_EMISSION_SEQUENTIAL or MeasurementType.DUAL_EMISSION_SIMULTANEOUS;
+            var ctrl3 = fluorescence?.MeasurementType.Value is MeasurementType.DUAL_ALL_SEQUENTIAL or MeasurementType.DUAL_ALL_SIMULTANEOUS;
 
             list.AddRow(_reader.Get($"export.operation_info.{(monoChromator != null ? "spec_wavelength" : "excitation_wavelength")}"), [(TR_FI) ? null : filter?.Excitation.Value?.CentralWavelength.Value]);
 

@@ -68,7 +68,7 @@ public abstract class AbstractEvaluator
                 {
                     return new OperationMetadata()
                     {
-                        Type = CalculationDataSource.Operation,
+                        Type = CalculationDataSource.MEASUREMENT,
                         Name = op.Name.Value ?? "",
                         OperationId = op.Id.Value
                     };
@@ -84,7 +84,7 @@ public abstract class AbstractEvaluator
                     {
                         return new OperationMetadata()
                         {
-                            Type = CalculationDataSource.Calculation,
+                            Type = CalculationDataSource.PREVIOUS_RESULT,
                             Name = calc.DisplayName.Value ?? "",
                             CalculationId = calc.Id.Value.ToString()
                         };
@@ -167,7 +167,7 @@ public abstract class AbstractEvaluator
         return new KeyValuePair<string, SampleGroupDto>();
     }
 
-    public dynamic? GetParseResponseResult(Basic_BlankArithmeticResponseFromPyReader responseObject, List<DataElement>? xData, List<DataElement>? yData)
+    public dynamic? GetParseResponseResult(Basic_BlankArithmeticResponseFromPyReader responseObject, List<DataElement>? xData, List<DataElement>? yData = null)
     {
         DataSet dataSet = new(string.Empty, new List<double>());
         List<dynamic> data = responseObject?.Result?.Data ?? new List<object>();
@@ -357,8 +357,8 @@ public abstract class AbstractEvaluator
     {
         var samplePrefix = sampleType switch
         {
-            SampleType.Blank => "B",
-            SampleType.Standard => "S",
+            SampleType.BLANK => "B",
+            SampleType.STANDARD => "S",
             _ => string.Empty
         };
 
@@ -370,7 +370,7 @@ public abstract class AbstractEvaluator
     {
         return new ErrorDetails
         {
-            Id = responseObject.id != null ? new Guid(responseObject.id) : Guid.Empty,
+            Id = responseObject.GetType().GetProperty("id", System.Reflection.BindingFlags.IgnoreCase | System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Instance)?.GetValue(responseObject) is string id ? new Guid(id) : Guid.Empty,
             Error = (Error)responseObject.Error
         };
     }

@@ -8,7 +8,7 @@ using System.Globalization;
 
 namespace BRITELIX.BusinessLogic.Export.Utilities
 {
-    internal class PDFReportGenerator
+    public class PDFReportGenerator
     {
         private readonly IWebHostEnvironment _env;
 

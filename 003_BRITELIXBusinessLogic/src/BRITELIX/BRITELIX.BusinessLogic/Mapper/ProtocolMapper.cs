@@ -25,7 +25,7 @@ namespace BRITELIX.BusinessLogic.Mapper
         /// <param name="protocolDto"></param>
         /// <param name="protocol"></param>
         /// <returns></returns>
-        public static Protocol MapFromDtoToEntity(IMapper mapper, ProtocolDto protocolDto, Protocol protocol)
+        public static Protocol MapFromDtoToEntity(IMapper mapper, ProtocolDto protocolDto, Protocol protocol = null)
         {
             var plateFormatId = Guid.Empty;
             PlateMap? plateMap = protocol?.PlateMap;
@@ -214,7 +214,7 @@ namespace BRITELIX.BusinessLogic.Mapper
         {
             var errorMsg = new StringBuilder();
 
-            if (!(protocolDto?.IsValid(WorkFlowMode.Protocol, ProtocolStep.GeneralSettings) ?? false))
+            if (!(protocolDto?.IsValid(WorkFlowMode.ProtocolList, ProtocolStep.GENERAL) ?? false))
             {
                 errorMsg.Append(_general + _separator + protocolDto?.ValidationResult()?.Errors[0]);
             }
@@ -224,7 +224,7 @@ namespace BRITELIX.BusinessLogic.Mapper
                 errorMsg.Append(_separator);
             }
 
-            if (!(protocolDto?.IsValid(WorkFlowMode.Protocol, ProtocolStep.MeasurementSequence) ?? false))
+            if (!(protocolDto?.IsValid(WorkFlowMode.ProtocolList, ProtocolStep.OPERATIONS) ?? false))
             {
                 errorMsg = errorMsg.Append(_operations + _separator + protocolDto?.ValidationResult()?.Errors[0]);
             }
@@ -234,7 +234,7 @@ namespace BRITELIX.BusinessLogic.Mapper
                 errorMsg.Append(_separator);
             }
 
-            if (!(protocolDto?.IsValid(WorkFlowMode.Protocol, ProtocolStep.EvaluationSequence) ?? false))
+            if (!(protocolDto?.IsValid(WorkFlowMode.ProtocolList, ProtocolStep.CALCULATIONS) ?? false))
             {
                 if (errorMsg.Length > 0) 
                 {

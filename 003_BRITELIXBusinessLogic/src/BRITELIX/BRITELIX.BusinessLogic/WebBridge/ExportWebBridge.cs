@@ -61,7 +61,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
 
             if (exportEntity != null)
             {
-                var protocol = await _protocolRepository.GetProtocol(Guid.Parse(protocolId), true, cancellationToken, ProtocolStep.Configuration);
+                var protocol = await _protocolRepository.GetProtocol(Guid.Parse(protocolId), true, cancellationToken, ProtocolStep.AUTO_EXPORT);
 
                 if (protocol.IsError)
                 {
@@ -148,7 +148,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
                 }
             }
 
-            if (calculationResults == null && request.Options.Layout != ExportLayoutType.Raw && screen.Protocol?.EvaluationSequenceDtos.Value?.Count > 0)
+            if (calculationResults == null && request.Options.Layout != ExportLayoutType.DATAONLY && screen.Protocol?.EvaluationSequenceDtos.Value?.Count > 0)
             {
                 calculationResults = await GetCalculationResults(screen.Protocol.EvaluationSequenceDtos.Value, screen);
             }
@@ -204,7 +204,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
                     exportRequest.Context.TimeZone = request.TimeZone;
                     exportRequest.Context.DeviceInfo = request.DeviceInfo;
                     exportRequest.Context.FileName = HelperFunctions.GenerateFileNameForExport(export.FileName.Value, export.FilenameParameters.Value, screen, request.TimeZone);
-                    var results = export.LayoutType.Value == ExportLayoutType.Raw ? null : calculationResults;
+                    var results = export.LayoutType.Value == ExportLayoutType.DATAONLY ? null : calculationResults;
                     
                     var result = await PrepareProtocolExport(exportRequest, screen, results, ct);
                     
@@ -232,13 +232,13 @@ namespace BRITELIX.BusinessLogic.WebBridge
                     {
                         FileDownloadName = $"{fileName}.csv"
                     };
-                case ExportFormat.Txt:
+                case ExportFormat.Text:
                     var txtContentString = string.Join(Environment.NewLine, csvContent.Select(l => l ?? string.Empty));
                     return new FileContentResult(Encoding.UTF8.GetBytes(txtContentString), "text/plain")
                     {
                         FileDownloadName = $"{fileName}.txt"
                     };
-                case ExportFormat.Pdf:
+                case ExportFormat.PDF:
                     var pdfContent = _serviceProvider.GetRequiredService<PDFReportGenerator>().GenerateReport(fileName, csvContent, footerContent);
                     return new FileContentResult(pdfContent, "application/pdf")
                     {
@@ -311,21 +311,21 @@ namespace BRITELIX.BusinessLogic.WebBridge
 
             return config.Type.Value switch
             {
-                CalculationType.WellStatement => result is DataSet { Data: List<DataElement> elements }
+                CalculationType.Basic => result is DataSet { Data: List<DataElement> elements }
                     ? new DataSet(setName, ProcessElements(elements))
                     : result is DataSet { Data: List<double?> flatValues }
                     ? new DataSet(setName, flatValues)
                     : new DataSet(string.Empty, string.Empty),
 
-                CalculationType.PlateStatement => result is DataSet { Data: List<DataElement> elements }
+                CalculationType.Blank => result is DataSet { Data: List<DataElement> elements }
                     ? new DataSet(setName, ProcessElements(elements))
                     : new DataSet(string.Empty, string.Empty),
 
-                CalculationType.OdStatistics or CalculationType.WellStatistics =>
+                CalculationType.Statistic or CalculationType.Kinetic_Statistics =>
                     result is StatisticalMetricsDto stats ? new DataSet(setName, stats)
                     : new DataSet(string.Empty, string.Empty),
 
-                CalculationType.LinearRegression => result switch
+                CalculationType.Standard_Curve => result switch
                 {
                     ResponseLinearRegressionResult linearRegression => new DataSet(setName, linearRegression),
                     Cubic4PL5PLResponseResultToUI cubicCurveFit => new DataSet(setName, cubicCurveFit),

@@ -47,8 +47,8 @@ namespace BRITELIX.BusinessLogic.WebBridge
             Operation operation;
 
             if (operationDto.Children.Value != null && operationDto.Children.Value.Count > 0
-                && operationDto.Type.Value is OperationType.BRITELIX_V1_Sequence
-                or OperationType.BRITELIX_V1_SequenceBuildingBlock)
+                && operationDto.Type.Value is OperationType.PLATE_KINETIC
+                or OperationType.WELL_KINETIC)
             {
                 OperationAttributes measurementSequenceattribute = _mapper.Map<OperationAttributes>(operationDto.Attributes);
                 operation = _mapper.Map<Operation>(operationDto);
@@ -76,7 +76,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
 
             if (operation != null)
             {
-                var protocolOperationResponse = await _protocolRepository.GetProtocol(protocolId: protocolId, cancellationToken: cancellationToken, protocolStep: ProtocolStep.Step3Operations);
+                var protocolOperationResponse = await _protocolRepository.GetProtocol(protocolId: protocolId, cancellationToken: cancellationToken, protocolStep: ProtocolStep.OPERATIONS);
                 if (protocolOperationResponse.IsError)
                 {
                     return protocolOperationResponse.Errors;

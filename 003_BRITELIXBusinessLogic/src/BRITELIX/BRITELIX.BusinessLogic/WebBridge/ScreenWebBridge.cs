@@ -16,7 +16,6 @@ using BRITELIX.Entities.Dtos.Resources;
 using BRITELIX.Entities.EnumTypes;
 using BRITELIX.Entities.Extensions;
 using BRITELIX.Entities.Interfaces;
-using BRITELIX.Utilities.Extensions;
 using Serilog;
 using System.Threading;
 
@@ -115,12 +114,12 @@ namespace BRITELIX.BusinessLogic.IWebBridge
                     if (screenResult != null && screenResult.MeasurementSequence != null && screenResult.MeasurementSequence.Any())
                     {
                         // Handle high-level operations (AbsNormCalculation or PcResNormCalculation)
-                        foreach (var operation in screenResult.MeasurementSequence.Where(op => op.Type == OperationType.AbsorbanceNormalization || op.Type == OperationType.PercentResponseNormalization))
+                        foreach (var operation in screenResult.MeasurementSequence.Where(op => op.Type == OperationType.PLATE_KINETIC || op.Type == OperationType.WELL_KINETIC))
                         {
                             var matchingResultDtos = dtoResult.Value.resources?.Where(resultDto =>
                                 resultDto != null && resultDto.MeasurementSequence != null &&
                                 resultDto.MeasurementSequence.Any(pliDto =>
-                                    (pliDto.Type == OperationType.AbsorbanceNormalization || pliDto.Type == OperationType.PercentResponseNormalization)
+                                    (pliDto.Type == OperationType.PLATE_KINETIC || pliDto.Type == OperationType.WELL_KINETIC)
                                     && pliDto.Id == operation.Id));
 
                             if (matchingResultDtos != null)
@@ -176,7 +175,7 @@ namespace BRITELIX.BusinessLogic.IWebBridge
                 return BRITELIX.Entities.Common.Errors.Errors.Common.NotFound(ValidationErrorMessage.SCREEN_NOTFOUND_CODE, ValidationErrorMessage.SCREEN_NOTFOUND); ;
             }
 
-            screenDto.Value.ScreenState = ScreenState.Aborted;
+            screenDto.Value.ScreenState = ScreenState.CANCELLED;
             var screen = _mapper.Map<Screen>(screenDto.Value);
 
             return await _screenRepository.UpdateScreen(screen, cancellationToken);

@@ -4,7 +4,6 @@ using BRITELIX.Entities.Dtos.MeasurementSequence;
 using BRITELIX.Entities.Dtos.PyReaderResponses.LinearRegression;
 using BRITELIX.Entities.Dtos.PyReaderResponses.Statistics;
 using BRITELIX.Entities.HelperClasses;
-using BRITELIX.Entities.Models;
 using BRITELIX.Entities;
 using BRITELIX.Entities.EnumTypes;
 
@@ -29,18 +28,18 @@ internal static class CommonExtensions
                     operation.Ordinal.Value,
                     operation.Name.Value,
                     operation.DisplayName.Value,
-                    Wavelength: null,
-                    BandWidth: null,
+                    Channel: null,
+                    Iteration: null,
                     PathLength: pathLength,
-                    IsPathLengthCorrectionOn: isPlCorrEnabled,
-                    PreMeasurementShakingDuration: null,
-                    MeasurementType: operation.Type.Value,
-                    AbsoluteMeasurementType: measurementOperation?.MeasurementType.Value,
-                    MeasurementMode: measurementMode?.Type.Value,
-                    MeasurementArea: (measurementMode?.NumberOfRows.Value, measurementMode?.NumberOfColumns.Value),
-                    Excitation: (measurementOperation.FilterModule.Value?.Excitation.Value?.CentralWavelength.Value.ToString() ?? string.Empty, string.Empty),
-                    Emission: (string.Empty, string.Empty),
-                    Spectrum: (absAttributes.MinimumSpectrum.Value, absAttributes.MaximumSpectrum.Value,
+                    IsRawAbsorbance: false,
+                    CurrentSpectrum: null,
+                    Type: operation.Type.Value,
+                    MeasurementType: measurementOperation?.MeasurementType.Value,
+                    MeasurementModeType: measurementMode?.Type.Value,
+                    WellScanParameters: (measurementMode?.NumberOfRows.Value, measurementMode?.NumberOfColumns.Value),
+                    Channel1Wavelengths: (measurementOperation.FilterModule.Value?.Excitation.Value?.CentralWavelength.Value.ToString() ?? string.Empty, string.Empty),
+                    Channel2Wavelengths: (string.Empty, string.Empty),
+                    WavelengthScanParameters: (absAttributes.MinimumSpectrum.Value, absAttributes.MaximumSpectrum.Value,
                         absAttributes.SpectrumStep.Value.HasValue ? absAttributes.SpectrumStep.Value.Value : null)
                 );
             case FluorescenceIntensityDto intAttributes:
@@ -49,24 +48,24 @@ internal static class CommonExtensions
                     operation.Ordinal.Value,
                     operation.Name.Value,
                     operation.DisplayName.Value,
-                    Wavelength: null,
-                    BandWidth: null,
+                    Channel: null,
+                    Iteration: null,
                     PathLength: null,
-                    IsPathLengthCorrectionOn: false,
-                    PreMeasurementShakingDuration: null,
-                    MeasurementType: operation.Type.Value,
-                    AbsoluteMeasurementType: measurementOperation?.MeasurementType.Value,
-                    MeasurementMode: measurementMode?.Type.Value,
-                    MeasurementArea: (measurementMode?.NumberOfRows.Value, measurementMode?.NumberOfColumns.Value),
-                    Excitation: (measurementOperation.FilterModule.Value?.Excitation.Value?.CentralWavelength.Value.ToString() ??
+                    IsRawAbsorbance: false,
+                    CurrentSpectrum: null,
+                    Type: operation.Type.Value,
+                    MeasurementType: measurementOperation?.MeasurementType.Value,
+                    MeasurementModeType: measurementMode?.Type.Value,
+                    WellScanParameters: (measurementMode?.NumberOfRows.Value, measurementMode?.NumberOfColumns.Value),
+                    Channel1Wavelengths: (measurementOperation.FilterModule.Value?.Excitation.Value?.CentralWavelength.Value.ToString() ??
                                  string.Empty,
                         measurementOperation.FilterModule.Value?.Emission.Value?.CentralWavelength.Value.ToString() ??
                         string.Empty),
-                    Emission: (measurementOperation.FilterModule.Value?.Excitation2.Value?.CentralWavelength.Value
+                    Channel2Wavelengths: (measurementOperation.FilterModule.Value?.Excitation2.Value?.CentralWavelength.Value
                                    .ToString() ?? string.Empty,
                         measurementOperation.FilterModule.Value?.Emission2.Value?.CentralWavelength.Value.ToString() ??
                         string.Empty),
-                    Spectrum: (intAttributes.MinimumExcitationSpectrum.Value ?? intAttributes.MinimumEmissionSpectrum.Value,
+                    WavelengthScanParameters: (intAttributes.MinimumExcitationSpectrum.Value ?? intAttributes.MinimumEmissionSpectrum.Value,
                         intAttributes.MaximumExcitationSpectrum.Value ?? intAttributes.MaximumEmissionSpectrum.Value,
                         intAttributes.ExcitationSpectrumStep.Value ?? intAttributes.EmissionSpectrumStep.Value)
                 );
@@ -76,18 +75,18 @@ internal static class CommonExtensions
                     operation.Ordinal.Value,
                     operation.Name.Value,
                     operation.DisplayName.Value,
-                    Wavelength: null,
-                    BandWidth: null,
+                    Channel: null,
+                    Iteration: null,
                     PathLength: null,
-                    IsPathLengthCorrectionOn: false,
-                    PreMeasurementShakingDuration: null,
-                    MeasurementType: operation.Type.Value,
-                    AbsoluteMeasurementType: measurementOperation?.MeasurementType.Value,
-                    MeasurementMode: measurementMode?.Type.Value,
-                    MeasurementArea: (null, null),
-                    Excitation: (string.Empty, string.Empty),
-                    Emission: (string.Empty, string.Empty),
-                    Spectrum: (null, null, null)
+                    IsRawAbsorbance: false,
+                    CurrentSpectrum: null,
+                    Type: operation.Type.Value,
+                    MeasurementType: measurementOperation?.MeasurementType.Value,
+                    MeasurementModeType: measurementMode?.Type.Value,
+                    WellScanParameters: (null, null),
+                    Channel1Wavelengths: (string.Empty, string.Empty),
+                    Channel2Wavelengths: (string.Empty, string.Empty),
+                    WavelengthScanParameters: (null, null, null)
                 );
         }
     }
@@ -131,10 +130,10 @@ internal static class CommonExtensions
     {
         switch (delimiter)
         {
-            case Delimiter.Comma: return ',';
-            case Delimiter.Tab: return '\t';
-            case Delimiter.Semicolon: return ';';
-            case Delimiter.Space: return ' ';
+            case Delimiter.COMMA: return ',';
+            case Delimiter.TAB: return '\t';
+            case Delimiter.SEMICOLON: return ';';
+            case Delimiter.SPACE: return ' ';
             default: throw new ArgumentOutOfRangeException(nameof(delimiter), "Invalid delimiter");
         }
     }
@@ -143,19 +142,19 @@ internal static class CommonExtensions
     {
         switch (statisticType)
         {
-            case Statistic.Average:
+            case Statistic.AVG:
                 return sampleMetrics.Mean;
-            case Statistic.Median:
+            case Statistic.MDN:
                 return sampleMetrics.Median;
-            case Statistic.StandardDeviation:
+            case Statistic.SD:
                 return sampleMetrics.Std;
-            case Statistic.CoefficientOfVariation:
+            case Statistic.CV:
                 return sampleMetrics.Cv;
-            case Statistic.Min:
+            case Statistic.MIN:
                 return sampleMetrics.Min;
-            case Statistic.Max:
+            case Statistic.MAX:
                 return sampleMetrics.Max;
-            case Statistic.Sum:
+            case Statistic.SUM:
                 return sampleMetrics.Sum;
             default:
                 return null;

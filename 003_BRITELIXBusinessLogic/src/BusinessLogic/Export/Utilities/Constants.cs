@@ -7,14 +7,13 @@ internal class Constants
 {
     public static readonly IReadOnlySet<OperationType> NON_MEASUREMENT_OPERATIONS = new HashSet<OperationType>()
     {
-        OperationType.Shake,
-        OperationType.Incubate,
-        OperationType.Evaporate,
-        OperationType.RecordKinetic,
-        OperationType.CarouselInsert,
-        OperationType.CarouselMove,
-        OperationType.CarouselRemove,
-        OperationType.CarouselWait
+        OperationType.SHAKE,
+        OperationType.TEMPERATURE,
+        OperationType.DELAY,
+        OperationType.DISPENSE,
+        OperationType.STACKER,
+        OperationType.STOP,
+        OperationType.UNDEFINED
     };
 
     public static readonly ImmutableDictionary<string, string> SAMPLE_TYPE_PREFIX_MAPPER = new Dictionary<string, string>
@@ -29,15 +28,14 @@ internal class Constants
 
     public static readonly Dictionary<(MeasurementType?, MeasurementModeType?), int> FI_MEASUREMENT_LIMITS = new()
     {
-        { (MeasurementType.MitochondrialPotential, MeasurementModeType.Well), 1000000000 },
-        { (MeasurementType.MitochondrialPotential, MeasurementModeType.Condensation), 1000000000 },
-        { (MeasurementType.FRET, null), 1000000000 },
-        { (MeasurementType.LuminescenceIntensity, null), 1000000000 },
-        { (MeasurementType.LuminescenceKinetic, null), 1000000000 },
-        { (MeasurementType.LuminescenceSpectralScan, null), 1000000000 },
-        { (MeasurementType.FluorescencePolarization, null), 1000000000 },
-        { (MeasurementType.MicroscopicImaging, null), 1000000000 },
-        { (MeasurementType.FluorescenceSpectralScan, null), 1000000000 },
-        { (MeasurementType.HomogeneousTimeResolvedFluorescence, null), 1000000000 }
+        { (MeasurementType.SINGLE, null), 1000000000 },
+        { (MeasurementType.EXCITATION_SCAN, null), 1000000000 },
+        { (MeasurementType.EMISSION_SCAN, null), 1000000000 },
+        { (MeasurementType.DUAL_EXCITATION_SEQUENTIAL, null), 1000000000 },
+        { (MeasurementType.DUAL_EMISSION_SEQUENTIAL, null), 1000000000 },
+        { (MeasurementType.DUAL_ALL_SEQUENTIAL, null), 1000000000 },
+        { (MeasurementType.DUAL_EXCITATION_SIMULTANEOUS, null), 1000000000 },
+        { (MeasurementType.DUAL_EMISSION_SIMULTANEOUS, null), 1000000000 },
+        { (MeasurementType.DUAL_ALL_SIMULTANEOUS, null), 1000000000 }
     };
 }

@@ -1,7 +1,6 @@
 using AutoMapper;
 using Microsoft.Extensions.Configuration;
 using Microsoft.Extensions.DependencyInjection;
-using BRITELIX.BusinessLogic.Utility;
 using BRITELIX.Entities;
 using BRITELIX.Entities.Dtos;
 using BRITELIX.Entities.Dtos.Calculations;
@@ -9,7 +8,6 @@ using BRITELIX.Entities.Dtos.Calculations.RequestResponse;
 using BRITELIX.Entities.Dtos.PyReaderResponses;
 using BRITELIX.Entities.Dtos.PyReaderResponses.BasicBlank;
 using BRITELIX.Entities.EnumTypes;
-using BRITELIX.ErrorLogger.Logging;
 using System.Net.Http.Headers;
 
 namespace BRITELIX.BusinessLogic.CalculationEvaluators
@@ -79,7 +77,7 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
 
                     if (operationX != null)
                     {
-                        if (operationX.Type == CalculationDataSource.Measurement)
+                        if (operationX.Type == CalculationDataSource.MEASUREMENT)
                         {
                             //Get X Data Element
                             if (operationX != null)
@@ -87,7 +85,7 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                                 xData_dataElements = GetDataElementMeasurements(operationX.OperationId, _blankCorrectionDto?.channelX.Value);
                             }
                         }
-                        else if (operationX.Type == CalculationDataSource.Analytic)
+                        else if (operationX.Type == CalculationDataSource.PREVIOUS_RESULT)
                         {
 
                             if (operationX?.CalculationId != null)
@@ -102,7 +100,7 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                 //Select Y Data
                 if (operationX?.OperationId != null && operationX?.OperationId != 0)
                 {
-                    yData_dataElements = GetDataElementMeasurements(operationX.OperationId, _blankCorrectionDto?.channelX.Value, CalculationType.BLANK_CORRECTION.ToString().ToUpper());
+                    yData_dataElements = GetDataElementMeasurements(operationX.OperationId, _blankCorrectionDto?.channelX.Value, SampleType.BLANK.ToString());
                 }
                 else
                 {
@@ -110,7 +108,7 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                     {
                          if(xData_dataElements != null)
                         {
-                            yData_dataElements = GetBlankInputData(xData_dataElements as List<DataElement> ?? new List<DataElement>(), SampleType.LocalBlank);
+                            yData_dataElements = GetBlankInputData(xData_dataElements as List<DataElement> ?? new List<DataElement>(), SampleType.BLANK);
                         }
 
                     }

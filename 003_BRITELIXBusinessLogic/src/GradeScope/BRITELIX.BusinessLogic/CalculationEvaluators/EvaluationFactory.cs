@@ -28,7 +28,7 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
 
             switch (calculation?.Type.Value)
             {
-                case CalculationType.BASIC_CALCULATION:
+                case CalculationType.Basic:
 
                     BasicArithmeticDto? basicArithmeticDto = calculation.Attributes.Value as BasicArithmeticDto;
                     operationIdsStrX = basicArithmeticDto?.OperationX.Value?.Split(_separator).ToList();
@@ -48,7 +48,7 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                     };
                     return basicArithmeticEvaluator;
 
-                case CalculationType.BLANK_CORRECTION:
+                case CalculationType.Blank:
 
                     BlankCorrectionDto? blankArithmeticDto = calculation.Attributes.Value as BlankCorrectionDto;
                     operationIdsStrX = blankArithmeticDto?.OperationX.Value?.Split(_separator).ToList();
@@ -67,7 +67,7 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
 
                     
                     return blankArithmeticEvaluator;
-                case CalculationType.STANDARD_CURVE:
+                case CalculationType.Standard_Curve:
                     StandardCurveDto? standardCurveDto = calculation.Attributes.Value as StandardCurveDto;
                     operationIdsStrX = standardCurveDto?.OperationX.Value?.Split(_separator).ToList();
                     StandardCurveEvaluator standardCurveEvaluator = new StandardCurveEvaluator(configuration, mapper, standardCurveDto, prefixesScreen, httpClient);
@@ -83,8 +83,8 @@ namespace BRITELIX.BusinessLogic.CalculationEvaluators
                     };
                     return standardCurveEvaluator;
  
-                case CalculationType.STATISTICS:
-                case CalculationType.KINETIC_STATISTICS:
+                case CalculationType.Statistic:
+                case CalculationType.Kinetic_Statistics:
                     CalculationAttributes calculationAttributes = calculation.Attributes.Value;
                     StatisticsEvaluator statisticsEvaluator = new StatisticsEvaluator(configuration, mapper, calculationAttributes, prefixesScreen, httpClient);
 

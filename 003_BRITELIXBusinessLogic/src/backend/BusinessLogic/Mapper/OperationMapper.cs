@@ -64,7 +64,7 @@ public class OperationMapper
         return operationDto;
     }
 
-    public static Operation MapFromDtoToEntity(IMapper mapper, OperationDto operationDto, Operation operationEntity)
+    public static Operation MapFromDtoToEntity(IMapper mapper, OperationDto operationDto, Operation operationEntity = null)
     {
         operationEntity = operationEntity != null ? mapper.Map(operationDto, operationEntity) : mapper.Map<Operation>(operationDto);
 
@@ -132,7 +132,7 @@ public class OperationMapper
             operationEntity.Attributes = JsonSerializer.Deserialize<object>(JsonSerializer.Serialize<object>(OperationAttributesOut, serializationOptions), serializationOptions);
         }
 
-        if ((operationEntity?.Type == OperationType.Branch || operationEntity?.Type == OperationType.Move))
+        if ((operationEntity?.Type == OperationType.PLATE_KINETIC || operationEntity?.Type == OperationType.WELL_KINETIC))
         {
 
             if (operationDto != null)

@@ -7,7 +7,7 @@ using BRITELIX.Utilities.WebSocketClient;
 
 namespace BRITELIX.API.ApplicationBuilder
 {
-    public static class DependencyInjection
+    public static partial class DependencyInjection
     {
         public static IServiceCollection AddBusinessDependencies(this IServiceCollection services)
         {

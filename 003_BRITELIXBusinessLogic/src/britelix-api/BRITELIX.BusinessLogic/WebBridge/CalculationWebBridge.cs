@@ -1,5 +1,6 @@
 using AutoMapper;
 using ErrorOr;
+using BRITELIX.BusinessLogic.IWebBridge;
 using BRITELIX.BusinessLogic.Mapper;
 using BRITELIX.DatabaseService.IRepository;
 using BRITELIX.Entities;
@@ -41,7 +42,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
                 calculationEntity.CreatedAt = calculationEntity.LastModifiedAt = DateTime.UtcNow;
 
                 //fetch protocol
-                var protocol = await _protocolRepository.GetProtocol(protocolId, true, cancellationToken, ProtocolStep.Calculations);
+                var protocol = await _protocolRepository.GetProtocol(protocolId, true, cancellationToken, ProtocolStep.CALCULATIONS);
                 if (protocol.IsError)
                 {
                     return protocol.Errors;
@@ -66,7 +67,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
 
                 }
                 var result = CalculationMapper.MapFromEntityToDto(_mapper, calculationEntity);
-                if(result.Value is not null)
+                if(result is not null)
                 {
                     //Remove cached data related to protocol list because it has been modified.
                     _protocolRepository.UpdateCacheData(_protocolListCacheKey, cancellationToken);
