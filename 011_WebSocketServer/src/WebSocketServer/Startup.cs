@@ -7,12 +7,14 @@ namespace BRITELIX.WebSocketServer
     using Microsoft.Extensions.Configuration;
     using Microsoft.Extensions.DependencyInjection;
     using Microsoft.Extensions.Hosting;
+    using BRITELIX.API.ApplicationBuilder;
     using BRITELIX.DeviceProviderPyRunner;
+    using BRITELIX.Entities.AutoMapper;
     using BRITELIX.ErrorLogger;
     using BRITELIX.Utilities;
+    using BRITELIX.Utilities.Auth;
     using BRITELIX.Utilities.Services;
     using BRITELIX.Utilities.WebSocketClient;
-    using BRITELIX.Utilities.WebSocketServer;
     using BRITELIX.WebSocketServer.Features;
     using BRITELIX.WebSocketServer.Messaging;
     using BRITELIX.WebSocketServer.Middleware;
@@ -34,6 +36,17 @@ namespace BRITELIX.WebSocketServer
             ExceptionThrower exceptionThrower = new ExceptionThrower();
             ServiceCache.SetCachedService(exceptionThrower);
             Environment = environment;
+        }
+
+        public void ConfigureServices(IServiceCollection services)
+        {
+            services.AddHttpContextAccessor();
+            services.AddSingleton<IAuthService, AuthService>();
+            services.AddSingleton<PyRunnerDeviceControlDispatcher>();
+            services.AddScoped<IWSMessageProcessorFactory, WSMessageProcessorFactory>();
+            services.AddBusinessDependencies();
+            services.AddDatabaseDependencies(Configuration.GetConnectionString("DefaultConnection"), Environment);
+            services.AddAutoMapper(typeof(ProfileMapping));
         }
 
         public void Configure(IApplicationBuilder app, IWebHostEnvironment env, IServiceScopeFactory serviceScopeFactory)

@@ -101,7 +101,7 @@ namespace BRITELIX.DeviceProviderPyRunner
                 _connectionHandler.ConnectionOpened += OnConnectionOpened;
                 _connectionHandler.ConnectionClosed += OnConnectionClosed;
 
-                _rpcHandler = new RpcHandler(_connectionHandler, _serializer, this, scope: _serviceScope);
+                _rpcHandler = new RpcHandler(_connectionHandler, _serializer, this, serviceScopeFactory: _serviceScope);
                 if (_rpcHandler != null)
                     _pyClient = new PyRunnerProxy(_rpcHandler);
 
@@ -271,7 +271,7 @@ namespace BRITELIX.DeviceProviderPyRunner
                     double targetTemperature = settings[1] != null ? Convert.ToDouble(settings[1].ToString()) : 37.0;
                     double temperatenceDifference = settings[2] != null ? Convert.ToDouble(settings[2]) : 0.0;
                     bool turnOffAfterProtocol = settings[3] != null ? Convert.ToBoolean(settings[3]) : false;
-                    var temperatureControl = PyRunnerEnumTypes.WebSocketRequest.TemperatureControl.ToEnumMemberAttrValue();
+                    var temperatureControl = PyRunnerEnumTypes.WebSocketRequest.SET_TEMPERATURE_CONTROL.ToEnumMemberAttrValue();
                     if (temperatureControl != null)
                         SetTemperatureSetting(temperatureControl, chamberTemperatureSetting, targetTemperature, temperatenceDifference, turnOffAfterProtocol);
                 }
@@ -285,7 +285,7 @@ namespace BRITELIX.DeviceProviderPyRunner
         {
             if (_pyClient != null)
             {
-                var unloadPlate = PyRunnerEnumTypes.WebSocketRequest.UnloadPlate.ToEnumMemberAttrValue();
+                var unloadPlate = PyRunnerEnumTypes.WebSocketRequest.UNLOAD_PLATE.ToEnumMemberAttrValue();
                 if (unloadPlate != null)
                     _pyClient.UnloadPlate(unloadPlate, loadNextPlate);
             }
@@ -299,7 +299,7 @@ namespace BRITELIX.DeviceProviderPyRunner
         {
             if (_pyClient != null)
             {
-                var loadPlate = PyRunnerEnumTypes.WebSocketRequest.LoadPlate.ToEnumMemberAttrValue();
+                var loadPlate = PyRunnerEnumTypes.WebSocketRequest.LOAD_PLATE.ToEnumMemberAttrValue();
                 if (loadPlate != null)
                     _pyClient.LoadPlate(loadPlate, barcodeSettings, plateDimensions);
             }
@@ -314,7 +314,7 @@ namespace BRITELIX.DeviceProviderPyRunner
         {
             if (_pyClient != null)
             {
-                var enableButton = PyRunnerEnumTypes.WebSocketRequest.EnableButton.ToEnumMemberAttrValue();
+                var enableButton = PyRunnerEnumTypes.WebSocketRequest.ENABLE_BUTTON.ToEnumMemberAttrValue();
                 if (enableButton != null)
                     _pyClient.EnableButton(enableButton, deviceButton, onOrOff);
             }

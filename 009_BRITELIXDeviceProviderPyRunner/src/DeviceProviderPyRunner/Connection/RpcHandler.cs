@@ -203,7 +203,7 @@ namespace BRITELIX.DeviceProviderPyRunner
         private async Task SendResponseToPyRunner(string serializedData)
         {
             RpcResponseMessage responseMessage = _serializer.DeserializeObject<RpcResponseMessage>(serializedData);
-            if (responseMessage is not null && responseMessage.Method != RpcResponseMessage.RpcMessageType.FIRMWARE_SEARCH)
+            if (responseMessage is not null && responseMessage.Method != HelperClasses.PyRunnerEnumTypes.WebSocketRequest.FIRMWARE_SEARCH)
             {
                 RpcResponse response = new RpcResponse() { id = responseMessage.Id.ToString(), result = "" };
                 string responseJson = _serializer.Serialize(response);

@@ -102,7 +102,7 @@ namespace BRITELIX.DeviceProviderPyRunner.Dto
                     bool status = parms.TryGetProperty("opId", out JsonElement opIdEle);
                     if (parms.TryGetProperty("scrId", out JsonElement scrIdEle) && status && int.TryParse(opIdEle.ToString(), out int opId) && opId >= 0)
                     {
-                        WellResultsSemaphore result = JsonSerializer.Deserialize<WellResultsSemaphore>(parms);
+                        WellResultsSemaphore result = System.Text.Json.JsonSerializer.Deserialize<WellResultsSemaphore>(parms);
                         if (result != null)
                             resultList.Add(result);
                     }
@@ -149,18 +149,18 @@ namespace BRITELIX.DeviceProviderPyRunner.Dto
                                         {
                                             if (Convert.ToBoolean(sessionAborted.ToString()))
                                             {
-                                                screen.ScreenState = ScreenState.Error;
+                                                screen.ScreenState = ScreenState.CANCELLED;
                                             }
                                             else
                                             {
-                                                int? totalProtocolSteps = screen.Protocol.MeasurementSequenceDtos.Value?.Count(e => e.Type.Value == OperationType.MeasurementSequence) + 1;
+                                                int? totalProtocolSteps = screen.Protocol.MeasurementSequenceDtos.Value?.Count(e => e.Type.Value == OperationType.STOP) + 1;
                                                 if (screen.LastStep >= totalProtocolSteps)
                                                 {
-                                                    screen.ScreenState = ScreenState.Completed;
+                                                    screen.ScreenState = ScreenState.FINISHED;
                                                 }
                                                 else
                                                 {
-                                                    screen.ScreenState = ScreenState.Aborted;
+                                                    screen.ScreenState = ScreenState.NOT_FINISHED;
                                                 }
                                             }
 

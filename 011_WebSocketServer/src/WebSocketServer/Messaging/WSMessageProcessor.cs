@@ -260,7 +260,7 @@ namespace BRITELIX.WebSocketServer.Messaging
                         // {"jsonrpc": "2.0", "method": "EnableButton", "params": ["UnloadBtn","false"]}
                         if (jsonMessage.@params is not null && jsonMessage.@params.Length > 0)
                         {
-                            var buttonTypeValue = jsonMessage?.@params[0] == null ? PyRunnerEnumTypes.DeviceButton.LoadBtn.ToString() : jsonMessage?.@params[0]?.ToString();
+                            var buttonTypeValue = jsonMessage?.@params[0] == null ? PyRunnerEnumTypes.DeviceButton.LOAD_EJECT.ToString() : jsonMessage?.@params[0]?.ToString();
                             bool innerValueParsed = Enum.TryParse(buttonTypeValue, true, out PyRunnerEnumTypes.DeviceButton button);
                             if (innerValueParsed)
                             {
@@ -289,7 +289,7 @@ namespace BRITELIX.WebSocketServer.Messaging
         {
             JsonSerializerOptions options = new JsonSerializerOptions { PropertyNamingPolicy = JsonNamingPolicy.CamelCase };
 
-            string cacheSttingsEnumType = EnumTypes.CacheSettings.TemperatureControlReading.ToEnumMemberAttrValue();
+            string cacheSttingsEnumType = Entities.EnumTypes.CacheSettings.TEMPERATURE_SETTING.ToEnumMemberAttrValue();
             // Send to all client
             var temperatureResponse = new TemperatureControlResponse
             {
@@ -314,7 +314,7 @@ namespace BRITELIX.WebSocketServer.Messaging
             await RpcWebSocketClient.SendMsgToAllClient(resultJson);
             if (isSendToPyRunner)
             {
-                cacheSttingsEnumType = PyRunnerEnumTypes.WebSocketRequest.SetTemperatureControl.ToEnumMemberAttrValue();
+                cacheSttingsEnumType = PyRunnerEnumTypes.WebSocketRequest.SET_TEMPERATURE_CONTROL.ToEnumMemberAttrValue();
                 if (!String.IsNullOrEmpty(cacheSttingsEnumType))
                 {
                     _deviceControlDispatcher?.SetTemperatureSetting(cacheSttingsEnumType, chamberTemperatureSetting, targetTemperature, temperatureDifference, turnOffAfterProtocol);

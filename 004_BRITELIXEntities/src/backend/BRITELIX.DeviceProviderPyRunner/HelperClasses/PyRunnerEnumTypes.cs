@@ -187,6 +187,8 @@ namespace BRITELIX.DeviceProviderPyRunner.HelperClasses
 
             [EnumMember(Value = "Authorization")]
             AUTHORIZATION,
+
+            FIRMWARE_SEARCH,
         }
     }
 }

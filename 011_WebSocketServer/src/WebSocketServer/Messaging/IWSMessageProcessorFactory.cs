@@ -1,0 +1,7 @@
+namespace BRITELIX.WebSocketServer.Messaging
+{
+    public interface IWSMessageProcessorFactory
+    {
+        IWSMessageProcessor Create();
+    }
+}
