@@ -12,7 +12,7 @@ using Npgsql.EntityFrameworkCore.PostgreSQL.Infrastructure;
 
 namespace BRITELIX.API.ApplicationBuilder;
 
-public static class DependencyInjection
+public static partial class DependencyInjection
 {
     /// <summary>
     /// Adds the necessary services to the application to connect to the database
