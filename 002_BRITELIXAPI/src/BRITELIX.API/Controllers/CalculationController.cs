@@ -4,7 +4,6 @@ using Microsoft.AspNetCore.Mvc;
 using BRITELIX.BusinessLogic.IWebBridge;
 using BRITELIX.Entities.Constants;
 using BRITELIX.Entities.Dtos.UIMapper;
-using OperationResult = BRITELIX.Entities.OperationResult;
 
 namespace BRITELIX.API.Controllers
 {

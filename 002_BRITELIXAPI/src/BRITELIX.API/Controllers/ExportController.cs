@@ -24,7 +24,7 @@ namespace BRITELIX.API.Controllers
         [Route("")]
         public async Task<IActionResult> CreateExport(string protocolId, [FromBody] AutoExportDto exportDto, CancellationToken cancellationToken)
         {
-            if (exportDto is null || !exportDto.IsValid(Entities.EnumTypes.WorkFlowMode.Web))
+            if (exportDto is null || !exportDto.IsValid(Entities.EnumTypes.WorkFlowMode.Save))
             {
                 return BadRequest(exportDto?.ValidationResult());
             }

@@ -4,7 +4,6 @@ using BRITELIX.Entities.Dtos.Calculations;
 using Microsoft.AspNetCore.Mvc;
 using BRITELIX.BusinessLogic.IWebBridge;
 using BRITELIX.API.Profiles;
-using BRITELIX.Entities.Validators;
 using Microsoft.AspNetCore.Authorization;
 
 namespace BRITELIX.API.Controllers;
@@ -120,7 +119,7 @@ public class ScreenController : ApiController
     [HttpPatch("{screenId}/edit-calculations")]
     public async Task<IActionResult> ReConfigureCalculations(int screenId, [FromBody] ProtocolDto protocolDto, CancellationToken cancellationToken)
     {
-        if (protocolDto == null || !protocolDto.IsValid(Entities.EnumTypes.WorkFlowMode.Edit, Entities.EnumTypes.ProtocolStep.Calculations))
+        if (protocolDto == null || !protocolDto.IsValid(Entities.EnumTypes.WorkFlowMode.Patch, Entities.EnumTypes.ProtocolStep.CALCULATIONS))
         {
             string? errorMessage = protocolDto?.ValidationResult()?.Errors.FirstOrDefault()?.ErrorMessage;
             errorMessage ??= "An error occurred while processing your request.";

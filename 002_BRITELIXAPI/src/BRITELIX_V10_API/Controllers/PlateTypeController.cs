@@ -47,7 +47,7 @@ public class PlateTypeController : ApiController
     public async Task<IActionResult> SavePlateType([FromBody] PlateTypeDto plateTypeDto, CancellationToken cancellationToken)
     {
         //Api Specific Validations
-        if ((plateTypeDto is null || !plateTypeDto.IsValid(WorkFlowMode.New)))
+        if ((plateTypeDto is null || !plateTypeDto.IsValid(WorkFlowMode.Save)))
         {
             return BadRequest(plateTypeDto?.ValidationResult());
         }
@@ -83,7 +83,7 @@ public class PlateTypeController : ApiController
     public async Task<IActionResult> UpdatePlateType(Guid plateTypeId, [FromBody] PlateTypeDto plateTypeDto, CancellationToken cancellationToken)
     {
         //Api Specific Validations
-        if ((plateTypeDto is null || !plateTypeDto.IsValid(WorkFlowMode.Edit)))
+        if ((plateTypeDto is null || !plateTypeDto.IsValid(WorkFlowMode.Patch)))
         {
             return BadRequest(plateTypeDto?.ValidationResult());
         }

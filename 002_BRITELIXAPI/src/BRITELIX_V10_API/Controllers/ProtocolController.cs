@@ -108,7 +108,7 @@ namespace BRITELIX.API.Controllers
         public async Task<IActionResult> SaveProtocol([FromBody] ProtocolDto protocolDto, CancellationToken cancellationToken)
         {
             //Api Specific Validations
-            if ((protocolDto is null || !protocolDto.IsValid(Entities.EnumTypes.WorkFlowMode.New,Entities.EnumTypes.ProtocolStep.Screen)))
+            if ((protocolDto is null || !protocolDto.IsValid(Entities.EnumTypes.WorkFlowMode.Save,Entities.EnumTypes.ProtocolStep.GENERAL)))
             {
                 return BadRequest(protocolDto?.ValidationResult());
             }
@@ -139,7 +139,7 @@ namespace BRITELIX.API.Controllers
         public async Task<IActionResult> UpdateProtocol(Guid protocolId, [FromBody] ProtocolDto updateProtocol, [FromQuery] Entities.EnumTypes.ProtocolStep configurationStep, CancellationToken cancellationToken)
         {
             //Api Specific Validations
-            if ((updateProtocol is null || !updateProtocol.IsValid(Entities.EnumTypes.WorkFlowMode.Edit, configurationStep)))
+            if ((updateProtocol is null || !updateProtocol.IsValid(Entities.EnumTypes.WorkFlowMode.Patch, configurationStep)))
             {
                 if (updateProtocol?.ValidationResult()?.Errors.Count > 0)
                 {

@@ -15,7 +15,7 @@ namespace BRITELIX.Entities.Dtos
         public PartialType<string> CreatedBy { get; set; }
         public PartialType<string> LastModifiedAt { get; set; }
         public PartialType<string> LastModifiedBy { get; set; }
-        public PartialType<int?> Format { get => WellsX.Value * WellsY.Value; set => Format = value; }
+        public PartialType<int?> Format { get => WellsX.Value * WellsY.Value; set { } }
  
         private ValidationResult validationResult = null;
 

@@ -15,7 +15,7 @@ namespace BRITELIX.DatabaseService.Repository
         public async Task<ErrorOr<BRITELIX.Entities.Calculation>> SaveCalculation(Calculation calculation, CancellationToken cancellationToken)
         {
             var calculationResult = (ErrorOr<BRITELIX.Entities.Calculation>)calculation;
-            await _context.calculation.AddAsync(calculation, cancellationToken);
+            _context.calculation.Update(calculation);
             if (await _context.SaveChangesAsync(cancellationToken) == 0)
             {
                 return Errors.Common.Failure(

@@ -72,7 +72,7 @@ public class OperationMapper
 
         OperationAttributes? output = null;
 
-        if (operationEntity?.Attributes != null)
+        if ((object?)operationEntity?.Attributes != null)
         {
             var serializationOptions = JsonSerializationOptions.SerializationOptions();
 

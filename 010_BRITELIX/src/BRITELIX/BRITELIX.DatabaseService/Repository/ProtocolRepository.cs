@@ -314,6 +314,7 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
     /// <returns></returns>
     public async Task<ErrorOr<bool>> UpdateProtocol(Protocol updateProtocol, ProtocolStep? configurationStep, CancellationToken cancellationToken)
     {
+        updateProtocol.LastModifiedAt = DateTime.UtcNow;
         var result = await UpdateAsync(updateProtocol, updateProtocol.Id, updateProtocol.Version);
         var plateMap = updateProtocol.ProtocolsPlateMaps?[0].PlateMap;
         if (result)
