@@ -213,7 +213,7 @@ namespace BRITELIX.BusinessLogic.Export.Utilities
 
                 yield return block.Select(row =>
                 {
-                    var slice = row.Skip(start).Take(end - start);
+                    var slice = row.Skip(start).Take(end - start).ToArray();
                     return isFirstChunk
                         ? slice.ToArray()
                         : new[] { row[0] }.Concat(slice).ToArray();
