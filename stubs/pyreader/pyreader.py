@@ -354,6 +354,8 @@ def handle(route, payload):
 
 
 class Handler(BaseHTTPRequestHandler):
+    protocol_version = "HTTP/1.1"  # keep-alive: the API's shared HttpClient reuses connections for its parallel requests
+
     def do_POST(self):
         route = self.path.split("?")[0].rstrip("/").rsplit("/", 1)[-1]
         request_id = None

@@ -225,6 +225,16 @@ public class CalculationTests(ApiFixture api)
     }
 
     [Fact]
+    public async Task Evaluations_sent_together_give_the_answer_of_one_at_a_time()
+    {
+        var (_, screens, calculations) = await NewRun([StandardCurve("Linear", "linear_regression")]);
+        var single = (await Evaluate(screens[0], calculations["Linear"])).ToJsonString();
+        // the API calls PyReader in parallel through one HttpClient, which reuses its connections
+        var together = await Task.WhenAll(Enumerable.Range(0, 50).Select(_ => Evaluate(screens[0], calculations["Linear"])));
+        Assert.All(together, answer => Assert.Equal(single, answer.ToJsonString()));
+    }
+
+    [Fact]
     public async Task Edited_calculations_of_a_finished_run_give_its_new_results()
     {
         var (protocol, screens, calculations) = await NewRun([Basic("Times", "abf||1||Abs 1", "2")], runs: 2);

@@ -107,6 +107,22 @@ public class WebSocketServerTests(WebSocketServerFixture fixture) : IClassFixtur
     }
 
     [Fact]
+    public async Task An_error_is_written_to_the_log_file_of_its_settings()
+    {
+        var log = Path.Combine(Path.GetTempPath(), $"britelix_test_ws_{Open}", "logs", "websocket.log");
+        var written = File.Exists(log) ? new FileInfo(log).Length : 0;
+        await using var browser = await Browser.Connected();
+        await browser.Send("LoadPlate", $"[{Order}, {{\"wellsX\": 12, \"wellsY\": 8}}]", "not-a-guid");
+        Assert.Null(await browser.Next(_ => false));
+        Assert.True(browser.Closed);
+
+        using var file = new FileStream(log, FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        file.Seek(written, SeekOrigin.Begin);
+        Assert.Matches(@"\d{4}-\d\d-\d\d \d\d:\d\d:\d\d \[Error\] - BRITELIX.WEBSOCKETSERVER - .*WSMessageProcessor.cs: Execute\(\).* could not be converted to System.Nullable`1\[System.Guid\]",
+            await new StreamReader(file).ReadToEndAsync());
+    }
+
+    [Fact]
     public async Task UnloadPlate_unloads_the_plate()
     {
         await using var browser = await Browser.Connected();

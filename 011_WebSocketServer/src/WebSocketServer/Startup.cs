@@ -40,6 +40,7 @@ namespace BRITELIX.WebSocketServer
 
         public void ConfigureServices(IServiceCollection services)
         {
+            services.AddSingleton(LoggingProvider.Instance.CreateLogger());
             services.AddHttpContextAccessor();
             services.AddSingleton<IAuthService, AuthService>();
             services.AddSingleton<PyRunnerDeviceControlDispatcher>();
