@@ -3,6 +3,8 @@ using BRITELIX.Utilities.WebSocketClient;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
+using System.Text.Json.Serialization.Metadata;
+using System.Reflection;
 using BRITELIX.Utilities.Services;
 
 namespace BRITELIX.Utilities;
@@ -10,6 +12,25 @@ namespace BRITELIX.Utilities;
 public sealed class Notify
 {
     private static readonly ILoggingProvider _logger = LoggingProvider.Instance;
+    private static readonly JsonSerializerOptions _exceptionSerializerOptions = new()
+    {
+        TypeInfoResolver = new DefaultJsonTypeInfoResolver
+        {
+            Modifiers =
+            {
+                typeInfo =>
+                {
+                    foreach (JsonPropertyInfo property in typeInfo.Properties)
+                    {
+                        if (typeof(MethodBase).IsAssignableFrom(property.PropertyType))
+                        {
+                            property.ShouldSerialize = (_, _) => false;
+                        }
+                    }
+                }
+            }
+        }
+    };
     /// <summary>
     /// Notifies listeners of the error by sending a serialized message through all connected WebSocket clients.
     /// </summary>
@@ -44,7 +65,7 @@ public sealed class Notify
     {
         if (!string.IsNullOrEmpty(exceptionMessage.Message))
         {
-            string serialisedMessage = JsonSerializer.Serialize(exceptionMessage);
+            string serialisedMessage = JsonSerializer.Serialize(exceptionMessage, _exceptionSerializerOptions);
             byte[] messageBytes = Encoding.UTF8.GetBytes(serialisedMessage);
             var arraySegmentMessage = new ArraySegment<byte>(messageBytes, 0, messageBytes.Length);
             if (clientId == null)
