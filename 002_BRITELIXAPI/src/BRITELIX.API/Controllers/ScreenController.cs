@@ -37,7 +37,6 @@ public class ScreenController : ApiController
     }
 
     [HttpGet("{id}")]
-    [AllowAnonymous]
     public async Task<IActionResult> FetchScreen(int id, CancellationToken cancellationToken)
     {
         var queryParams = Request.Query;
@@ -80,7 +79,6 @@ public class ScreenController : ApiController
     }
 
     [HttpPatch("")]
-    [AllowAnonymous]
 
     public async Task<IActionResult> UpdateScreen([FromBody] ScreenDto updateScreenDto, CancellationToken cancellationToken)
     {
@@ -93,7 +91,6 @@ public class ScreenController : ApiController
     }
 
     [HttpPatch("abort-screen/{id}")]
-    [AllowAnonymous]
 
     public async Task<IActionResult> AbortScreen(int id, CancellationToken cancellationToken)
     {
