@@ -3,6 +3,7 @@ using Microsoft.AspNetCore.Diagnostics;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.AspNetCore.Http;
 using Microsoft.AspNetCore.WebUtilities;
+using Microsoft.Extensions.Hosting;
 using System;
 using System.Net;
 using System.Text.Json;
@@ -31,7 +32,7 @@ namespace BRITELIX.API.ExceptionHandler
                     {
                         new {
                             code = "INTERNAL_SERVER_ERROR",
-                            description = exception.Message,
+                            description = _env.IsDevelopment() ? exception.Message : description,
                             numType = (int)status,
                             type = 4,
                         }
@@ -64,7 +65,7 @@ namespace BRITELIX.API.ExceptionHandler
                 return false;
             }
             _logger.Error(null, exception);
-            var status = httpContext.Response.StatusCode == 400 ? (int)HttpStatusCode.BadRequest : httpContext.Response.StatusCode;
+            var status = badRequestException.StatusCode;
             var description = ReasonPhrases.GetReasonPhrase(status);
 
             var response = new
