@@ -42,7 +42,9 @@ namespace BRITELIX.BusinessLogic.Export.Utilities
                 {
                     var logoBytes = GetLogo();
 
-                    row.ConstantItem(150).Height(50).AlignMiddle().Image(logoBytes).FitHeight();
+                    var logoContainer = row.ConstantItem(150).Height(50).AlignMiddle();
+                    if (logoBytes.Length > 0)
+                        logoContainer.Image(logoBytes).FitHeight();
 
                     row.RelativeItem().AlignMiddle().Column(titleColumn =>
                     {
