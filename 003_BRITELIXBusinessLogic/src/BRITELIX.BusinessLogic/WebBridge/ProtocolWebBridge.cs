@@ -38,7 +38,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
         {
             if (protocolDto.PlateType.Value == null || protocolDto.PlateMap.Value == null)
             {
-                return default(ErrorOr<ProtocolDto>);
+                return Errors.Common.Validation(ValidationErrorMessage.INVALID_DATA, ValidationErrorMessage.INVALID_DATA);
             }
 
             if (string.IsNullOrEmpty(protocolDto.Name.ToString()))
@@ -307,11 +307,21 @@ namespace BRITELIX.BusinessLogic.WebBridge
 
                 existingProtocol.Value.Calculations = calculationEntities;
 
-                var versionedProtocol = GenerateProtocolVersion(existingProtocol.Value).Value;
+                var versionedResult = GenerateProtocolVersion(existingProtocol.Value);
+                if (versionedResult.IsError)
+                {
+                    return versionedResult.Errors;
+                }
+
+                var versionedProtocol = versionedResult.Value;
 
                 versionedProtocol.Calculations?.ForEach(calc => calc.ProtocolVersion = versionedProtocol.Version);
 
                 var protocolUpdateStatus = await this._protocolRepository.SaveProtocol(versionedProtocol, cancellationToken);
+                if (protocolUpdateStatus.IsError)
+                {
+                    return protocolUpdateStatus.Errors;
+                }
 
                 var idMapping = this.GenerateOperationIdMappings(oldOperationList, protocolUpdateStatus.Value.Operations);
 
