@@ -140,6 +140,11 @@ namespace BRITELIX.BusinessLogic.WebBridge
             {
                 var screenResult = await _screenWebBridge.FetchScreen(request.Context.ScreenId, true, cancellationToken);
 
+                if (screenResult.IsError)
+                {
+                    return screenResult.Errors;
+                }
+
                 screen = screenResult.Value;
 
                 if (screen == null)
