@@ -53,6 +53,10 @@ namespace BRITELIX.BusinessLogic.WebBridge
                 if (missingScreenIds.Any())
                 {
                     var fetchScreenData = await _operationResultRepository.FetchScreenDataAsync(missingScreenIds, cancellationToken);
+                    if (fetchScreenData.IsError)
+                    {
+                        return fetchScreenData.Errors;
+                    }
 
                     foreach (var screen in fetchScreenData.Value)
                     {
@@ -65,7 +69,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
                     }
                 }
 
-                var allMeasurementSequences = allScreenIds.ToDictionary(id => id, id => _sharedConnectionState.OperationsByScreenId[id]);
+                var allMeasurementSequences = allScreenIds.ToDictionary(id => id, id => _sharedConnectionState.OperationsByScreenId.TryGetValue(id, out var sequences) ? sequences : new List<OperationDto>());
                 operationResult = await _operationResultRepository.SaveWellResult(operationResults, allMeasurementSequences, cancellationToken);
             }
             
