@@ -172,6 +172,10 @@ namespace BRITELIX.BusinessLogic.WebBridge
             operation.Value.ProtocolVersion = protocolVersion;
             response = false;
             response = await _operationRepository.UpdateAssociation(operation.Value, cancellationToken);
+            if (response.IsError)
+            {
+                return response;
+            }
             if (updateProtocolId != null)
             {
                 response = await _protocolRepository.MarkProtocolAsModified(updateProtocolId.Value, cancellationToken: cancellationToken);
