@@ -226,9 +226,11 @@ namespace BRITELIX.BusinessLogic.IWebBridge
             if (screenResult.Value is not null)
             {
                 var calculation = screenResult.Value.Protocol?.EvaluationSequenceDtos.Value?.Find(e => e.Id.Value == calculationId);
-
-                dynamic resultDynamic = await EvaluateCalculationAsync(screenResult.Value!, calculation!);
-                return resultDynamic;
+                if (calculation is not null)
+                {
+                    dynamic resultDynamic = await EvaluateCalculationAsync(screenResult.Value!, calculation!);
+                    return resultDynamic;
+                }
             }
 
             return Entities.Common.Errors.Errors.Common.NotFound(ValidationErrorMessage.SCREEN_NOTFOUND_CODE,
