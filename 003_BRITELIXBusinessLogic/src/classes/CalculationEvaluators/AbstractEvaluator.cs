@@ -59,7 +59,7 @@ public abstract class AbstractEvaluator
         var parts = operationValue?.Split(_separator);
         if (parts is not null && parts.Length > 1)
         {
-            if (Enum.TryParse(parts[0], true, out OperationType operationType) && int.TryParse(parts[1], out int iValue))
+            if (parts.Length > 2 && Enum.TryParse(parts[0], true, out OperationType operationType) && int.TryParse(parts[1], out int iValue))
             {
                 var displayName = parts[2];
                 var op = CalculationData?.ScreenDto?.Protocol?.MeasurementSequenceDtos.Value.GetFlattenedMeasurements()
@@ -117,6 +117,8 @@ public abstract class AbstractEvaluator
                 string well = HelperFunctions.GetLetter(item.WellY - 1) + item.WellX.ToString();
                 var sampleGroup = GetSampleGroup(well);
                 var measurementResult = sampleGroup.Value;
+                if (measurementResult is null)
+                    return null;
                 var (op, pathLength) = GetOperationAttributes(operationId);
                 var finalResult = HelperFunctions.GetCorrectedMeasurementResult(item.Result, pathLength, op);
                 if (sampleType is not null
@@ -283,7 +285,7 @@ public abstract class AbstractEvaluator
 
     public void GetOperationIdsAndNames(List<string>? parts, ScreenDto screen, List<int> operationIds, List<string> operationNames)
     {
-        if (parts is not null && parts.Count > 1)
+        if (parts is not null && parts.Count > 2)
         {
             if (Enum.TryParse(parts[0], true, out OperationType operationType) &&
     int.TryParse(parts[1].ToString(), out int iValue))
