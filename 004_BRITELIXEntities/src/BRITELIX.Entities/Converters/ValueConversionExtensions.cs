@@ -19,7 +19,6 @@ public static class ValueConversionExtensions
             v => JsonSerializer.Serialize(v, serializationSettings),
             v => JsonSerializer.Deserialize<T>(v, serializationSettings) ?? new T());
         
-        if (!isCamelCase)
         {
             var comparer = new ValueComparer<T>(
                 (l, r) => JsonSerializer.Serialize(l, serializationSettings) ==
