@@ -70,9 +70,15 @@ namespace BRITELIX.Entities.SeedingData.FactoryPresetProtocol
             {
                 target.protocols_plate_maps.Add(protocolPlateMaps);
 
+                // Skip plate_maps (and their sample_groups) already present in the target
+                if (target.plate_map.Any(pm => pm.id.Equals(protocolPlateMaps.plate_map_id)))
+                {
+                    continue;
+                }
+
                 // Find plate_maps
                 var associatedPlateMaps = source.plate_map
-                    .Where(pm => pm.id.Equals(protocolPlateMaps.plate_map_id));
+                    .Where(pm => pm.id.Equals(protocolPlateMaps.plate_map_id)).ToList();
                 target.plate_map.AddRange(associatedPlateMaps);
 
                 // Find sample_groups
