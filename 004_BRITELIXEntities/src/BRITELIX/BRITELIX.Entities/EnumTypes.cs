@@ -286,25 +286,25 @@ namespace BRITELIX.Entities.EnumTypes;
         [EnumMember(Value = "2")]
         OUTSIDE = 0x02,
         [EnumMember(Value = "6")]
-        LEFT_LOADING_POSITION,
+        LEFT_LOADING_POSITION = 0x06,
         [EnumMember(Value = "10")]
-        RIGHT_LOADING_POSITION,
+        RIGHT_LOADING_POSITION = 0x0A,
         [EnumMember(Value = "16")]
-        EMPTY_CARRIER,
+        EMPTY_CARRIER = 0x10,
         [EnumMember(Value = "32")]
-        PLATE_IN_CARRIER,
+        PLATE_IN_CARRIER = 0x20,
         [EnumMember(Value = "33")]
-        PLATE_IN_CARRIER_INSIDE,
+        PLATE_IN_CARRIER_INSIDE = 0x21,
         [EnumMember(Value = "17")]
-        EMPTY_CARRIER_INSIDE,
+        EMPTY_CARRIER_INSIDE = 0x11,
         [EnumMember(Value = "38")]
-        LEFT_LOADING_POSITION_PLATE,
+        LEFT_LOADING_POSITION_PLATE = 0x26,
         [EnumMember(Value = "42")]
-        RIGHT_LOADING_POSITION_PLATE,
+        RIGHT_LOADING_POSITION_PLATE = 0x2A,
         [EnumMember(Value = "22")]
-        LEFT_LOADING_POSITION_NO_PLATE,
+        LEFT_LOADING_POSITION_NO_PLATE = 0x16,
         [EnumMember(Value = "26")]
-        RIGHT_LOADING_POSITION_NO_PLATE
+        RIGHT_LOADING_POSITION_NO_PLATE = 0x1A
     }
 
     public enum ScreenResultsSortParameters
