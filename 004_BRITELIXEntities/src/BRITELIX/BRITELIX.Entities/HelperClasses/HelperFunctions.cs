@@ -220,7 +220,7 @@ public static class HelperFunctions
             EnumTypes.FileParameters.RunDate
                 => ConvertToLocalTime(screen.StartedAt!, timeZone, "yyyyMMMdd_HHmmss").ToUpper(),
             EnumTypes.FileParameters.Timestamp
-                => ConvertToLocalTime(DateTime.UtcNow.ToString(), timeZone, "yyyyMMMdd_HHmmss").ToUpper(),
+                => ConvertToLocalTime(ConvertToISO(DateTime.UtcNow), timeZone, "yyyyMMMdd_HHmmss").ToUpper(),
             EnumTypes.FileParameters.DeviceId
                 => screen.DeviceSerialNumber,
             EnumTypes.FileParameters.username
