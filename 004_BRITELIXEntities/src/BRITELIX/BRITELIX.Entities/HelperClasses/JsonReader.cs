@@ -59,6 +59,15 @@ public sealed class JsonReader : IDisposable
 
     public void Dispose()
     {
+        foreach (var entry in _instances)
+        {
+            if (ReferenceEquals(entry.Value, this))
+            {
+                _instances.TryRemove(entry);
+            }
+        }
+
         _jsonDocument?.Dispose();
+        _jsonDocument = null;
     }
 }
