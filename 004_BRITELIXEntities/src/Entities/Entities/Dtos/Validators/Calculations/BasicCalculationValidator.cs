@@ -34,7 +34,7 @@ namespace BRITELIX.Entities.Dtos.Validators.Calculations
                 return false;
             }, () =>
             {
-                RuleFor(x => Convert.ToDouble(x.ValueX.Value)).GreaterThanOrEqualTo(0).WithMessage(ValidationErrorMessage.GREATER_THAN)
+                RuleFor(x => ToDoubleOrNaN(x.ValueX.Value)).GreaterThanOrEqualTo(0).WithMessage(ValidationErrorMessage.GREATER_THAN)
                                                               .LessThanOrEqualTo(10000000000000000).WithMessage(ValidationErrorMessage.LESS_THAN);
             });
 
@@ -50,7 +50,7 @@ namespace BRITELIX.Entities.Dtos.Validators.Calculations
                 return false;
             }, () =>
             {
-                RuleFor(x => Convert.ToDouble(x.ValueY.Value)).GreaterThanOrEqualTo(0).WithMessage(ValidationErrorMessage.GREATER_THAN)
+                RuleFor(x => ToDoubleOrNaN(x.ValueY.Value)).GreaterThanOrEqualTo(0).WithMessage(ValidationErrorMessage.GREATER_THAN)
                                                               .LessThanOrEqualTo(10000000000000000).WithMessage(ValidationErrorMessage.LESS_THAN);
             });
 
@@ -70,6 +70,12 @@ namespace BRITELIX.Entities.Dtos.Validators.Calculations
 
 
 
+        }
+
+        private static double ToDoubleOrNaN(string value)
+        {
+            double parsed;
+            return double.TryParse(value, out parsed) ? parsed : double.NaN;
         }
     }
 }
