@@ -29,7 +29,7 @@ public class MergeObjects
             var propertyName = JsonNamingPolicy.CamelCase.ConvertName(prop.Name);
             var propertyValue = prop.GetValue(obj);
             
-            result.Add(propertyName, JsonSerializer.SerializeToNode(propertyValue, options));
+            result[propertyName] = JsonSerializer.SerializeToNode(propertyValue, options);
         }
     }
 }
