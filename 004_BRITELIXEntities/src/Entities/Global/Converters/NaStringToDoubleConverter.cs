@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Serialization;
 
@@ -19,6 +20,11 @@ public class NaStringToDoubleConverter : JsonConverter<double>
             {
                 return 0.0;
             }
+
+            if (double.TryParse(stringValue, NumberStyles.Float, CultureInfo.InvariantCulture, out var parsedValue))
+            {
+                return parsedValue;
+            }
         }
         
         return reader.GetDouble();
@@ -26,6 +32,12 @@ public class NaStringToDoubleConverter : JsonConverter<double>
     
     public override void Write(Utf8JsonWriter writer, double value, JsonSerializerOptions options)
     {
+        if (double.IsNaN(value))
+        {
+            writer.WriteNullValue();
+            return;
+        }
+
         writer.WriteNumberValue(value);
     }
 }
