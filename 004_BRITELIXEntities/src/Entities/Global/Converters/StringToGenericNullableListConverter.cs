@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.Json.Serialization;
@@ -20,13 +21,13 @@ internal class StringToGenericNullableListConverter<T> : JsonConverter<List<T?>>
             {
                 if (reader.TokenType == JsonTokenType.String)
                 {
-                    if (typeof(T) == typeof(decimal) && decimal.TryParse(reader.GetString(), out var decimalValue))
+                    if (typeof(T) == typeof(decimal) && decimal.TryParse(reader.GetString(), NumberStyles.Number, CultureInfo.InvariantCulture, out var decimalValue))
                         list.Add((T)(object)decimalValue);
-                    else if (typeof(T) == typeof(double) && double.TryParse(reader.GetString(), out var doubleValue))
+                    else if (typeof(T) == typeof(double) && double.TryParse(reader.GetString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var doubleValue))
                         list.Add((T)(object)doubleValue);
-                    else if (typeof(T) == typeof(float) && float.TryParse(reader.GetString(), out var floatValue))
+                    else if (typeof(T) == typeof(float) && float.TryParse(reader.GetString(), NumberStyles.Float | NumberStyles.AllowThousands, CultureInfo.InvariantCulture, out var floatValue))
                         list.Add((T)(object)floatValue);
-                    else if (typeof(T) == typeof(int) && int.TryParse(reader.GetString(), out var intValue))
+                    else if (typeof(T) == typeof(int) && int.TryParse(reader.GetString(), NumberStyles.Integer, CultureInfo.InvariantCulture, out var intValue))
                         list.Add((T)(object)intValue);
                     else
                         list.Add(default);
