@@ -99,6 +99,7 @@ public class ProtocolDto
                 if (cal.Attributes.Value != null)
                 {
                     IValidatorStrategy validatorStrategy = factory.GetValidator(cal.Type.Value);
+                    var calculationResult = validationResult;
                     validationResult = validatorStrategy.Validate(cal.Attributes.Value);
                     if (!validationResult.IsValid && validationResult.Errors.Count > 0)
                     {
@@ -107,6 +108,8 @@ public class ProtocolDto
                             ErrorMessages.Add(validationFailure.ToString());
                         }
                     }
+                    foreach (var calculationFailure in calculationResult.Errors)
+                        validationResult.Errors.Add(calculationFailure);
 
                     if (validationResult.IsValid && workFlowMode == WorkFlowMode.ProtocolList)
                     {
@@ -319,7 +322,7 @@ public class ProtocolDto
                         validationResult = new OperationValidator().Validate(item);
                     }
 
-                    if (all && workFlowMode == WorkFlowMode.ProtocolList && validationResult!.IsValid && item != null)
+                    if (all && workFlowMode == WorkFlowMode.ProtocolList && validationResult != null && validationResult.IsValid && item != null)
                     {
                         if (opType == OperationType.WELL_KINETIC || opType == OperationType.PLATE_KINETIC)
                         {
@@ -361,10 +364,15 @@ public class ProtocolDto
                 if (EvaluationSequenceDtos.Value.Count > 0)
                 {
                     ValidatorFactory validatorFactory = new();
+                    List<ValidationFailure> calculationFailures = new();
                     foreach (var item in EvaluationSequenceDtos.Value)
                     {
                         ValidateCalculation(workFlowMode, validatorFactory, item);
+                        if (validationResult != null)
+                            calculationFailures.AddRange(validationResult.Errors.Except(calculationFailures).ToList());
                     }
+                    if (validationResult != null)
+                        validationResult = new ValidationResult(calculationFailures);
                 }
             }
         }
