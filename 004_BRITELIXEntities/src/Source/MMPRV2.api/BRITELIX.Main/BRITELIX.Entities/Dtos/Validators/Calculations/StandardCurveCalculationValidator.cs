@@ -27,22 +27,22 @@ namespace BRITELIX.Entities.Dtos.Validators.Calculations
 
             When(x => x.AutoScaleX.Value && x.MinScaleX.IsPresent, () =>
             {
-                RuleFor(x => x.MinScaleX.Value).NotEmpty().GreaterThanOrEqualTo(0).LessThanOrEqualTo(1000).WithMessage(ValidationErrorMessage.VALUE_BETWEEN).WithErrorCode(ValidationCode.INVALID.GetCode());
+                RuleFor(x => x.MinScaleX.Value).NotNull().GreaterThanOrEqualTo(0).LessThanOrEqualTo(1000).WithMessage(ValidationErrorMessage.VALUE_BETWEEN).WithErrorCode(ValidationCode.INVALID.GetCode());
             });
 
             When(x => x.AutoScaleX.Value && x.MaxScaleX.IsPresent, () =>
             {
-                RuleFor(x => x.MaxScaleX.Value).NotEmpty().GreaterThanOrEqualTo(0).LessThanOrEqualTo(1000).WithMessage(ValidationErrorMessage.VALUE_BETWEEN).WithErrorCode(ValidationCode.INVALID.GetCode());
+                RuleFor(x => x.MaxScaleX.Value).NotNull().GreaterThanOrEqualTo(0).LessThanOrEqualTo(1000).WithMessage(ValidationErrorMessage.VALUE_BETWEEN).WithErrorCode(ValidationCode.INVALID.GetCode());
             });
 
             When(x => x.AutoScaleY.Value && x.MinScaleY.IsPresent, () =>
             {
-                RuleFor(x => x.MinScaleY.Value).NotEmpty().GreaterThanOrEqualTo(0).LessThanOrEqualTo(1000).WithMessage(ValidationErrorMessage.VALUE_BETWEEN).WithErrorCode(ValidationCode.RANGE_ERROR.GetCode());
+                RuleFor(x => x.MinScaleY.Value).NotNull().GreaterThanOrEqualTo(0).LessThanOrEqualTo(1000).WithMessage(ValidationErrorMessage.VALUE_BETWEEN).WithErrorCode(ValidationCode.RANGE_ERROR.GetCode());
             });
 
             When(x => x.AutoScaleY.Value && x.MaxScaleY.IsPresent, () =>
             {
-                RuleFor(x => x.MaxScaleY.Value).NotEmpty().GreaterThanOrEqualTo(0).LessThanOrEqualTo(1000).WithMessage(ValidationErrorMessage.VALUE_BETWEEN).WithErrorCode(ValidationCode.RANGE_ERROR.GetCode());
+                RuleFor(x => x.MaxScaleY.Value).NotNull().GreaterThanOrEqualTo(0).LessThanOrEqualTo(1000).WithMessage(ValidationErrorMessage.VALUE_BETWEEN).WithErrorCode(ValidationCode.RANGE_ERROR.GetCode());
             });
         }
     }
