@@ -58,7 +58,7 @@ namespace BRITELIX.ErrorLogger
         }
         public ILogger CreateLogger()
         {
-            string filepath = CreateLogDirectory(_logFilePath) + _logFileName;
+            string filepath = Path.Combine(CreateLogDirectory(_logFilePath), _logFileName);
             _logger = new LoggerConfiguration()
                     .MinimumLevel.Is(_logLevel)
                     .WriteTo.Logger(lc => lc.WriteTo.File(
@@ -87,7 +87,7 @@ namespace BRITELIX.ErrorLogger
         {
             await Task.Run(async () =>
             {
-                return wsServer.SendAsync(arraySegmentMessage, WebSocketMessageType.Text, true, CancellationToken.None);
+                await wsServer.SendAsync(arraySegmentMessage, WebSocketMessageType.Text, true, CancellationToken.None);
             });
         }
 
@@ -156,9 +156,9 @@ namespace BRITELIX.ErrorLogger
         }
         public void Error(string message, Exception exception = null)
         {
-            if (string.IsNullOrEmpty(message) && exception != null)
+            if (exception != null)
             {
-                _logger.Error(GetCleanStackTrace(exception));
+                _logger.Error(GetCleanStackTrace(exception, message));
                 return;
             }
             _logger.Error(PrefixServiceName(message));
