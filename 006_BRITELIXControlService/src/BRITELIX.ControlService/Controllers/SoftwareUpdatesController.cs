@@ -269,7 +269,7 @@ namespace BRITELIX.ControlService.Controllers
                     // extract bodhi-apps scripts folder
                     foreach (var entry in archive.Entries)
                     {
-                        if (entry.FullName.StartsWith(scriptsFolder, StringComparison.OrdinalIgnoreCase))
+                        if (entry.FullName.StartsWith(scriptsFolder, StringComparison.OrdinalIgnoreCase) && InstallHelper.IsInsideFolder(sessionDir, Path.Combine(sessionDir, entry.FullName)))
                         {
                             var targetFile = Path.Combine(sessionDir, entry.FullName);
 
@@ -294,7 +294,7 @@ namespace BRITELIX.ControlService.Controllers
                         {
                             foreach (var entry in archive.Entries)
                             {
-                                if (!string.IsNullOrEmpty(servicesPackagedMigrationHistory.Find(e => entry.FullName.EndsWith(e, StringComparison.OrdinalIgnoreCase))))
+                                if (!string.IsNullOrEmpty(servicesPackagedMigrationHistory.Find(e => entry.FullName.EndsWith(e, StringComparison.OrdinalIgnoreCase))) && InstallHelper.IsInsideFolder(sessionDir, Path.Combine(sessionDir, entry.FullName)))
                                 {
                                     string folder = Path.Combine(sessionDir, entry.FullName);
 

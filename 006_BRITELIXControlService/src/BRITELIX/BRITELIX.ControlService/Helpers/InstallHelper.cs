@@ -116,7 +116,7 @@ namespace BRITELIX.ControlService.Helpers
             }
         }
 
-        private static bool IsInsideFolder(string baseFolder, string path)
+        internal static bool IsInsideFolder(string baseFolder, string path)
         {
             var basePath = Path.GetFullPath(baseFolder);
             if (!basePath.EndsWith(Path.DirectorySeparatorChar))
