@@ -10,12 +10,17 @@ public static class Sanitize
     {
         var filtered = pathParams?.Where(p => !string.IsNullOrEmpty(p))?.ToArray();
 
-        var cleanPath = Path.Combine(filtered ?? Array.Empty<string>())
+        var cleanPath = Path.Join(filtered ?? Array.Empty<string>())
+            .Replace("%2F", "/")
+            .Replace("%2f", "/")
             .Replace("\\", "/")
             .Replace("../", "/")
-            .Replace("./", "/")
-            .Replace("%2F", "/")
-            .Replace("%2f", "/");
+            .Replace("./", "/");
+
+        if (cleanPath == ".." || cleanPath.EndsWith("/.."))
+        {
+            cleanPath = cleanPath[..^2];
+        }
 
         // make absolute
         if (!cleanPath.StartsWith('/'))
