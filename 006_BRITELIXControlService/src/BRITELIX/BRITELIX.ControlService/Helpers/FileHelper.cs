@@ -88,7 +88,7 @@ namespace BRITELIX.ControlService.Helpers
             {
                 _logger.LogWithCallerDetails($"Error on write file content to {filePath}, with try-catch error={ex.Message}", Serilog.Events.LogEventLevel.Error);
                 return (
-                    true,
+                    false,
                     new ControlResponseWithCode() { status = "error", message = "Failed to write file", data = new ControlResponseCode { code = "internal_server_error", description = "Internal Server Error" } }
                 );
             }
@@ -119,7 +119,7 @@ namespace BRITELIX.ControlService.Helpers
             {
                 _logger.LogWithCallerDetails($"Error on read file content to {filePath}, with try-catch error={ex.Message}", Serilog.Events.LogEventLevel.Error);
                 return (
-                    true,
+                    false,
                     new ControlResponseWithCode() { status = "error", message = "Failed to read file with try-catch error=" + ex.Message, data = new ControlResponseCode { code = "internal_server_error", description = "Internal Server Error" } }
                 );
             }
@@ -150,7 +150,7 @@ namespace BRITELIX.ControlService.Helpers
             {
                 _logger.LogWithCallerDetails($"Error on enumerate files in {folderPath}, with try-catch error={ex.Message}", Serilog.Events.LogEventLevel.Error);
                 return (
-                    true,
+                    false,
                     new ControlResponseWithCode() { status = "error", message = "Failed to enuymerate files with try-catch error=" + ex.Message, data = new ControlResponseCode { code = "internal_server_error", description = "Internal Server Error" } }
                 );
             }
@@ -184,7 +184,7 @@ namespace BRITELIX.ControlService.Helpers
             {
                 _logger.LogWithCallerDetails($"Error on delete file {filePath}, with try-catch error={ex.Message}", Serilog.Events.LogEventLevel.Error);
                 return (
-                    true,
+                    false,
                     new ControlResponseWithCode() { status = "error", message = "Failed to delete file", data = new ControlResponseCode { code = "internal_server_error", description = "Internal Server Error" } }
                 );
             }
@@ -293,7 +293,7 @@ namespace BRITELIX.ControlService.Helpers
             {
                 _logger.LogWithCallerDetails($"Error on delete directory {dirPath}, with try-catch error={ex.Message}", Serilog.Events.LogEventLevel.Error);
                 return (
-                    true,
+                    false,
                     new ControlResponseWithCode() { status = "error", message = "Failed to delete directory", data = new ControlResponseCode { code = "internal_server_error", description = "Internal Server Error" } }
                 );
             }
