@@ -22,6 +22,7 @@ namespace BRITELIX.ControlService.Controllers
         private readonly Helpers.MigrationsHelper _migrationsHelper;
 
         private static readonly LoggingProvider _logger = LoggingProvider.Instance;
+        private static readonly SemaphoreSlim _lockGate = new SemaphoreSlim(1, 1);
 
 
         public BackupAndRestoreController(BackupAndRestore backupAndRestore,
@@ -173,13 +174,21 @@ namespace BRITELIX.ControlService.Controllers
             var sessionId = App.GenerateSessionId;
             var lockFile = LockHelper.DatabaseBackupAndRestoreLockFilePath;
 
-            var (isSet, response) = await LockHelper.CheckLock(lockFile);
-            if (isSet)
+            await _lockGate.WaitAsync();
+            try
             {
-                return Ok(response);
-            }
+                var (isSet, response) = await LockHelper.CheckLock(lockFile);
+                if (isSet)
+                {
+                    return Ok(response);
+                }
 
-            await LockHelper.CreateLock(sessionId, lockFile);
+                await LockHelper.CreateLock(sessionId, lockFile);
+            }
+            finally
+            {
+                _lockGate.Release();
+            }
 
             var stamp = DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss");
             var workDir = Session.SessionDir(sessionId);
@@ -232,6 +241,10 @@ namespace BRITELIX.ControlService.Controllers
                                 archive.CreateEntryFromFile(dumpFilePath, Path.GetFileName(dumpFilePath));
                             }
                             FileHelper.DeleteFile(dumpFilePath);
+                            if (!success)
+                            {
+                                throw new Exception($"Failed to dump database {dbName}.");
+                            }
 
                             if (success)
                             {
@@ -255,6 +268,7 @@ namespace BRITELIX.ControlService.Controllers
                         level: Serilog.Events.LogEventLevel.Error,
                         exception: ex
                     );
+                    throw;
                 }
                 finally
                 {
@@ -424,13 +438,21 @@ namespace BRITELIX.ControlService.Controllers
             var sessionId = App.GenerateSessionId;
             var lockFile = LockHelper.DatabaseBackupAndRestoreLockFilePath;
 
-            var (isSet, response) = await LockHelper.CheckLock(lockFile);
-            if (isSet)
+            await _lockGate.WaitAsync();
+            try
             {
-                return Ok(response);
-            }
+                var (isSet, response) = await LockHelper.CheckLock(lockFile);
+                if (isSet)
+                {
+                    return Ok(response);
+                }
 
-            await LockHelper.CreateLock(sessionId, lockFile);
+                await LockHelper.CreateLock(sessionId, lockFile);
+            }
+            finally
+            {
+                _lockGate.Release();
+            }
             bool servicesStopped = false;
             var sessionDir = Session.SessionDir(sessionId);
 
