@@ -643,7 +643,7 @@ public static class UseServerExtensions
             }
 
             var callbackUrls = simpleidpOptions.IdpSettings.GetCallbackUrls();
-            var callbackUrl = callbackUrls.FirstOrDefault(uri => post_change_password_redirect_uri.ToString().StartsWith(uri));
+            var callbackUrl = callbackUrls.FirstOrDefault(uri => (post_change_password_redirect_uri.ToString() + "/").StartsWith(uri.TrimEnd('/') + "/"));
             if (callbackUrl == null)
             {
                 return Redirect(context);
@@ -752,7 +752,7 @@ public static class UseServerExtensions
             }
 
             var callbackUrls = simpleidpOptions.IdpSettings.GetCallbackUrls();
-            var callbackUrl = callbackUrls.FirstOrDefault(uri => post_change_password_redirect_uri.ToString().StartsWith(uri));
+            var callbackUrl = callbackUrls.FirstOrDefault(uri => (post_change_password_redirect_uri.ToString() + "/").StartsWith(uri.TrimEnd('/') + "/"));
             if (callbackUrl == null)
             {
                 return Redirect(context);
@@ -804,7 +804,11 @@ public static class UseServerExtensions
                     UserType = UserType.Administrator
                 };
 
-                await userManager.CreateAsync(user, newPassword);
+                var createResult = await userManager.CreateAsync(user, newPassword!);
+                if (!createResult.Succeeded)
+                {
+                    return Results.Redirect($"/{simpleidpOptions.IdpSettings.AuthPath}/change-password?{SimpleIdentityProviderConstants.Parameters.CHANGE_PASSWORD_REDIRECT_URI}={HttpUtility.UrlEncode(post_change_password_redirect_uri)}&invalid_credentials=true");
+                }
             }
             else
             {
