@@ -181,10 +181,10 @@ namespace BRITELIX.DeviceProviderPyRunner
             }
         }
 
-        public async void PyConnect() 
+        public void PyConnect() 
         { 
             if (_pyClient != null)
-                await _pyClient.Connect(GetUnixTimeZone(), DateTime.UtcNow);
+                _pyClient.Connect(GetUnixTimeZone(), DateTime.UtcNow).GetAwaiter().GetResult();
         }
 
         private void OnConnectionClosed(Exception? ex)
