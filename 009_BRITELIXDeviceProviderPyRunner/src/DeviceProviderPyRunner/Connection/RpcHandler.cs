@@ -10,6 +10,7 @@ using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.Json.Nodes;
 using System.Threading;
 using System.Threading.Tasks;
 using System.Timers;
@@ -109,7 +110,11 @@ namespace BRITELIX.DeviceProviderPyRunner
 
             using var cts = CancellationTokenSource.CreateLinkedTokenSource(_disconnectSource.Token);
             cts.CancelAfter(AcknowledgeTimeout);
-            cts.Token.Register(() => _pendingReplies.Remove(msgId));
+            cts.Token.Register(() =>
+            {
+                _pendingReplies.Remove(msgId);
+                messageTCS.TrySetCanceled();
+            });
 
             try
             {
@@ -167,6 +172,13 @@ namespace BRITELIX.DeviceProviderPyRunner
         {
             try
             {
+                // a reply of the device to one of our requests completes what SendAsyncCore awaits
+                if (_serializer.DeserializeObject<JsonObject>(serializedData) is { } reply && !reply.ContainsKey("method")
+                    && _pendingReplies.Remove(reply["id"]?.ToString() ?? string.Empty, out var pendingReply))
+                {
+                    pendingReply.TrySetResult(reply["result"]);
+                }
+
                 WellResults.operationResultSaveStatus = true;
                 WellResults.failureCount = 0;
 
@@ -213,7 +225,14 @@ namespace BRITELIX.DeviceProviderPyRunner
 
         public async void SentToFirmware(string json, string clientId)
         {
-            await _connection.SendAsync(json, CancellationToken.None);
+            try
+            {
+                await _connection.SendAsync(json, CancellationToken.None);
+            }
+            catch (Exception ex)
+            {
+                _logger.LogWithCallerDetails("", LogEventLevel.Error, ex);
+            }
         }
 
         public void Dispose()
