@@ -86,7 +86,7 @@ namespace BRITELIX.DeviceProviderPyRunner.Dto
             {
 
                 _logger.LogWithCallerDetails("", Serilog.Events.LogEventLevel.Error, ex);
-                return !operationResultSaveStatus;
+                return false;
             }
         }
 
