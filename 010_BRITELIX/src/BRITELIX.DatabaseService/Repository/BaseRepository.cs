@@ -34,9 +34,15 @@ namespace BRITELIX.DatabaseService.Repository
         {
             if (data != null)
             {
+                await using var transaction = _context.Database.CurrentTransaction == null ? await _context.Database.BeginTransactionAsync() : null;
                 await DeleteByCriteriaAsync(deleteCriteria);
                 await _context.AddRangeAsync(data);
-                return await _context.SaveChangesAsync() > 0;
+                var saved = await _context.SaveChangesAsync() > 0;
+                if (transaction != null)
+                {
+                    await transaction.CommitAsync();
+                }
+                return saved;
             }
             return false;
         }
@@ -103,7 +109,7 @@ namespace BRITELIX.DatabaseService.Repository
             Expression? exp = null;
             var expressionConstant = member.Type == typeof(string)
                  ? member
-                 : Expression.Call(member, member.Type.GetMethod("ToString", Type.EmptyTypes));
+                 : Expression.Call(member, member.Type.GetMethod("ToString", Type.EmptyTypes) ?? typeof(object).GetMethod("ToString", Type.EmptyTypes)!);
             switch (filterType)
             {
                 case Op.Eq:
@@ -182,7 +188,7 @@ namespace BRITELIX.DatabaseService.Repository
                 return Expression.MakeBinary(comparisonType, leftExpression, rightExpression);
             }
 
-            return Expression.MakeBinary(comparisonType, property, Expression.Constant(value));
+            return Expression.MakeBinary(comparisonType, property, Expression.Constant(value, property.Type));
         }
     }
 }
