@@ -72,11 +72,6 @@ public class OperationResultRepository : BaseRepository, IOperationResultReposit
             .Distinct()
             .ToList();
 
-        var operationIds = operationResults
-            .Select(p => p.OperationId)
-            .Distinct()
-            .ToList();
-
         // Modify the dual FI records
         operationResults = ModifyDualFIRecords(operationResults, operationsByScreenId);
 
@@ -85,7 +80,7 @@ public class OperationResultRepository : BaseRepository, IOperationResultReposit
         if (screenIds.Where(screenId => !_sharedConnectionState.SavedWellMeasurementKeysByScreenId.TryGetValue(screenId, out _)).ToList().Any())
         {
             existingRecords = await _context.well_measurement
-                .Where(wm => screenIds.Contains(wm.ScreenId) && operationIds.Contains(wm.OperationId))
+                .Where(wm => screenIds.Contains(wm.ScreenId))
                 .ToListAsync(cancellationToken);
         }
 
