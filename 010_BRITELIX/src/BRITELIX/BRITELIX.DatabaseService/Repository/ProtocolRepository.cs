@@ -240,11 +240,11 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
         {
             if (protocolListQuery.Filter?.Count == 0)
             {
-                Task.Run(() =>
+                lock (_cacheKeys)
                 {
                     _memoryCache.Set(cacheKey, result.Value);
                     _cacheKeys.Add(cacheKey);
-                });
+                }
             }
         }
         return result;
@@ -316,7 +316,7 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
     {
         updateProtocol.LastModifiedAt = DateTime.UtcNow;
         var result = await UpdateAsync(updateProtocol, updateProtocol.Id, updateProtocol.Version);
-        var plateMap = updateProtocol.ProtocolsPlateMaps?[0].PlateMap;
+        var plateMap = updateProtocol.ProtocolsPlateMaps?.FirstOrDefault()?.PlateMap;
         if (result)
         {
             if (plateMap is not null)
@@ -538,14 +538,17 @@ public class ProtocolRepository : BaseRepository, IProtocolRepository
     {
         return Task.Run(() =>
         {
-            if (_cacheKeys.Count > 0)
+            lock (_cacheKeys)
             {
-                foreach (var key in _cacheKeys.ToList())
+                if (_cacheKeys.Count > 0)
                 {
-                    if (key.Contains(prefix))
+                    foreach (var key in _cacheKeys.ToList())
                     {
-                        _memoryCache.Remove(key);
-                        _cacheKeys.Remove(key);
+                        if (key.Contains(prefix))
+                        {
+                            _memoryCache.Remove(key);
+                            _cacheKeys.Remove(key);
+                        }
                     }
                 }
             }
