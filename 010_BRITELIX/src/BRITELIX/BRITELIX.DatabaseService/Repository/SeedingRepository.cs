@@ -129,6 +129,7 @@ namespace BRITELIX.DatabaseService.Repository
                     catch (Exception e)
                     {
                         _logger.Error($"SeedProtocolData: Exception {e} trying to add PlateType with name {plateType.name} in the DB ?!");
+                        _context.ChangeTracker.Clear();
                     }
                 }
             }
@@ -193,6 +194,7 @@ namespace BRITELIX.DatabaseService.Repository
                 catch (Exception e)
                 {
                     _logger.Error($"SeedProtocolData: Exception {e} trying to seed protocol {seedProtocol.name}.");
+                    _context.ChangeTracker.Clear();
                 }
             }
 
