@@ -95,15 +95,14 @@ public class WebSocketServerTests(WebSocketServerFixture fixture) : IClassFixtur
     }
 
     [Fact]
-    public async Task LoadPlate_with_too_few_parameters_sends_nothing_and_the_socket_stays_open()
+    public async Task LoadPlate_with_only_the_barcode_order_loads_the_plate()
     {
         await using var browser = await Browser.Connected();
         await browser.Send("UnloadPlate", "[]", null);
         await Until(async () => !(await browser.DeviceStatus()).GetProperty("plate_loaded").GetBoolean());
 
         await browser.Send("LoadPlate", $"[{Order}]", null);
-        await Task.Delay(500);
-        Assert.False((await browser.DeviceStatus()).GetProperty("plate_loaded").GetBoolean());
+        await Until(async () => (await browser.DeviceStatus()).GetProperty("plate_loaded").GetBoolean());
     }
 
     [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.Runtime.CompilerServices;
 using System.Text.Json;
 using System.Threading.Tasks;
@@ -268,8 +269,8 @@ namespace BRITELIX.DeviceProviderPyRunner
                 if (settings.Length > 0)
                 {
                     int chamberTemperatureSetting = settings[0] != null ? Convert.ToInt32(settings[0].ToString()) : 0;
-                    double targetTemperature = settings[1] != null ? Convert.ToDouble(settings[1].ToString()) : 37.0;
-                    double temperatenceDifference = settings[2] != null ? Convert.ToDouble(settings[2]) : 0.0;
+                    double targetTemperature = settings[1] != null ? Convert.ToDouble(settings[1].ToString(), CultureInfo.InvariantCulture) : 37.0;
+                    double temperatenceDifference = settings[2] != null ? Convert.ToDouble(settings[2], CultureInfo.InvariantCulture) : 0.0;
                     bool turnOffAfterProtocol = settings[3] != null ? Convert.ToBoolean(settings[3]) : false;
                     var temperatureControl = PyRunnerEnumTypes.WebSocketRequest.SET_TEMPERATURE_CONTROL.ToEnumMemberAttrValue();
                     if (temperatureControl != null)

@@ -1,3 +1,4 @@
+using System.Globalization;
 using System.Net.WebSockets;
 using System.Text;
 using System.Text.Json;
@@ -139,6 +140,8 @@ namespace BRITELIX.WebSocketServer.Messaging
             if (jsonRpcMethods.Any(receiveMessage.Contains)) {
 
                 var jsonMessage = _serializer.Deserialize(receiveMessage) as RpcMessage;
+                if (jsonMessage?.method != "Authorization")
+                    CheckIfAuthorized();
                 switch (jsonMessage?.method) {
                     case "Authorization":
                         // check for an authorization payload
@@ -203,8 +206,8 @@ namespace BRITELIX.WebSocketServer.Messaging
                             if (temperatureDetail.Length > 0 )
                             {
                                 int chamberSetting = temperatureDetail[0] == null ? 0 : Convert.ToInt32(temperatureDetail[0].ToString());
-                                double targetTemperature = temperatureDetail[1] == null ? 37.0 : Convert.ToDouble(temperatureDetail[1].ToString());
-                                double differenceTemperature = temperatureDetail[2] == null ? 0 : Convert.ToDouble(temperatureDetail[2]);
+                                double targetTemperature = temperatureDetail[1] == null ? 37.0 : Convert.ToDouble(temperatureDetail[1].ToString(), CultureInfo.InvariantCulture);
+                                double differenceTemperature = temperatureDetail[2] == null ? 0 : Convert.ToDouble(temperatureDetail[2], CultureInfo.InvariantCulture);
                                 bool turnOffAfterProtocol = temperatureDetail[3] == null ? false : Convert.ToBoolean(temperatureDetail[3]);
                                 await SetTemperatureControl(jsonMessage.id, chamberSetting, targetTemperature, differenceTemperature, turnOffAfterProtocol);
                             }
@@ -220,8 +223,8 @@ namespace BRITELIX.WebSocketServer.Messaging
                         if (jsonMessage.@params != null && jsonMessage.@params.Length > 3) // 0- chamberSetting, 1- temperature, 2- differenceBetweenTemperatures, 3- turnOnHeaterAfterProtocol 
                         {
                             int chamberSetting = jsonMessage.@params[0] == null ? 0 : (int)jsonMessage.@params[0];
-                            double targetTemperature = jsonMessage.@params[1] == null ? 37.0 : Convert.ToDouble(jsonMessage.@params[1].ToString());
-                            double differenceTemperature = jsonMessage.@params[2] == null ? 0 : Convert.ToDouble(jsonMessage.@params[2].ToString());
+                            double targetTemperature = jsonMessage.@params[1] == null ? 37.0 : Convert.ToDouble(jsonMessage.@params[1].ToString(), CultureInfo.InvariantCulture);
+                            double differenceTemperature = jsonMessage.@params[2] == null ? 0 : Convert.ToDouble(jsonMessage.@params[2].ToString(), CultureInfo.InvariantCulture);
                             bool turnOffAfterProtocol = jsonMessage.@params[3] == null ? false : (bool)jsonMessage.@params[3];
                             await SetTemperatureControl(jsonMessage.id, chamberSetting, targetTemperature, differenceTemperature, turnOffAfterProtocol,true);
                            
@@ -241,11 +244,11 @@ namespace BRITELIX.WebSocketServer.Messaging
 
                         var plateRequest = System.Text.Json.JsonSerializer.Deserialize<RpcPlateLoadRequest>(receiveMessage, options);
                         // Load Plate Deseriaize
-                        if (plateRequest?.Params != null && plateRequest.Params.Count > 1)
+                        if (plateRequest?.Params != null && plateRequest.Params.Count > 0)
                         {
                             BarcodeOrder barcodeOrder = System.Text.Json.JsonSerializer.Deserialize<BarcodeOrder>((dynamic)plateRequest.Params[0], options);
                             PlateDimensions plateDimensions = null;
-                            if (plateRequest?.Params[1] is { } loadPlateObject)
+                            if (plateRequest.Params.Count > 1 && plateRequest.Params[1] is { } loadPlateObject)
                             {
                                 plateDimensions = System.Text.Json.JsonSerializer.Deserialize<PlateDimensions>((dynamic)plateRequest.Params[1], options);
                             }
@@ -264,7 +267,7 @@ namespace BRITELIX.WebSocketServer.Messaging
                             bool innerValueParsed = Enum.TryParse(buttonTypeValue, true, out PyRunnerEnumTypes.DeviceButton button);
                             if (innerValueParsed)
                             {
-                                bool turnOffOnClick = jsonMessage.@params.Length < 2 || jsonMessage?.@params[1] == null ? false : (bool)jsonMessage.@params[1];
+                                bool turnOffOnClick = jsonMessage.@params.Length < 2 || jsonMessage?.@params[1] == null ? false : Convert.ToBoolean(jsonMessage.@params[1].ToString());
                                 _deviceControlDispatcher.EnableButton(button, turnOffOnClick);
                             }
                         }
@@ -304,7 +307,7 @@ namespace BRITELIX.WebSocketServer.Messaging
                 }
             };
 
-            string[] tempControlSettingsArr = { chamberTemperatureSetting.ToString(), targetTemperature.ToString(), temperatureDifference.ToString(), turnOffAfterProtocol.ToString() };
+            string[] tempControlSettingsArr = { chamberTemperatureSetting.ToString(CultureInfo.InvariantCulture), targetTemperature.ToString(CultureInfo.InvariantCulture), temperatureDifference.ToString(CultureInfo.InvariantCulture), turnOffAfterProtocol.ToString() };
 
             ServiceCache.GetClassSocketManager<WebSocketManager>().TemperatureControlDetails = string.Join(",", tempControlSettingsArr);
             ServiceCache.GetClassSocketManager<WebSocketManager>().IsDefaultTemperature = false;
