@@ -187,6 +187,9 @@ public class ApiTests(ApiFixture api)
             Assert.Equal(HttpStatusCode.BadRequest, response.StatusCode);
             Assert.Contains(ValidationErrorMessage.PROTOCOL_NAME, await response.Content.ReadAsStringAsync());
         }
+        var withoutPlateMap = ApiFixture.Protocol(ApiFixture.Unique("Protocol"), plateType);
+        withoutPlateMap.Remove("plateMap");
+        Assert.Equal(HttpStatusCode.BadRequest, (await _client.PostAsJsonAsync("web/protocols/", withoutPlateMap)).StatusCode);
 
         foreach (var (url, text) in new[] { ($"web/protocols/{Guid.NewGuid()}", ValidationErrorMessage.PROTOCOL_NOTFOUND), ($"web/plate-types/{Guid.NewGuid()}", ValidationErrorMessage.PLATETYPE_NOTFOUND), ("web/screens/999999", ValidationErrorMessage.SCREEN_NOTFOUND) })
         {

@@ -125,7 +125,8 @@ public class CalculationTests(ApiFixture api)
             {
                 ScreenId = screens[r], OperationId = operation, Iteration = iteration, WellX = int.Parse(well[1..]), WellY = well[0] - 'A' + 1, Result = value, TimeStamp = DateTime.UtcNow,
             };
-            var results = Wells.Select(w => Result(abs1, 1, w, Raw(w)))
+            // D1 is measured but left out of the plate map: the calculations pass it by
+            var results = Wells.Select(w => Result(abs1, 1, w, Raw(w))).Append(Result(abs1, 1, "D1", 0.5))
                 .Concat(Kinetic.SelectMany(k => k.Value.Select((value, i) => Result(abs2, i + 1, k.Key, value)))).ToList();
             using var scope = api.Services.CreateScope();
             Assert.True((await scope.ServiceProvider.GetRequiredService<IOperationResultWebBridge>().SaveWellResult(results, CancellationToken.None)).Value);
@@ -262,6 +263,7 @@ public class CalculationTests(ApiFixture api)
         Assert.Equal(("pyReader_invalidOperator", "failure"), (noOperator["errors"]![0]!["code"]!.ToString(), noOperator["errors"]![0]!["type"]!.ToString()));
         var oneStandard = await Evaluate(screens[0], calculations["OneStandard"], HttpStatusCode.BadRequest);
         Assert.Equal(("pyReader_insufficientDataPoints", "validation"), (oneStandard["errors"]![0]!["code"]!.ToString(), oneStandard["errors"]![0]!["type"]!.ToString()));
+        await Evaluate(screens[0], Guid.NewGuid().ToString(), HttpStatusCode.NotFound);
 
         // a statistic without operators: the protocol's validation refuses the edit of the run's calculations
         var screen = await api.Get($"web/screens/{screens[0]}");

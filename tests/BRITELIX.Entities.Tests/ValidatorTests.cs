@@ -34,4 +34,11 @@ public class ValidatorTests
         Assert.Equal("Operator for Channel X is required.", Assert.Single(standardCurve.Errors).ErrorMessage);
         Assert.True(new StatisticsCalculationValidator().Validate(new StatisticsDto { OperationX = "Shake 1" }).IsValid);
     }
+
+    [Fact]
+    public void A_value_of_the_user_that_is_no_number_is_refused_and_zero_is_a_scale_bound()
+    {
+        Assert.False(new BasicCalculationValidator().Validate(new BasicArithmeticDto { OperationX = "user-defined-value", ValueX = "abc" }).IsValid);
+        Assert.True(new StandardCurveCalculationValidator().Validate(new StandardCurveDto { OperationX = "Abs 1", AutoScaleX = true, MinScaleX = 0 }).IsValid);
+    }
 }

@@ -41,11 +41,13 @@ public class WebSocketServerTests(WebSocketServerFixture fixture) : IClassFixtur
         Assert.True(withBadToken.Closed);
     }
 
-    [Fact]
-    public async Task A_message_before_authorization_closes_the_socket_when_auth_is_required()
+    [Theory]
+    [InlineData("Connect")]
+    [InlineData("UnloadPlate")]
+    public async Task A_message_before_authorization_closes_the_socket_when_auth_is_required(string method)
     {
         await using var browser = await Browser.Open(Secured);
-        await browser.Send("Connect");
+        await browser.Send(method);
         Assert.Null(await browser.Next(_ => true));
         Assert.True(browser.Closed);
     }
