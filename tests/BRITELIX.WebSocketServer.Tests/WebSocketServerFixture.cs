@@ -49,7 +49,7 @@ public sealed class WebSocketServerFixture : IAsyncLifetime
         Services.MigrateDatabase(configuration);
 
         await StartInstrument();
-        Start(Output("008_BRITELIXSimpleIdentityProviderHo", "BRITELIX.SimpleIdentityProviderHost"), Path.Combine(Root, "008_BRITELIXSimpleIdentityProviderHo"),
+        Start(Output("BRITELIX.SimpleIdentityProviderHost", "BRITELIX.SimpleIdentityProviderHost"), Path.Combine(Root, "BRITELIX.SimpleIdentityProviderHost"),
             $"--Endpoints:Http:Port={Idp} --ConnectionStrings:DefaultConnection={Db}britelix_test_ws_idp --SimpleIdentityProvider:IdpSettings:Issuer=http://localhost:{Idp}/");
         Start(Path.Combine(Bin, "BRITELIX.WebSocketServer.dll"), Settings(Open, false), environment: "Development");
         Start(Path.Combine(Bin, "BRITELIX.WebSocketServer.dll"), Settings(Secured, true), environment: "Development");
@@ -71,7 +71,7 @@ public sealed class WebSocketServerFixture : IAsyncLifetime
     /// <summary>The shipped appsettings.json with this fixture's port, database, instrument and identity provider, in a folder of its own.</summary>
     private static string Settings(int port, bool authRequired)
     {
-        var settings = JsonNode.Parse(File.ReadAllText(Path.Combine(Root, "011_WebSocketServer", "appsettings.json")))!;
+        var settings = JsonNode.Parse(File.ReadAllText(Path.Combine(Root, "BRITELIX.WebSocketServer", "appsettings.json")))!;
         settings["Endpoints"]!["Http"]!["Port"] = port.ToString();
         settings["ConnectionStrings"]!["DefaultConnection"] = Db + "britelix_test_ws";
         settings["InstrumentAddress"] = $"ws://localhost:{Instrument}/";
@@ -80,7 +80,7 @@ public sealed class WebSocketServerFixture : IAsyncLifetime
         settings["Auth"]!["IdentityProviderUrl"] = $"http://localhost:{Idp}/auth";
         var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), $"britelix_test_ws_{port}")).FullName;
         File.WriteAllText(Path.Combine(folder, "appsettings.json"), settings.ToJsonString());
-        File.Copy(Path.Combine(Root, "011_WebSocketServer", "appsettings.Development.json"), Path.Combine(folder, "appsettings.Development.json"), true);
+        File.Copy(Path.Combine(Root, "BRITELIX.WebSocketServer", "appsettings.Development.json"), Path.Combine(folder, "appsettings.Development.json"), true);
         return folder;
     }
 
