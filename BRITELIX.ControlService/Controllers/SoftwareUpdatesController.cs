@@ -41,9 +41,9 @@ namespace BRITELIX.ControlService.Controllers
         {
             Func<string, Task<string>> readFile = async (fileName) =>
             {
-                string command = Path.Combine("/bodhi/run/current", fileName);
+                string filePath = Path.Combine("/bodhi/run/current", fileName);
 
-                (bool result, ControlResponse data) = await FileHelper.ReadFromFile(command);
+                (bool result, ControlResponse data) = await FileHelper.ReadFromFile(filePath);
 
                 return !result || data?.data == null || string.IsNullOrEmpty(data?.data as string) ? string.Empty : (data.data as string);
             };

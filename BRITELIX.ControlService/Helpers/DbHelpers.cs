@@ -697,8 +697,7 @@ public class DatabaseHelper
 
             if (process.ExitCode == 0)
             {
-                var rawResult = await resultTask;
-                string result = rawResult.ToString();
+                string result = await resultTask;
                 result = result.Replace("\n", "").Replace("\r", "").Trim();
                 if (long.TryParse(result, out long size))
                 {
@@ -765,8 +764,8 @@ public class DatabaseHelper
         }
 
         // process all alltoghether
-        IDictionary<string, (IEnumerable<string> dbMigrations, IEnumerable<string> serviceMigrations)> dataToCheck =
-            new Dictionary<string, (IEnumerable<string> dbMigrations, IEnumerable<string> serviceMigrations)>();
+        IDictionary<string, (IEnumerable<string> serviceMigrations, IEnumerable<string> dbMigrations)> dataToCheck =
+            new Dictionary<string, (IEnumerable<string> serviceMigrations, IEnumerable<string> dbMigrations)>();
         foreach (var dbName in _dbConfig.DataBaseNames)
         {
             IEnumerable<string>? serviceMigrations = (serviceMigrationHistory.ContainsKey(dbName) ? serviceMigrationHistory[dbName] : null);

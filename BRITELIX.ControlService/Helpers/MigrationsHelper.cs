@@ -73,7 +73,7 @@ public class MigrationsHelper
         return CheckIfAllDatabasesMigrationIsPossible(extractionPath, serviceMigrationHistory);
     }
 
-    private (bool possible, IDictionary<string, MigrationsUtility.MigrationStatus> allDbMigrationStatus, ControlResponse controlResponse) CheckIfAllDatabasesMigrationIsPossible(IDictionary<string, (IEnumerable<string> dbMigrationHistory, IEnumerable<string> serviceMigrationHistory)> dbMigrationsHistory)
+    private (bool possible, IDictionary<string, MigrationsUtility.MigrationStatus> allDbMigrationStatus, ControlResponse controlResponse) CheckIfAllDatabasesMigrationIsPossible(IDictionary<string, (IEnumerable<string> serviceMigrationHistory, IEnumerable<string> dbMigrationHistory)> dbMigrationsHistory)
     {
         (var possible, var allDbMigrationStatus) = MigrationsUtility.IsAllDatabasesMigrationPossible(dbMigrationsHistory, _dbConfig.DataBaseNames);
 
@@ -82,14 +82,14 @@ public class MigrationsHelper
 
     public (bool possible, IDictionary<string, MigrationsUtility.MigrationStatus> allDbMigrationStatus, ControlResponse controlResponse) CheckIfAllDatabasesMigrationIsPossible(string extractionPath, IDictionary<string, IEnumerable<string>> serviceMigrationHistory)
     {
-        IDictionary<string, (IEnumerable<string> dbMigrationHistory, IEnumerable<string> serviceMigrationHistory)> dbMigrationsHistory = new Dictionary<string, (IEnumerable<string> dbMigrationHistory, IEnumerable<string> serviceMigrationHistory)>();
+        IDictionary<string, (IEnumerable<string> serviceMigrationHistory, IEnumerable<string> dbMigrationHistory)> dbMigrationsHistory = new Dictionary<string, (IEnumerable<string> serviceMigrationHistory, IEnumerable<string> dbMigrationHistory)>();
         foreach (var DataBaseName in _dbConfig.DataBaseNames)
         {
-            IEnumerable<string> dbMigrationHistory = (serviceMigrationHistory.ContainsKey(DataBaseName)) ? serviceMigrationHistory[DataBaseName] : null!;
-            IEnumerable<string> serviceMigrationHistoryFromFile = MigrationsUtility.ReadMigrationsFromFile(extractionPath, DataBaseName);
-            if (serviceMigrationHistoryFromFile != null! && dbMigrationHistory != null)
+            IEnumerable<string> serviceMigrationHistoryForDb = (serviceMigrationHistory.ContainsKey(DataBaseName)) ? serviceMigrationHistory[DataBaseName] : null!;
+            IEnumerable<string> dbMigrationHistoryFromFile = MigrationsUtility.ReadMigrationsFromFile(extractionPath, DataBaseName);
+            if (dbMigrationHistoryFromFile != null! && serviceMigrationHistoryForDb != null)
             {
-                dbMigrationsHistory.Add(DataBaseName, (dbMigrationHistory, serviceMigrationHistoryFromFile));
+                dbMigrationsHistory.Add(DataBaseName, (serviceMigrationHistoryForDb, dbMigrationHistoryFromFile));
             }
         }
 
