@@ -117,8 +117,8 @@ namespace BRITELIX.Entities.AutoMapper
                 .ForMember(dest => dest.ScanY, opt => opt.MapFrom(src => src.WellScanY));
 
             CreateMap<ScreenDto, Screen>()
-                .ForMember(dest => dest.ProtocolId, opt => opt.MapFrom(src => src.Protocol != null ? src.Protocol.Id : (Guid?)src.ProtocolId))
-                .ForMember(dest => dest.ProtocolVersion, opt => opt.MapFrom(src => src.Protocol != null ? src.Protocol.Version : (Guid?)src.ProtocolVersion))
+                .ForMember(dest => dest.ProtocolId, opt => opt.MapFrom(src => src.Protocol != null ? src.Protocol.Id : src.ProtocolId))
+                .ForMember(dest => dest.ProtocolVersion, opt => opt.MapFrom(src => src.Protocol != null ? src.Protocol.Version : src.ProtocolVersion))
                 .ForMember(dest => dest.StartedAt, opt => opt.MapFrom(src => HelperFunctions.ConvertToUtcDate(src.StartedAt)))
               .ForMember(dest => dest.EndedAt, opt => opt.MapFrom(src => HelperFunctions.ConvertToUtcDate(src.EndedAt!)))
 

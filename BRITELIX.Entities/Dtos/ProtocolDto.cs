@@ -316,13 +316,13 @@ public class ProtocolDto
                 for (int i = 0; i < MeasurementSequenceDtos.Value.Count && anyError; i++)
                 {
                     var item = MeasurementSequenceDtos.Value[i];
-                    bool all = Enum.TryParse<OperationType>(item.Type.Value.ToString(), true, out OperationType opType);
+                    bool isParsed = Enum.TryParse<OperationType>(item.Type.Value.ToString(), true, out OperationType opType);
                     if (item.Type.Value != OperationType.STOP)
                     {
                         validationResult = new OperationValidator().Validate(item);
                     }
 
-                    if (all && workFlowMode == WorkFlowMode.ProtocolList && validationResult != null && validationResult.IsValid && item != null)
+                    if (isParsed && workFlowMode == WorkFlowMode.ProtocolList && validationResult != null && validationResult.IsValid && item != null)
                     {
                         if (opType == OperationType.WELL_KINETIC || opType == OperationType.PLATE_KINETIC)
                         {

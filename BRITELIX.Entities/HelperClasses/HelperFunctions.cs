@@ -86,13 +86,13 @@ public static class HelperFunctions
         };
     }
 
-    public static (int symbol, int number) GetWellCoordinates(string wellId)
+    public static (int number, int symbol) GetWellCoordinates(string wellId)
     {
         char firstChar = wellId[0];
-        int symbol = int.Parse(wellId[1..]);
-        int number = firstChar - 'A' + 1;
+        int number = int.Parse(wellId[1..]);
+        int symbol = firstChar - 'A' + 1;
 
-        return (symbol, number);
+        return (number, symbol);
     }
 
     public static bool IsUserDefinedCalculation(CalculationDto calculation, ScreenDto screen)

@@ -8,8 +8,8 @@ public class PyReaderErrorHandler
     private static readonly Dictionary<string, Func<string, string, string, string, int, ErrorOr.Error>> Handlers =
         new Dictionary<string, Func<string, string, string, string, int, ErrorOr.Error>>
         {
-            { "pyReader_insufficientDataPoints", (description, code, rootCause, errorSource, statusCode)
-                => Validation(description, code, rootCause, errorSource, statusCode) },
+            { "pyReader_insufficientDataPoints", (code, description, rootCause, errorSource, statusCode)
+                => Validation(code, description, rootCause, errorSource, statusCode) },
         };
 
     public static ErrorOr.Error Handle(Error? error)

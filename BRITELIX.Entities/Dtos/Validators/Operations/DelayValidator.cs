@@ -15,8 +15,8 @@ public class DelayValidator : AbstractValidator<MeasurementSequence.DelayDto>
                 .WithMessage(ValidationErrorMessage.NOT_A_NUMBER);
             RuleFor(x => x.Duration.Value)
                 .NotNull()
-                .GreaterThanOrEqualTo(1_000D)
-                .LessThanOrEqualTo(359_999_000D)
+                .GreaterThanOrEqualTo(OperationConstants.MIN_DELAY_TIME_MILLIS)
+                .LessThanOrEqualTo(OperationConstants.MAX_DELAY_TIME_MILLIS)
                 .WithErrorCode(ValidationCode.RANGE_ERROR.GetCode());
         });
     }

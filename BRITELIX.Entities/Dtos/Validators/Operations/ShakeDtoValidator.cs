@@ -26,7 +26,7 @@ public class ShakeDtoValidator : AbstractValidator<ShakeDto>
             RuleFor(x => x.Duration.Value)
                 .NotNull()
                 .GreaterThan(0d)
-                .LessThanOrEqualTo(7199000d)
+                .LessThanOrEqualTo(OperationConstants.MAX_SHAKE_TIME_MILLIS)
                 .WithErrorCode(EnumTypes.ValidationCode.RANGE_ERROR.GetCode());
         });
     }
