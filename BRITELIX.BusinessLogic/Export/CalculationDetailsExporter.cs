@@ -63,12 +63,12 @@ namespace BRITELIX.BusinessLogic.Export
                 _ => ((string?)null, (string?)null, (List<Statistic>?)null),
             };
 
-            var users = operators?.Select(op => _reader.Get($"export.calculation_info.param_{op}")) ?? Enumerable.Empty<string>();
+            var parameters = operators?.Select(op => _reader.Get($"export.calculation_info.param_{op}")) ?? Enumerable.Empty<string>();
 
             data.AddRow(_reader.Get("export.calculation_info.title"), $"{_reader.Get($"export.calculation_info.{calculation.Type.Value}")} - {calculation.DisplayName.Value}");
             data.AddRow(_reader.Get("export.calculation_info.op_x"), GetCalculationDataSource(screen, operationX));
             data.AddRow(_reader.Get("export.calculation_info.sample_type"), _reader.Get("export.calculation_info.sample_type_" + sampleType));
-            data.AddRow(_reader.Get("export.calculation_info.parameters"), string.Join(Delimiter.SEMICOLON.GetSymbol(), users.ToList()));
+            data.AddRow(_reader.Get("export.calculation_info.parameters"), string.Join(Delimiter.SEMICOLON.GetSymbol(), parameters.ToList()));
             data.AddRow(_reader.Get("export.calculation_info.output_name"), calculation.DisplayName.Value).AddNull();
 
             return data;

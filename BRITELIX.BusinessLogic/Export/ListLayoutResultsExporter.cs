@@ -31,11 +31,11 @@ namespace BRITELIX.BusinessLogic.Export
 
             var operations = GetFlatDistinctOperations(screen.Protocol?.MeasurementSequenceDtos.Value, true);
 
-            var scanOperations = operations.Where(x => x.MeasurementModeType != MeasurementModeType.WELL_SCAN).ToList();
+            var otherOperations = operations.Where(x => x.MeasurementModeType != MeasurementModeType.WELL_SCAN).ToList();
             var wellScanOperations = operations.Where(x => x.MeasurementModeType == MeasurementModeType.WELL_SCAN).ToList();
 
             // Add non-well-scan operations together with the basic calculations
-            csvContent.AddRange(ProcessOtherOperationsAndCalculations(screen, scanOperations, calculationResults, isDataOnly));
+            csvContent.AddRange(ProcessOtherOperationsAndCalculations(screen, otherOperations, calculationResults, isDataOnly));
 
 
             wellScanOperations
@@ -241,7 +241,7 @@ namespace BRITELIX.BusinessLogic.Export
                 var result = calculationResults.Find(result => result.Id == calculation.Id.Value.ToString());
                 var data = result?.Data as List<DataElement>;
 
-                var formattedResult = data?.ToDictionary(result => (Row: result.WellX, Column: result.WellY), result => result.Y?.FirstOrDefault());
+                var formattedResult = data?.ToDictionary(result => (Column: result.WellX, Row: result.WellY), result => result.Y?.FirstOrDefault());
 
                 AddResults(screen, formattedResult, ref resultsGrid, null);
             }

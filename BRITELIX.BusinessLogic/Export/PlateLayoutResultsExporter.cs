@@ -136,9 +136,8 @@ namespace BRITELIX.BusinessLogic.Export
                 // iterate through columns
                 for (int colIdx = 0; colIdx < wellsX; colIdx++)
                 {
-                    var colNumber = colIdx + 1;
                     var r = rowIdx + 1;
-                    var c = colNumber;
+                    var c = colIdx + 1;
 
                     // column header
                     if (rowIdx == 0 && !isDataOnly)

@@ -37,7 +37,7 @@ public interface IProtocolWebBridge
 
     Task<ErrorOr<List<string>>> GetMatchingProtocolNames(string protocolName, CancellationToken cancellationToken);
 
-    Task<ErrorOr<(bool shouldApprove, Guid? version, Dictionary<int, int> ScreenIteration)>> ReConfigureCalculations(
+    Task<ErrorOr<(bool calculationsChanged, Guid? version, Dictionary<int, int> operationIdMappings)>> ReConfigureCalculations(
                                                          Guid protocolId,
                                                          Guid protocolVersion,
                                                          int screenCount,

@@ -66,10 +66,9 @@ namespace BRITELIX.BusinessLogic.IWebBridge
             if (result.IsError)
                 return result.Errors;
 
-            var res = screenDto;
             screenDto.Id = result.Value.Id;
 
-            return res;
+            return screenDto;
         }
 
         public async Task<ErrorOr<ScreenDto>> FetchScreen(int screenId, bool includeResults, CancellationToken cancellationToken)

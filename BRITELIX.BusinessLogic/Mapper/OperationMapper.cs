@@ -54,7 +54,7 @@ public class OperationMapper
 
             if (OperationAttributesOut != null)
             {
-                operationDto.Attributes = new PartialType<OperationAttributes>((OperationAttributes)OperationAttributesOut);
+                operationDto.Attributes = new PartialType<OperationAttributes>(OperationAttributesOut);
             }
         }
 

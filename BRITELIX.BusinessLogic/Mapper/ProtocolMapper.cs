@@ -27,13 +27,13 @@ namespace BRITELIX.BusinessLogic.Mapper
         /// <returns></returns>
         public static Protocol MapFromDtoToEntity(IMapper mapper, ProtocolDto protocolDto, Protocol protocol = null)
         {
-            var plateFormatId = Guid.Empty;
+            var plateMapId = Guid.Empty;
             PlateMap? plateMap = protocol?.PlateMap;
             var isStrictPlateTypeIdMapping = protocolDto.PlateType.Value is not null && protocolDto.PlateType.Value.Guid.IsPresent;
 
             if (protocol?.PlateMap is not null && protocolDto.PlateFormat.Value != protocol.PlateFormat)
             {
-                plateFormatId = protocol.PlateMap.Id;
+                plateMapId = protocol.PlateMap.Id;
             }
 
             protocol = protocol != null ? mapper.Map<ProtocolDto, Protocol>(protocolDto, protocol) : mapper.Map<Protocol>(protocolDto);
@@ -53,9 +53,9 @@ namespace BRITELIX.BusinessLogic.Mapper
             {
                 plateMap = protocol.PlateMap != null ? mapper.Map<PlateMapDto, PlateMap>(protocolDto.PlateMap.Value!, protocol.PlateMap) : mapper!.Map<PlateMap>(protocolDto.PlateMap.Value);
 
-                if (protocol.PlateMap != null && plateFormatId != Guid.Empty)
+                if (protocol.PlateMap != null && plateMapId != Guid.Empty)
                 {
-                    protocol.PlateMap.Id = plateFormatId;
+                    protocol.PlateMap.Id = plateMapId;
                 }
             }
 

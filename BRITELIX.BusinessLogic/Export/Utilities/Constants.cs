@@ -1,5 +1,6 @@
 using System.Collections.Immutable;
 using BRITELIX.Entities.EnumTypes;
+using BRITELIX.Entities.Dtos.Validators.Operations;
 
 namespace BRITELIX.BusinessLogic.Export.Utilities;
 
@@ -28,14 +29,14 @@ internal class Constants
 
     public static readonly Dictionary<(MeasurementType?, MeasurementModeType?), int> FI_MEASUREMENT_LIMITS = new()
     {
-        { (MeasurementType.SINGLE, null), 1000000000 },
-        { (MeasurementType.EXCITATION_SCAN, null), 1000000000 },
-        { (MeasurementType.EMISSION_SCAN, null), 1000000000 },
-        { (MeasurementType.DUAL_EXCITATION_SEQUENTIAL, null), 1000000000 },
-        { (MeasurementType.DUAL_EMISSION_SEQUENTIAL, null), 1000000000 },
-        { (MeasurementType.DUAL_ALL_SEQUENTIAL, null), 1000000000 },
-        { (MeasurementType.DUAL_EXCITATION_SIMULTANEOUS, null), 1000000000 },
-        { (MeasurementType.DUAL_EMISSION_SIMULTANEOUS, null), 1000000000 },
-        { (MeasurementType.DUAL_ALL_SIMULTANEOUS, null), 1000000000 }
+        { (MeasurementType.SINGLE, null), OperationConstants.MAX_FI_SINGLE_STANDARD_LIMIT },
+        { (MeasurementType.EXCITATION_SCAN, null), OperationConstants.MAX_FI_EXCITATION_SCAN_LIMIT },
+        { (MeasurementType.EMISSION_SCAN, null), OperationConstants.MAX_FI_EMISSION_SCAN_LIMIT },
+        { (MeasurementType.DUAL_EXCITATION_SEQUENTIAL, null), OperationConstants.MAX_FI_DUAL_EXCITATION_SEQUENTIAL_LIMIT },
+        { (MeasurementType.DUAL_EMISSION_SEQUENTIAL, null), OperationConstants.MAX_FI_DUAL_EMISSION_SEQUENTIAL_LIMIT },
+        { (MeasurementType.DUAL_ALL_SEQUENTIAL, null), OperationConstants.MAX_FI_DUAL_ALL_SEQUENTIAL_LIMIT },
+        { (MeasurementType.DUAL_EXCITATION_SIMULTANEOUS, null), OperationConstants.MAX_FI_DUAL_EXCITATION_SIMULTANEOUS_LIMIT },
+        { (MeasurementType.DUAL_EMISSION_SIMULTANEOUS, null), OperationConstants.MAX_FI_DUAL_EMISSION_SIMULTANEOUS_LIMIT },
+        { (MeasurementType.DUAL_ALL_SIMULTANEOUS, null), OperationConstants.MAX_FI_DUAL_ALL_SIMULTANEOUS_LIMIT }
     };
 }

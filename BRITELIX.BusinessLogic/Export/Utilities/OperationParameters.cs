@@ -15,7 +15,7 @@ internal record OperationParameters(
     OperationType Type,
     MeasurementType? MeasurementType,
     MeasurementModeType? MeasurementModeType,
-    (int? ScanType, int? DelayBetweenReads) WellScanParameters,
-    (string Channel1Wavelength, string Channel2Wavelength) Channel1Wavelengths,
-    (string Channel1Wavelength, string Channel2Wavelength) Channel2Wavelengths,
+    (int? Rows, int? Cols) WellScanParameters,
+    (string ExcitationWavelength, string EmissionWavelength) Channel1Wavelengths,
+    (string ExcitationWavelength, string EmissionWavelength) Channel2Wavelengths,
     (double? StartWavelength, double? EndWavelength, double? SpectConfig) WavelengthScanParameters);
