@@ -33,7 +33,7 @@ namespace BRITELIX.API.ExceptionHandler
                         new {
                             code = "INTERNAL_SERVER_ERROR",
                             description = _env.IsDevelopment() ? exception.Message : description,
-                            numType = (int)status,
+                            numType = status,
                             type = 4,
                         }
                     }
@@ -79,7 +79,7 @@ namespace BRITELIX.API.ExceptionHandler
                         new {
                             code = "BAD_REQUEST",
                             description = exception.Message,
-                            numType = (int)status,
+                            numType = status,
                             type = 4,
                         }
                     }

@@ -213,7 +213,7 @@ public class OperationResultRepository : BaseRepository, IOperationResultReposit
         return await _context.screen
             .Include(s => s.Protocol)
             .ThenInclude(p => p.Operations)
-            .Where(op => screenIds.Contains(op.Id))
+            .Where(s => screenIds.Contains(s.Id))
             .ToListAsync(cancellationToken);
     }
 
@@ -234,7 +234,7 @@ public class OperationResultRepository : BaseRepository, IOperationResultReposit
             }
 
             int transformedId = wellResult.OperationId / 10;
-            int originalId = wellResult.OperationId % 10;
+            int channelIndex = wellResult.OperationId % 10;
 
             // Find corresponding measurement operation
             MeasurementOperationDto? measurementOperation = FindMeasurementOperation(operations, wellResult.OperationId, transformedId);
@@ -253,9 +253,9 @@ public class OperationResultRepository : BaseRepository, IOperationResultReposit
             // Update record: fix OperationId and Channel (+1 for one-based channels)
             wellResult.OperationId = transformedId;
             wellResult.Disc ??= new OperationResultDiscDto();
-            wellResult.Disc.W = emissions.ElementAtOrDefault(originalId);
-            wellResult.Disc.exw = excitations.ElementAtOrDefault(originalId);
-            wellResult.Disc.Channel = originalId + 1;
+            wellResult.Disc.W = emissions.ElementAtOrDefault(channelIndex);
+            wellResult.Disc.exw = excitations.ElementAtOrDefault(channelIndex);
+            wellResult.Disc.Channel = channelIndex + 1;
         }
 
         return wellResults;

@@ -48,7 +48,7 @@ public class PlateTypeRepository : BaseRepository, IPlateTypeRepository
         {
             Id = i.Guid,
             Name = i.Name,
-            Format = (int)(i.WellsY * i.WellsX),
+            Format = i.WellsY * i.WellsX,
             color = i.PlateColor.ToString(),
             isFactoryPreset = i.IsFactoryPreset,
             CreatedAt = i.CreatedAt,

@@ -188,8 +188,7 @@ namespace BRITELIX.DatabaseService.Repository
                         await _context.plate_map.AddAsync(saveProtocol.PlateMap);
                     }
                     await _context.protocol.AddAsync(saveProtocol);
-                    int r0 = await _context.SaveChangesAsync();
-                    changes += r0;
+                    changes += await _context.SaveChangesAsync();
                 }
                 catch (Exception e)
                 {
