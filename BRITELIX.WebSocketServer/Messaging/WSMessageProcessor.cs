@@ -67,9 +67,7 @@ namespace BRITELIX.WebSocketServer.Messaging
                 // https://stackoverflow.com/questions/51032160/websocket-receiving-data-in-multiple-segments
                 ArraySegment<byte> abySegment = new ArraySegment<byte>(receiveBuffer, messageCount, maxMessageSize - messageCount);
 
-                WebSocketReceiveResult tempWebSocketReceiveResult = await _webSocket.ReceiveAsync(abySegment, CancellationToken.None);
-
-                webSocketReceiveResult = tempWebSocketReceiveResult;
+                webSocketReceiveResult = await _webSocket.ReceiveAsync(abySegment, CancellationToken.None);
                 if (webSocketReceiveResult == null)
                 {
                     throw new WebSocketException("WebSocket receive failure!");
@@ -348,10 +346,8 @@ namespace BRITELIX.WebSocketServer.Messaging
                 bool doneReading = false;
                 string receiveMessage;
                 do {
-                    var (message, isDone) = await ReadMessage();
-
                     // get the message that was sent to w
-                    (receiveMessage, doneReading) = (message, isDone);
+                    (receiveMessage, doneReading) = await ReadMessage();
 
                     // process it
                     bool endLoop = await ProcessMessage(receiveMessage);
