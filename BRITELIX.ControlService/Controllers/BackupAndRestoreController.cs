@@ -241,10 +241,6 @@ namespace BRITELIX.ControlService.Controllers
                                 archive.CreateEntryFromFile(dumpFilePath, Path.GetFileName(dumpFilePath));
                             }
                             FileHelper.DeleteFile(dumpFilePath);
-                            if (!success)
-                            {
-                                throw new Exception($"Failed to dump database {dbName}.");
-                            }
 
                             if (success)
                             {
@@ -258,6 +254,10 @@ namespace BRITELIX.ControlService.Controllers
                                     }
                                     FileHelper.DeleteFile(migrationsFilePath);
                                 }
+                            }
+                            else
+                            {
+                                throw new Exception($"Failed to dump database {dbName}.");
                             }
                         }
                     }
