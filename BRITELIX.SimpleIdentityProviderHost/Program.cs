@@ -16,7 +16,7 @@ void DependencyInjection(string[] args)
 
     var builder = WebApplication.CreateBuilder(args);
 
-    IdentityModelEventSource.ShowPII = true;
+    IdentityModelEventSource.ShowPII = false;
 
     builder.WebHost.ConfigureKestrel(serverOptions =>
     {

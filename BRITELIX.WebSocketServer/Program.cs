@@ -12,7 +12,7 @@ namespace BRITELIX.WebSocketServer
     {
         static async Task Main(string[] args)
         {
-            Microsoft.IdentityModel.Logging.IdentityModelEventSource.ShowPII = true;
+            Microsoft.IdentityModel.Logging.IdentityModelEventSource.ShowPII = false;
             await CreateHostBuilder(args).Build().RunAsync();
         }
 

@@ -72,7 +72,7 @@ namespace BRITELIX.WebSocketServer
 
             app.UseMiddleware<WebSocketMiddleware>();
 
-            Microsoft.IdentityModel.Logging.IdentityModelEventSource.ShowPII = true;
+            Microsoft.IdentityModel.Logging.IdentityModelEventSource.ShowPII = false;
 
             app.UseEndpoints(endpoints =>
             {

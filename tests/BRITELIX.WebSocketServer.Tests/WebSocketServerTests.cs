@@ -39,6 +39,16 @@ public class WebSocketServerTests(WebSocketServerFixture fixture) : IClassFixtur
         await withBadToken.Send("Authorization", "[\"Bearer not-a-token\"]");
         Assert.Null(await withBadToken.Next(_ => true));
         Assert.True(withBadToken.Closed);
+
+        // a token cut short is refused, and neither it nor what it says about the user reaches the log
+        var token = await AccessToken();
+        await using var withCutToken = await Browser.Open(Secured);
+        await withCutToken.Send("Authorization", $"[\"Bearer {token[..^5]}\"]");
+        Assert.Null(await withCutToken.Next(_ => true));
+        using var log = new FileStream(Path.Combine(Path.GetTempPath(), $"britelix_test_ws_{Secured}", "logs", "websocket.log"), FileMode.Open, FileAccess.Read, FileShare.ReadWrite);
+        var written = await new StreamReader(log).ReadToEndAsync();
+        Assert.Contains("IDX10511", written);
+        Assert.DoesNotContain(token.Split('.')[1], written);
     }
 
     [Theory]
