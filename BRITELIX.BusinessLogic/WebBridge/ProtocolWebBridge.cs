@@ -149,7 +149,8 @@ namespace BRITELIX.BusinessLogic.WebBridge
                 return sourceProtocol.Errors;
             }
 
-            Protocol? clonedProtocol = GenerateProtocolVersion(sourceProtocol.Value).Value;
+            ErrorOr<Protocol> versionedResult = GenerateProtocolVersion(sourceProtocol.Value);
+            Protocol? clonedProtocol = versionedResult.Value;
 
             if (clonedProtocol != null)
             {
@@ -168,7 +169,7 @@ namespace BRITELIX.BusinessLogic.WebBridge
                 return ProtocolMapper.MapFromEntityToDto(_mapper, isProtocolSaved.Value);
             }
 
-            return (ErrorOr<ProtocolDto>)sourceProtocol.Errors;
+            return (ErrorOr<ProtocolDto>)versionedResult.Errors;
         }
         public async Task<ErrorOr<ProtocolDto>> FetchLatestVersion(Guid protocolId, CancellationToken cancellationToken)
         {
@@ -202,7 +203,13 @@ namespace BRITELIX.BusinessLogic.WebBridge
                     return ProtocolMapper.MapFromEntityToDto(_mapper, latestNonCompletedProtocol);
                 }
 
-                Protocol versionedProtocol = GenerateProtocolVersion(currentProtocol).Value;
+                var versionedResult = GenerateProtocolVersion(currentProtocol);
+                if (versionedResult.IsError)
+                {
+                    return versionedResult.Errors;
+                }
+
+                Protocol versionedProtocol = versionedResult.Value;
                 ErrorOr<Protocol> isProtocolSaved = await _protocolRepository.SaveProtocol(versionedProtocol, cancellationToken);
                 if (isProtocolSaved.IsError)
                 {

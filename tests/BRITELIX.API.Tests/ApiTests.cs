@@ -191,6 +191,13 @@ public class ApiTests(ApiFixture api)
         withoutPlateMap.Remove("plateMap");
         Assert.Equal(HttpStatusCode.BadRequest, (await _client.PostAsJsonAsync("web/protocols/", withoutPlateMap)).StatusCode);
 
+        // deleting its plate type takes the protocol's plate map with it: no new version can be made of it
+        var orphan = (await api.Post("web/protocols/", ApiFixture.Protocol(ApiFixture.Unique("Orphan"), plateType)))["id"]!.ToString();
+        await api.Post($"web/Operations/?protocolId={orphan}", new { type = "delay", name = "delay", displayName = "Delay", ordinal = 1, duration = 2000 });
+        await api.Json(await _client.SendAsync(new(HttpMethod.Delete, "web/plate-types/") { Content = JsonContent.Create(new[] { plateType }) }));
+        foreach (var response in new[] { await _client.GetAsync($"web/protocols/{orphan}/latest-version"), await _client.PostAsync($"web/protocols/{orphan}/duplicate/{ApiFixture.Unique("Copy")}", null) })
+            Assert.Equal(ValidationErrorMessage.INVALID_DATA, (await response.Content.ReadFromJsonAsync<JsonNode>())!["errors"]![0]!["description"]!.ToString());
+
         foreach (var (url, text) in new[] { ($"web/protocols/{Guid.NewGuid()}", ValidationErrorMessage.PROTOCOL_NOTFOUND), ($"web/plate-types/{Guid.NewGuid()}", ValidationErrorMessage.PLATETYPE_NOTFOUND), ("web/screens/999999", ValidationErrorMessage.SCREEN_NOTFOUND) })
         {
             var response = await _client.GetAsync(url);
