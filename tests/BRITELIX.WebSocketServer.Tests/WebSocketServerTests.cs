@@ -33,7 +33,8 @@ public class WebSocketServerTests(WebSocketServerFixture fixture) : IClassFixtur
     public async Task Authorization_is_anonymous_when_not_required_and_takes_a_token_of_the_identity_provider_when_required()
     {
         await using var anonymous = await Browser.Connected(Open, "not-a-token");
-        await using var withToken = await Browser.Connected(Secured, await AccessToken());
+        var token = await AccessToken();
+        await using var withToken = await Browser.Connected(Secured, token);
 
         await using var withBadToken = await Browser.Open(Secured);
         await withBadToken.Send("Authorization", "[\"Bearer not-a-token\"]");
@@ -41,7 +42,6 @@ public class WebSocketServerTests(WebSocketServerFixture fixture) : IClassFixtur
         Assert.True(withBadToken.Closed);
 
         // a token cut short is refused, and neither it nor what it says about the user reaches the log
-        var token = await AccessToken();
         await using var withCutToken = await Browser.Open(Secured);
         await withCutToken.Send("Authorization", $"[\"Bearer {token[..^5]}\"]");
         Assert.Null(await withCutToken.Next(_ => true));
